@@ -1,0 +1,28 @@
+namespace Nornerix.Rfid.Types
+{
+    /// <summary>
+    /// Session type
+    /// </summary>
+    public enum SessionType
+    {
+        /// <summary>
+        /// Session 0
+        /// </summary>
+        S0,
+
+        /// <summary>
+        /// Session 1
+        /// </summary>
+        S1,
+
+        /// <summary>
+        /// Session 2
+        /// </summary>
+        S2,
+
+        /// <summary>
+        /// Session 3
+        /// </summary>
+        S3
+    }
+}

@@ -1,0 +1,15 @@
+using ItemTest.source.interfaces;
+
+using Microsoft.Practices.Unity;
+
+namespace ItemTest.source.Modules
+{
+    public class SoundModule : IModule
+    {
+        public void Register(IUnityContainer container)
+        {
+            // Registered as a singleton, so every resolve returns the same beep instance.
+            container.RegisterType<IBeep, Beep>(new ContainerControlledLifetimeManager());
+        }
+    }
+}
