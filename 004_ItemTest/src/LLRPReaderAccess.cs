@@ -514,9 +514,6 @@ namespace ItemTest
                                 this.VerticalPolarizationAntennaIdOffset = polarity.AntennaIDOffset;
                             }
                         }
-                        // Returns after the antenna capabilities, so a frequency-capabilities
-                        // parameter placed after it in the list is never parsed.
-                        return;
                     }
                     else if (parmC is PARAM_ImpinjFrequencyCapabilities)
                     {

@@ -49,6 +49,7 @@ namespace ItemTest
             LogFileStreamWriter = new StreamWriter(System.IO.Path.Combine(FileSystem.LOG_FILE_LOCATION, logFilename));
 
             // Start Unique Tag Log file writer
+            UniqueTagLogFileStreamWriter?.Close();
             if (uniqueTagLogEnabled)
             {
                 string uniqueLoglogFilename = string.Format("{0}_unique_tag_log_{1}.csv", logFilenameWithoutExtension, FileSystem.GetTimestamp());
@@ -101,13 +102,17 @@ namespace ItemTest
         }
 
         /// <summary>
-        /// Only the main writer is closed here, and IsActive goes false only if that writer was
+        /// Both writers are closed here, and IsActive goes false only if the main writer was
         /// present.
         /// </summary>
         public void Close()
         {
             if (IsActive)
             {
+                lock (uniquelock)
+                {
+                    UniqueTagLogFileStreamWriter?.Close();
+                }
                 lock (loglock)
                 {
                     if (LogFileStreamWriter != null && LogFileStreamWriter.BaseStream != null)

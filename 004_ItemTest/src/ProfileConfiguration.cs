@@ -173,8 +173,7 @@ namespace ItemTest
 		#region Public Methods
 
 		/// <summary>
-		/// Deep copies each section. RecommendedProfile is not copied, so a clone always reports
-		/// NoSelection.
+		/// Deep copies each section.
 		/// </summary>
 		public object Clone()
 		{
@@ -185,7 +184,8 @@ namespace ItemTest
 				DirectionConfiguration = (DirectionConfiguration)DirectionConfiguration.Clone(),
 				UtilitiesConfiguration = (UtilitiesConfiguration)UtilitiesConfiguration.Clone(),
 				SelectedTab = this.SelectedTab,
-				Version = this.Version
+				Version = this.Version,
+				RecommendedProfile = this.RecommendedProfile
 			};
 		}
 

@@ -128,7 +128,11 @@ namespace ItemTest
                     max = 4;
                     break;
                 case ReaderModel.XArray:
+                case ReaderModel.XArrayWM:
                     max = 52;
+                    break;
+                case ReaderModel.XPortal:
+                    max = 4;
                     break;
                 case ReaderModel.XSpan:
                     max = 13;

@@ -260,15 +260,14 @@ namespace ItemTest
             switch (DirConfig.ModeIndex)
             {
                 case 0:
-                    return DirectionMode.HighSensitivity;
+                    return DirectionMode.HighPerformance;
 
                 case 1:
-                    return DirectionMode.HighPerformance;
+                    return DirectionMode.HighSensitivity;
 
-                // Index 4 also selects HighPerformance; indexes 2, 3 and every other value fall
-                // back to HighSensitivity.
+                // Index 4 also selects HighSensitivity, as do indexes 2, 3 and every other value.
                 case 4:
-                    return DirectionMode.HighPerformance;
+                    return DirectionMode.HighSensitivity;
 
                 default:
                     return DirectionMode.HighSensitivity;
@@ -568,6 +567,8 @@ namespace ItemTest
                 // disconnect from the reader.
                 reader.Disconnect();
             }
+
+            LogFile.Close();
         }
 
         #region Member variables

@@ -286,7 +286,7 @@ namespace ItemTest
             visualizationInfo.LocationConfiguration.GridLinesVisible = checkBoxGridLinesVisible.IsChecked.Value;
             valuesChanged |= visualizationInfo.LocationConfiguration.ReadersVisible != checkBoxReadersVisible.IsChecked.Value;
             visualizationInfo.LocationConfiguration.ReadersVisible = checkBoxReadersVisible.IsChecked.Value;
-            valuesChanged |= checkBoxMaximizeWindowSize.IsChecked.Value;
+            valuesChanged |= visualizationInfo.LocationConfiguration.MaximizeWindowSize != checkBoxMaximizeWindowSize.IsChecked.Value;
             visualizationInfo.LocationConfiguration.MaximizeWindowSize = checkBoxMaximizeWindowSize.IsChecked.Value;
             valuesChanged |= visualizationInfo.LocationConfiguration.LocationBlackBackground != checkBoxLocationBlackBackground.IsChecked.Value;
             visualizationInfo.LocationConfiguration.LocationBlackBackground = checkBoxLocationBlackBackground.IsChecked.Value;

@@ -354,7 +354,7 @@ namespace ItemTest
 
         /// <summary>
         /// Lists and dictionaries are assigned by reference, so the copy and the source share them.
-        /// ReducedPowerFrequencies and ReaderType are not assigned and take constructor defaults.
+        /// ReaderType is not assigned and takes the constructor default.
         /// </summary>
         public object Clone()
         {
@@ -385,7 +385,8 @@ namespace ItemTest
                 ETSIFrequenciesEnabled = ETSIFrequenciesEnabled,
                 JapanFrequenciesEnabled = JapanFrequenciesEnabled,
                 EU2FrequenciesEnabled = EU2FrequenciesEnabled,
-                TransmitFrequencies = TransmitFrequencies
+                TransmitFrequencies = TransmitFrequencies,
+                ReducedPowerFrequencies = ReducedPowerFrequencies
             };
         }
         /// <summary>

@@ -1006,9 +1006,7 @@ namespace ItemTest
             {
                 try
                 {
-                    // This path uses the raw reader name, not the sanitized one, unlike the other
-                    // profile paths.
-                    File.Copy(filePath, Path.Combine("profiles", allReadersCopy[index].Name, fileName), true);
+                    File.Copy(filePath, Path.Combine("profiles", FileSystem.GetSanitizedDirectoryName(allReadersCopy[index].Name), fileName), true);
                 }
                 catch (IOException)
                 {
@@ -1048,7 +1046,7 @@ namespace ItemTest
             ComboBox profileComboBox = (ComboBox)sender;
             int index = profileComboBoxes.IndexOf(profileComboBox);
 
-            allReadersCopy[index].Profile = profileComboBox.Text;
+            allReadersCopy[index].Profile = (string) profileComboBox.SelectedItem;
 
             LoadSelectedProfile(index, allReadersCopy[index].Profile);
         }
@@ -1063,7 +1061,7 @@ namespace ItemTest
             if (readerNameComboBoxes[index].SelectedItem != null)
             {
                 // this control is still allowing reader select, only combobox is to select readers now
-                string fileName = Path.Combine("profiles", readerNameComboBoxes[index].SelectedItem.ToString(),
+                string fileName = Path.Combine("profiles", FileSystem.GetSanitizedDirectoryName(readerNameComboBoxes[index].SelectedItem.ToString()),
                 profile + ".profile");
                 if (File.Exists(fileName))
                 {
