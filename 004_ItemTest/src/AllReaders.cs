@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Captastic;
+using Impinj.OctaneSdk;
 
 namespace ItemTest
 {
@@ -432,7 +433,7 @@ namespace ItemTest
                 {
                     foreach (var rc in ReaderConfigurations)
                     {
-                        if (rc == null || (rc.IsActive && (rc.ReaderModel != ReaderModel.Speedway)))
+                        if (rc == null || (rc.IsActive && rc.ReaderModel != ReaderModel.SpeedwayR120 && rc.ReaderModel != ReaderModel.SpeedwayR220 && rc.ReaderModel != ReaderModel.SpeedwayR420))
                         {
                             status = false;
                             break;
@@ -464,7 +465,7 @@ namespace ItemTest
                 {
                     foreach (var rc in ReaderConfigurations)
                     {
-                        if (rc != null && (!rc.IsActive || rc.ReaderModel == ReaderModel.Speedway || rc.ReaderModel == ReaderModel.xArray))
+                        if (rc != null && (!rc.IsActive || rc.ReaderModel == ReaderModel.SpeedwayR120 || rc.ReaderModel == ReaderModel.SpeedwayR220 || rc.ReaderModel == ReaderModel.SpeedwayR420 || rc.ReaderModel == ReaderModel.XArray))
                         {
                             continue;
                         }

@@ -1,7 +1,7 @@
 using System.Windows;
 using ItemTest.source;
 using ItemTest.source.Modules;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace ItemTest
 {

@@ -19,7 +19,7 @@ namespace ItemTest
 		/// NoSelection marks a profile with no preset; the parameterless constructor and a failed
 		/// parse of the saved name both fall back to it.
 		/// </summary>
-		public enum RecommendedProfiles { DeepScanInventory, DRMInventory, FastLocation, DeepScanLocation, DRMLocation, NoSelection };
+		public enum RecommendedProfiles { DeepScanInventory, DRMInventory, FastLocation, DeepScanLocation, DRMLocation, WaveHandling, NoSelection };
 		public enum Tabs { WAM, Location, Direction, Utilities };
 
 		#region Static XML Naming Strings

@@ -1,7 +1,8 @@
 using Captastic;
 using ItemTest.source.regulatory;
 using ItemTest.source.settings;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using Org.LLRP.LTK.LLRPV1;
 using Org.LLRP.LTK.LLRPV1.Impinj;
 using ItemTest.source.viewmodel;
@@ -196,7 +197,7 @@ namespace ItemTest
             SetupComboBoxMemoryBank(comboBoxMemoryBank, isValidMemoryBank ? memoryBank : MemoryBank.Epc);
             textBoxBitPointer.Text = wamConfiguration.BitPointer.ToString();
             textBoxLength.Text = wamConfiguration.MaskLength.ToString();
-            if (wamConfiguration.TxPowerConfigType == WAMConfiguration.TransmitPowerConfigType.Global)
+            if (wamConfiguration.TxPowerConfigType == TxPowerConfigurationType.Universal)
             {
                 // The stored global power is clamped so that the index looked up in TransmitPowers
                 // is no higher than readerMaxPower.
@@ -221,7 +222,7 @@ namespace ItemTest
             // handler rebuilds the session list with session 1 and locks it, overriding the
             // session set on the line above.
             SetupComboBoxInventory(comboBoxTarget, wamConfiguration.InventoryMode);
-            if (readerType == ReaderModel.R120 || readerType == ReaderModel.R220)
+            if (readerType == ReaderModel.SpeedwayR120 || readerType == ReaderModel.SpeedwayR220)
             {
                 // These mode keys are left out of the list for R120 and R220 readers.
                 uint[] excludedModes = new uint[] { 0, 1, 4, 1002, 1003, 1004, 1005 };

@@ -2,7 +2,7 @@ using Impinj.OctaneSdk;
 using ItemTest.source.interfaces;
 using ItemTest.source.readermodes;
 using ItemTest.source.viewmodel;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -346,7 +346,7 @@ namespace ItemTest
                 {
                     antennaConfig.TxPowerInDbm = advancedViewModel.CurrentPower;
                 }
-                else if(wamConfig.TxPowerConfigType == TxPowerConfig.Universal)
+                else if(wamConfig.TxPowerConfigType == source.settings.TxPowerConfigurationType.Universal)
                 { 
                     antennaConfig.TxPowerInDbm = ReaderUtilities.PowerIndexTodB(wamConfig.Power);
                 }

@@ -8,7 +8,7 @@ using System.Text;
 using System.Net;
 using System.Net.Sockets;
 using ItemTest.source.regulatory;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Linq;
 using Impinj.OctaneSdk;
 

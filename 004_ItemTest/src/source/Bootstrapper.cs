@@ -1,5 +1,5 @@
 using ItemTest.source.interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace ItemTest.source
 {

@@ -1,7 +1,8 @@
 using ItemTest.source.datacapture;
 using ItemTest.source.interfaces;
 
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 
 namespace ItemTest.source.Modules
 {

@@ -1,7 +1,8 @@
 using ItemTest.source.interfaces;
 using ItemTest.source.windows;
 
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 
 namespace ItemTest.source.Modules
 {

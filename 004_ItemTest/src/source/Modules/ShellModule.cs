@@ -2,7 +2,8 @@ using ItemTest.source.interfaces;
 using ItemTest.source.viewmodel;
 using ItemTest.source.windows;
 
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 
 namespace ItemTest.source.Modules
 {

@@ -1,6 +1,7 @@
 using ItemTest.source.interfaces;
 
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 
 namespace ItemTest.source.Modules
 {

@@ -1,7 +1,5 @@
-using ItemTest.source.configuration;
 using ItemTest.source.other;
 using ItemTest.source.readermodes;
-using ItemTest.source.rfidmodes;
 using Impinj.OctaneSdk;
 using System.Collections.ObjectModel;
 using System.Windows;

@@ -1,5 +1,5 @@
 using ItemTest.source.viewmodel;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows;
 using System.Windows.Controls;
 
