@@ -1,0 +1,44 @@
+// Stand-in for the LLRP toolkit's XML message parser: turns an LLRP XML document into the message that its
+// root element names.
+using System;
+using System.Xml;
+using System.Xml.Linq;
+using Org.LLRP.LTK.LLRPV1.DataType;
+
+namespace Org.LLRP.LTK.LLRPV1
+{
+    public static class LLRPXmlParser
+    {
+        /// <summary>
+        /// The root element SET_READER_CONFIG (with an optional ResetToFactoryDefault child, "true" or
+        /// "1") or ADD_ROSPEC gives that message. Any other document, or text that is not XML, gives a null
+        /// message.
+        /// </summary>
+        public static void ParseXMLToLLRPMessage(string xml, out Message msg, out ENUM_LLRP_MSG_TYPE type)
+        {
+            msg = null;
+            type = default(ENUM_LLRP_MSG_TYPE);
+            XElement root;
+            try
+            {
+                root = XDocument.Parse(xml).Root;
+            }
+            catch (XmlException)
+            {
+                return;
+            }
+
+            if (root.Name.LocalName == "SET_READER_CONFIG")
+            {
+                XElement reset = root.Element(root.Name.Namespace + "ResetToFactoryDefault");
+                msg = new MSG_SET_READER_CONFIG() { ResetToFactoryDefault = reset != null && (reset.Value.Trim() == "1" || reset.Value.Trim().ToLowerInvariant() == "true") };
+                type = ENUM_LLRP_MSG_TYPE.SET_READER_CONFIG;
+            }
+            else if (root.Name.LocalName == "ADD_ROSPEC")
+            {
+                msg = new MSG_ADD_ROSPEC();
+                type = ENUM_LLRP_MSG_TYPE.ADD_ROSPEC;
+            }
+        }
+    }
+}
