@@ -601,7 +601,7 @@ namespace ANetworkLib.Utils
                     throw new InsufficientMemoryException("Failed to invalid data length");
                 }
                 
-                value = m_Stream.ReadByte() > 0;
+                value = ReadByte() > 0;
             }
             catch (Exception ex)
             {
@@ -626,7 +626,7 @@ namespace ANetworkLib.Utils
                     throw new InsufficientMemoryException("Failed to invalid data length");
                 }
 
-                value = (byte)m_Stream.ReadByte();
+                value = ReadByte();
             }
             catch (Exception ex)
             {

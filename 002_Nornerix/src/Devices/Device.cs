@@ -1,6 +1,3 @@
-using AUtil;
-using ANetworkLib.P2P;
-
 namespace Nornerix.Devices
 {
     public abstract class Device

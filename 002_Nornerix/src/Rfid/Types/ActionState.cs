@@ -56,5 +56,20 @@ namespace Nornerix.Rfid.Types
         /// Multi-tags data reading
         /// </summary>
         MultiRead,
+
+        /// <summary>
+        /// Tag reading
+        /// </summary>
+        TagRead,
+
+        /// <summary>
+        /// Tag writing
+        /// </summary>
+        TagWrite,
+
+        /// <summary>
+        /// Tag password checking
+        /// </summary>
+        CheckPassword,
     }
 }

@@ -1762,7 +1762,7 @@ namespace Nornerix.Devices.Remote.A312
             uint result;
             byte[] temp;
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_REQUEST_REV_ADC, out temp)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_CMD_ANT_REV, out temp)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. GetAntRevAdc() - Failed to get echo detection parameter of reader antenna [{0}]", A312Result.ToString(result));
@@ -1806,7 +1806,7 @@ namespace Nornerix.Devices.Remote.A312
             uint result;
             byte[] data;
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_REQUEST_VERSION, out data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_GET_VERSION, out data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. GetVersion() - Failed to get version [{0}]", A312Result.ToString(result));
@@ -1850,7 +1850,7 @@ namespace Nornerix.Devices.Remote.A312
             uint result;
             byte[] data;
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_GET_ANT_PARA, out data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_GET_ANT_PARAM, out data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. GetAntParam() - Failed to get antenna parameter [{0}]", A312Result.ToString(result));
@@ -1862,18 +1862,18 @@ namespace Nornerix.Devices.Remote.A312
             {
                 using (PacketParser reader = new PacketParser(true, data))
                 {
-                    // The reply holds ANTENNA_NUM bools, then ANTENNA_NUM dwell times, then
-                    // ANTENNA_NUM powers in tenths of a unit. Integer division drops the fraction,
+                    // The reply holds MAX_ANT_COUNT bools, then MAX_ANT_COUNT dwell times, then
+                    // MAX_ANT_COUNT powers in tenths of a unit. Integer division drops the fraction,
                     // so 305 becomes 30.
-                    bool[] usedAntenna = new bool[A312Protocol.ANTENNA_NUM];
-                    int[] dwellTime = new int[A312Protocol.ANTENNA_NUM];
-                    int[] txPower = new int[A312Protocol.ANTENNA_NUM];
+                    bool[] usedAntenna = new bool[A312Const.MAX_ANT_COUNT];
+                    int[] dwellTime = new int[A312Const.MAX_ANT_COUNT];
+                    int[] txPower = new int[A312Const.MAX_ANT_COUNT];
 
-                    for (int i = 0; i < A312Protocol.ANTENNA_NUM; i++)
+                    for (int i = 0; i < A312Const.MAX_ANT_COUNT; i++)
                         usedAntenna[i] = reader.ReadBool();
-                    for (int i = 0; i < A312Protocol.ANTENNA_NUM; i++)
+                    for (int i = 0; i < A312Const.MAX_ANT_COUNT; i++)
                         dwellTime[i] = reader.ReadInt32();
-                    for (int i = 0; i < A312Protocol.ANTENNA_NUM; i++)
+                    for (int i = 0; i < A312Const.MAX_ANT_COUNT; i++)
                         txPower[i] = reader.ReadInt32() / 10;
                     info = new AntParamInfo(usedAntenna, dwellTime, txPower);
                 }
@@ -1909,7 +1909,7 @@ namespace Nornerix.Devices.Remote.A312
                 {
                     int i;
                     // Written in the same grouped order GetAntParam reads, with power scaled back
-                    // up by 10. info.Count should equal ANTENNA_NUM for the device to parse it.
+                    // up by 10. info.Count should equal MAX_ANT_COUNT for the device to parse it.
                     for (i = 0; i < info.Count; i++)
                         builder.Write(info[i].Used);
                     for (i = 0; i < info.Count; i++)
@@ -1927,7 +1927,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_SET_ANT_PARA, data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_SET_ANT_PARAM, data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. SetAntParam([{0}]) - Failed to set antenna parameter [{1}]", info, A312Result.ToString(result));
@@ -2030,7 +2030,7 @@ namespace Nornerix.Devices.Remote.A312
 
             uint result;
             byte[] data;
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_CONFIG_RFID, out data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.UHF_GET_CONFIGURE, out data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. GetRfidConfig() - Faield to get RFID configuration [{0}]", A312Result.ToString(result));
@@ -2042,15 +2042,15 @@ namespace Nornerix.Devices.Remote.A312
             {
                 using (PacketParser parser = new PacketParser(true, data))
                 {
-                    bool[] enabled = new bool[A312Protocol.ANTENNA_NUM];
-                    int[] dwellTime = new int[A312Protocol.ANTENNA_NUM];
-                    int[] power = new int[A312Protocol.ANTENNA_NUM];
+                    bool[] enabled = new bool[A312Const.MAX_ANT_COUNT];
+                    int[] dwellTime = new int[A312Const.MAX_ANT_COUNT];
+                    int[] power = new int[A312Const.MAX_ANT_COUNT];
 
-                    for (int i = 0; i < A312Protocol.ANTENNA_NUM; i++)
+                    for (int i = 0; i < A312Const.MAX_ANT_COUNT; i++)
                         enabled[i] = parser.ReadBool();
-                    for (int i = 0; i < A312Protocol.ANTENNA_NUM; i++)
+                    for (int i = 0; i < A312Const.MAX_ANT_COUNT; i++)
                         dwellTime[i] = parser.ReadInt32();
-                    for (int i = 0; i < A312Protocol.ANTENNA_NUM; i++)
+                    for (int i = 0; i < A312Const.MAX_ANT_COUNT; i++)
                         power[i] = parser.ReadInt32() / 10;
                     info = new RfidConfigInfo(enabled, dwellTime, power);
                 }
@@ -2100,7 +2100,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_SET_CONFIG_RFID, data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.UHF_SET_CONFIGURE, data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. SetRfidConfig([{0}]) - Failed to set RFID configuration [{1}]", info, A312Result.ToString(result));
@@ -2124,7 +2124,7 @@ namespace Nornerix.Devices.Remote.A312
 
             uint result;
             byte[] data;
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_GET_ALGORITHM, out data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.UHF_GET_Q_VALUE, out data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. GetRfidAlgorithm() - Failed to get RFID algorithm [{0}]", A312Result.ToString(result));
@@ -2189,7 +2189,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_SET_ALGORITHM, data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.UHF_SET_Q_VALUE, data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. SetRfidAlgorithm([{0}]) - Failed to set RFID algorithm [{1}]", info, A312Result.ToString(result));
@@ -2213,7 +2213,7 @@ namespace Nornerix.Devices.Remote.A312
 
             uint result;
             byte[] data;
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_GET_QUERY_CONFIG, out data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.UHF_GET_QUERY_CFG, out data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. GetRfidQueryConfig() - Failed to get RFID query configuration [{0}]", A312Result.ToString(result));
@@ -2267,7 +2267,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_SET_QUERY_CONFIG, data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.UHF_SET_QUERY_CFG, data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. SetRfidQueryConfig([{0}]) - Failed to set RFID query configuration [{1}]", info, A312Result.ToString(result));
@@ -2291,7 +2291,7 @@ namespace Nornerix.Devices.Remote.A312
 
             uint result;
             byte[] data;
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_GET_INV_CONFIG, out data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.UHF_GET_INV_CFG, out data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. GetRfidInvConfig() - Failed to get RFID inventory configuration [{0}]", A312Result.ToString(result));
@@ -2345,7 +2345,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_SET_INV_CONFIG, data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.UHF_SET_INV_CFG, data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. SetRfidInvConfig([{0}]) - Failed to set RFID inventory configuration [{1}]", info, A312Result.ToString(result));
@@ -2369,7 +2369,7 @@ namespace Nornerix.Devices.Remote.A312
 
             uint result;
             byte[] data;
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_GET_TX_ON_OFF_TIME, out data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.UHF_GET_TX_ON_OFF_TIME, out data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. GetTxOnOffTime() - Failed to get RFID TX on/off time [{0}]", A312Result.ToString(result));
@@ -2428,7 +2428,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_SET_TX_ON_OFF_TIME, data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.UHF_SET_TX_ON_OFF_TIME, data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. SetTxOnOffTime([{0}]) - Failed to set RFID TX on/off time [{1}]", info, A312Result.ToString(result));
@@ -2452,7 +2452,7 @@ namespace Nornerix.Devices.Remote.A312
 
             uint result;
             byte[] data;
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_ADJ_CW, out data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.UHF_GET_ADJ_CW, out data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. GetRfidAdjCw() - Failed to get RFID adjust continuous wave [{0}]", A312Result.ToString(result));
@@ -2510,7 +2510,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_SET_ADJ_CW, data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.UHF_SET_ADJ_CW, data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. SetRfidAdjCw({0}) - Failed to set RFID adjust continuous wave [{1}]", cw, A312Result.ToString(result));
@@ -2552,7 +2552,7 @@ namespace Nornerix.Devices.Remote.A312
                 return 0;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_GET_MAC_REGISTER, temp, out data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_READ_MAC, temp, out data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. ReadMACRegister(0x{0:X08}) - Failed to read MAC register [{1}]", address, A312Result.ToString(result));
@@ -2619,7 +2619,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_SET_MAC_REGISTER, data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_WRITE_MAC, data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. WriteMACRegister(0x{0:X08}, 0x{1:X08}) - Failed to write MAC register [{2}]", address, value, A312Result.ToString(result));
@@ -2659,7 +2659,7 @@ namespace Nornerix.Devices.Remote.A312
                 return 0;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_GET_OEM_REGISTER, temp, out data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_READ_OEM, temp, out data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. ReadOEMRegister(0x{0:X08}) - Failed to read OEM register [{1}]", address, A312Result.ToString(result));
@@ -2720,7 +2720,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_SET_OEM_REGISTER, data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_WRITE_OEM, data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. WriteOEMRegister(0x{0:X08}, 0x{1:X08}) - Failed to write MAC register [{2}]", address, value, A312Result.ToString(result));
@@ -2760,7 +2760,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_SET_OEM_WITH_RESET, data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_WRITE_OEM_RESET, data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. WriteOEMRegisterWithReset(0x{0:X08}, 0x{1:X08}) - Failed to write MAC register [{2}]", address, value, A312Result.ToString(result));
@@ -2781,7 +2781,7 @@ namespace Nornerix.Devices.Remote.A312
             }
 
             // Relies on LastError, because 0 is a valid register value.
-            uint value = ReadOEMRegister(OEMCFG.DEFAULT_LINK_PROFILE);
+            uint value = ReadOEMRegister(A312Const.OEMCFGADDR_DEFAULT_LINK_PROFILE);
             if (LastError != A312Result.ERR_SUCCESSFUL)
             {
                 ATrace.e(TAG, true, "ERROR. GetLinkProfile() - Failed to read OEM register [OEMCFGADDR_DEFAULT_LINK_PROFILE] [{0}]", A312Result.ToString(LastError));
@@ -2804,7 +2804,7 @@ namespace Nornerix.Devices.Remote.A312
 
             uint value = linkProfile.Value;
 
-            if (!WriteOEMRegister(OEMCFG.DEFAULT_LINK_PROFILE, value))
+            if (!WriteOEMRegister(A312Const.OEMCFGADDR_DEFAULT_LINK_PROFILE, value))
             {
                 ATrace.e(TAG, true, "ERROR. SetLinkProfile([{0}]) - Failed to set link profile [{1}]", linkProfile, A312Result.ToString(LastError));
                 return false;
@@ -2847,7 +2847,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_SELECT_MASK, temp)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_SELECT_INFO, temp)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. SetSelectionMask({0}, {1}, {2}, [{3}]) - Failed to set selection mask [{4}]", bank, offset, length, data, A312Result.ToString(result));
@@ -2887,7 +2887,7 @@ namespace Nornerix.Devices.Remote.A312
             }
 
             uint result;
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_SELECT_MASK_CLEAR)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_CANCEL_SELECT)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. ClearSelectionMask() - Failed to clear selection mask [{0}]", A312Result.ToString(result));
@@ -2906,13 +2906,13 @@ namespace Nornerix.Devices.Remote.A312
             // The index wraps into 0..7 (MAX_SELECT_MASK - 1 as a bit mask). Index 9 reads slot 1.
             // Register reads after this do not check LastError, so a failed read yields zeros.
             uint address = (uint)(index & (MAX_SELECT_MASK - 1));
-            if (!WriteMACRegister(MACCFG.CFG_SELECT_MASK_INDEX_ADDR, address))
+            if (!WriteMACRegister((uint)MacReg.HST_TAGMSK_DESC_SEL, address))
             {
                 ATrace.e(TAG, true, "ERROR. GetSelectionMaskEx({0}) - Failed to set select mask index", index);
                 return null;
             }
 
-            address = ReadMACRegister(MACCFG.CFG_SELECT_MASK_CONFIG_ADDR);
+            address = ReadMACRegister((uint)MacReg.HST_TAGMSK_DESC_CFG);
             // Config register bits: bit 0 valid, bits 1-3 target, bits 4-6 action, bit 7 truncate.
             // SetSelectionMaskEx packs the same layout.
             bool isValid = ((address & 0x01) == 0x01);
@@ -2920,13 +2920,13 @@ namespace Nornerix.Devices.Remote.A312
             int action = ((int)address >> 4) & 0x07;
             bool isTruncated = ((address >> 7) & 0x01) == 0x01;
 
-            address = ReadMACRegister(MACCFG.CFG_SELECT_MASK_BANK_ADDR);
+            address = ReadMACRegister((uint)MacReg.HST_TAGMSK_BANK);
             int bank = (int)(address & 0x03);
 
-            address = ReadMACRegister(MACCFG.CFG_SELECT_MASK_OFFSET_ADDR);
+            address = ReadMACRegister((uint)MacReg.HST_TAGMSK_PTR);
             uint offset = address;
 
-            address = ReadMACRegister(MACCFG.CFG_SELECT_MASK_LEN_ADDR);
+            address = ReadMACRegister((uint)MacReg.HST_TAGMSK_LEN);
             int length = (int)address & 0xFFFF;
             if (length > MAX_MASK_LEN_BIT)
                 length = MAX_MASK_LEN_BIT;
@@ -2938,7 +2938,7 @@ namespace Nornerix.Devices.Remote.A312
             byte[] temp = new byte[len];
             for (uint i = 0; i < maskLen; i++)
             {
-                address = ReadMACRegister(MACCFG.CFG_SELECT_MASK_DATA_ADDR + i);
+                address = ReadMACRegister((uint)MacReg.HST_TAGMSK_0_3 + i);
                 // BitConverter uses host byte order (little-endian on .NET desktop), mirroring the
                 // ToUInt32 in SetSelectionMaskEx so a round trip keeps the byte order.
                 Buffer.BlockCopy(BitConverter.GetBytes(address), 0, temp, (int)(i * WORD_LEN), WORD_LEN);
@@ -2955,7 +2955,7 @@ namespace Nornerix.Devices.Remote.A312
             // Writes to the mask slot picked by the index register, so the index must be written
             // first. Concurrent calls can interleave slots.
             uint address = (uint)(index & 0x07);
-            if (!WriteMACRegister(MACCFG.CFG_SELECT_MASK_INDEX_ADDR, address))
+            if (!WriteMACRegister((uint)MacReg.HST_TAGMSK_DESC_SEL, address))
             {
                 ATrace.e(TAG, true, "ERROR. SetSelectionMaskEx({0}, [{1}]) - Failed to set select mask index", index, item);
                 return false;
@@ -2966,28 +2966,28 @@ namespace Nornerix.Devices.Remote.A312
             address += ((uint)item.Target & 0x07) << 1;
             address += ((uint)item.Action & 0x07) << 4;
             address += (uint)(((item.Trunk ? 1 : 0) & 0x01) << 7);
-            if (!WriteMACRegister(MACCFG.CFG_SELECT_MASK_CONFIG_ADDR, address))
+            if (!WriteMACRegister((uint)MacReg.HST_TAGMSK_DESC_CFG, address))
             {
                 ATrace.e(TAG, true, "ERROR. SetSelectionMaskEx({0}, [{1}]) - Failed to set select mask config", index, item);
                 return false;
             }
 
             address = ((uint)item.Bank & 0x03);
-            if (!WriteMACRegister(MACCFG.CFG_SELECT_MASK_BANK_ADDR, address))
+            if (!WriteMACRegister((uint)MacReg.HST_TAGMSK_BANK, address))
             {
                 ATrace.e(TAG, true, "ERROR. SetSelectionMaskEx({0}, [{1}]) - Failed to set select mask bank", index, item);
                 return false;
             }
 
             address = item.Offset;
-            if (!WriteMACRegister(MACCFG.CFG_SELECT_MASK_OFFSET_ADDR, address))
+            if (!WriteMACRegister((uint)MacReg.HST_TAGMSK_PTR, address))
             {
                 ATrace.e(TAG, true, "ERROR. SetSelectionMaskEx({0}, [{1}]) - Failed to set select mask offset", index, item);
                 return false;
             }
 
             address = (uint)(item.Length & 0xFFFF);
-            if (!WriteMACRegister(MACCFG.CFG_SELECT_MASK_LEN_ADDR, address))
+            if (!WriteMACRegister((uint)MacReg.HST_TAGMSK_LEN, address))
             {
                 ATrace.e(TAG, true, "ERROR. SetSelectionMaskEx({0}, [{1}]) - Failed to set select mask length", index, item);
                 return false;
@@ -3007,9 +3007,9 @@ namespace Nornerix.Devices.Remote.A312
                 // There is a 50 ms pause before each data word. A 32-word mask takes at least 1.6
                 // s.
                 System.Threading.Thread.Sleep(50);
-                if (!WriteMACRegister(MACCFG.CFG_SELECT_MASK_DATA_ADDR + i, address))
+                if (!WriteMACRegister((uint)MacReg.HST_TAGMSK_0_3 + i, address))
                 {
-                    ATrace.e(TAG, true, "ERROR. SetSelectionMaskEx({0}, [{1}]) - Failed to set select mask [{2:X08}]", index, item, MACCFG.CFG_SELECT_MASK_DATA_ADDR + i);
+                    ATrace.e(TAG, true, "ERROR. SetSelectionMaskEx({0}, [{1}]) - Failed to set select mask [{2:X08}]", index, item, (uint)MacReg.HST_TAGMSK_0_3 + i);
                     return false;
                 }
             }
@@ -3030,7 +3030,7 @@ namespace Nornerix.Devices.Remote.A312
             }
 
             uint result;
-            if ((result = m_Protocol.PostPacket(A312Command.CMD_PC_RESET_MODULE)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.PostPacket(A312Command.CMD_UHF_RESET)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. ResetModule() - Failed to reset RFID module [{0}]", A312Result.ToString(result));
@@ -3053,7 +3053,7 @@ namespace Nornerix.Devices.Remote.A312
             }
 
             uint result;
-            if ((result = m_Protocol.PostPacket(A312Command.CMD_PC_INIT_MESSAGE)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.PostPacket(A312Command.CMD_READER_RESET)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. HardReset() - Failed to reset device [{0}]", A312Result.ToString(result));
@@ -3135,7 +3135,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_CH_ON_OFF, data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_HOPPING_ON_OFF_CHANNEL, data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. SetHoppingChannel({0}, {1}) - Failed to set carrier wave [{2}]", index, enable, A312Result.ToString(result));
@@ -3182,7 +3182,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_SET_SINGLE_CH, data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_SET_SINGLE_CHANNEL_NUMBER, data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. SetSingleChannelFreq({0}) - Failed to set single channel frequency [{1}]", freq, A312Result.ToString(result));
@@ -3222,7 +3222,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_FIX_TAG_ANT_PWR, data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_SET_TEST_ANT_POWER, data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. SetTestAntPower({0}, {1}) - Failed to set test antenna power [{2}]", antNo, power, A312Result.ToString(result));
@@ -3247,7 +3247,7 @@ namespace Nornerix.Devices.Remote.A312
             uint result;
             byte[] data;
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_GET_DEVICE_NAME, out data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_GET_DEVICE_NAME, out data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. GetDevName() - Failed to get device name [{0}]", A312Result.ToString(result));
@@ -3294,7 +3294,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_SET_DEVICE_NAME, data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_PC_SET_DEVICE_NAME, data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. SetDevName([{0}]) - Failed to set device name [{1}]", name, A312Result.ToString(result));
@@ -3374,7 +3374,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if ((result = m_Protocol.SendPacket(A312Command.CMD_SET_BOX_OUTPUT, data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.SendPacket(A312Command.CMD_SET_BOX_OUTPUT_STATUS, data)) != A312Result.ERR_SUCCESSFUL)
             {
                 LastError = result;
                 ATrace.e(TAG, true, "ERROR. SetExternalDigitalOutputStatus({0}, {1}) - Failed to set external digital output status [{2}]", port, enable, A312Result.ToString(result));
@@ -3394,7 +3394,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            uint value = ReadOEMRegister(OEMCFG.HW_OPTIONS0);
+            uint value = ReadOEMRegister(A312Const.OEMCFGADDR_HW_OPTIONS0);
             if (LastError != A312Result.ERR_SUCCESSFUL)
             {
                 ATrace.e(TAG, true, "ERROR. GetAntennaEchoDetection() - Failed to read OEM register [OEMCFGADDR_HW_OPTIONS0] [{0}]", A312Result.ToString(LastError));
@@ -3420,7 +3420,7 @@ namespace Nornerix.Devices.Remote.A312
 
             // This write goes through the with-reset command, and the device applies it by
             // resetting.
-            if (!WriteOEMRegisterWithReset(OEMCFG.HW_OPTIONS0, enable ? (uint)0x01100000 : (uint)0x01100010))
+            if (!WriteOEMRegisterWithReset(A312Const.OEMCFGADDR_HW_OPTIONS0, enable ? (uint)0x01100000 : (uint)0x01100010))
             {
                 ATrace.e(TAG, true, "ERROR. SetAntennaEchoDetection([{0}]) - Failed to write OEM register [OEMCFGADDR_HW_OPTIONS0] [{1}]", enable, A312Result.ToString(LastError));
                 return false;
@@ -3440,7 +3440,7 @@ namespace Nornerix.Devices.Remote.A312
                 return m_GlobalBand;
             }
 
-            UInt32 readValue = ReadOEMRegister(OEMCFG.CUSTOM_GLOBALBAND);
+            UInt32 readValue = ReadOEMRegister(A312Const.OEMCFGADDR_CUSTOM_GLOBALBAND);
             if (LastError != A312Result.ERR_SUCCESSFUL)
             {
                 ATrace.e(TAG, true, "ERROR. GetGlobalBand() - Failed to read OEM register [OEMCFGADDR_CUSTOM_GLOBALBAND] [{0}]", A312Result.ToString(LastError));
@@ -3460,7 +3460,7 @@ namespace Nornerix.Devices.Remote.A312
                 }
             }
 
-            readValue = ReadOEMRegister(OEMCFG.REGULATORY_REGION);
+            readValue = ReadOEMRegister(A312Const.OEMCFGADDR_REGULATORY_REGION);
             if (LastError != A312Result.ERR_SUCCESSFUL)
             {
                 ATrace.e(TAG, true, "ERROR. GetGlobalBand() - Failed to read OEM register [OEMCFGADDR_REGULATORY_REGION] [{0}]", A312Result.ToString(LastError));
@@ -3508,7 +3508,7 @@ namespace Nornerix.Devices.Remote.A312
                 return false;
             }
 
-            if (!WriteOEMRegister(OEMCFG.CUSTOM_GLOBALBAND, (uint)band.Code))
+            if (!WriteOEMRegister(A312Const.OEMCFGADDR_CUSTOM_GLOBALBAND, (uint)band.Code))
             {
                 ATrace.e(TAG, true, "ERROR. SetGlobalBand([{0}]) - Failed to write global band [{1}]", band, A312Result.ToString(LastError));
                 return false;
@@ -3564,14 +3564,14 @@ namespace Nornerix.Devices.Remote.A312
                 return null;
             }
 
-            int adc_0 = (int)ReadOEMRegister(OEMCFG.RFCAL_REVPWR_A0);
+            int adc_0 = (int)ReadOEMRegister(A312Const.OEMCFGADDR_RFCAL_REVPWR_A0);
             if (LastError != A312Result.ERR_SUCCESSFUL)
             {
                 ATrace.e(TAG, true, "ERROR. GetAntParamEx() - Failed to read OEM register [OEMCFGADDR_RFCAL_REVPWR_A0] [{0}]", A312Result.ToString(LastError));
                 return null;
             }
 
-            int adc_1 = (int)ReadOEMRegister(OEMCFG.RFCAL_REVPWR_A1);
+            int adc_1 = (int)ReadOEMRegister(A312Const.OEMCFGADDR_RFCAL_REVPWR_A1);
             if (LastError != A312Result.ERR_SUCCESSFUL)
             {
                 ATrace.e(TAG, true, "ERROR. GetAntParamEx() - Failed to read OEM register [OEMCFGADDR_RFCAL_REVPWR_A1] [{0}]", A312Result.ToString(LastError));

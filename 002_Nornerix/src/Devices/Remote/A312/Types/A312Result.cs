@@ -32,6 +32,12 @@ namespace Nornerix.Devices.Remote.A312.Types
         public const uint PARSE_FAIL = 0x000000F4;  // 내부 Packet을 분해
 
         /// <summary>
+        /// Other names of the codes above, as the device driver uses them.
+        /// </summary>
+        public const uint ERR_SUCCESSFUL = RETURN_OK, ERR_NOT_CONNECTED = INVALID_CONNECTION, ERR_DEVICIE_BUSY = BUSY, ERR_INVALID_PARAM = PARAM_ERROR;
+        public const uint ERR_PROTOCOL_BUILD_PACKET_DATA = BUILD_FAIL, ERR_PROTOCOL_INVLIAD_DATA = INVALID_RESPONSE;
+
+        /// <summary>
         /// Returns the constant's name for a known code, and an empty string for any other value
         /// rather than a hex form, so log lines may show nothing for an unmapped code.
         /// </summary>
