@@ -155,7 +155,7 @@ namespace Org.LLRP.LTK.LLRPV1
         /// </summary>
         void OnReportCycle(object state)
         {
-            ushort channel = (ushort)(Interlocked.Increment(ref cycle) % SimulatedReader.HOP_TABLE_KHZ.Length + 1);
+            ushort channel = (ushort)((Interlocked.Increment(ref cycle) - 1) % SimulatedReader.HOP_TABLE_KHZ.Length + 1);
             ushort antennaCount = SimulatedReader.ANTENNA_COUNTS[SimulatedReader.ModelIndex];
             List<PARAM_TagReportData> reports = new List<PARAM_TagReportData>();
             lock (SimulatedReader.Sync)
