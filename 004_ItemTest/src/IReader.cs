@@ -67,4 +67,8 @@ namespace ItemTest
     public delegate void TagsReportedHandler(IReader reader, TagReport report);
     public delegate void TagOpCompleteHandler(IReader reader, TagOpReport report);
     public delegate void LocationReportedHandler(IReader reader, LocationReport report);
+    public delegate void DirectionReportedHandler(IReader reader, DirectionReport report);
+    public delegate void GpiChangedHandler(IReader reader, GpiEvent e);
+    public delegate void DiagnosticsReportedHandler(IReader reader, DiagnosticReport report);
+    public delegate void ConnectionLostHandler(IReader reader);
 }

@@ -1,0 +1,9 @@
+namespace ItemTest
+{
+    /// <summary>
+    /// The reader's RShell data capture, as reached through IReader.RShell.
+    /// </summary>
+    public class RShellEngine
+    {
+    }
+}
