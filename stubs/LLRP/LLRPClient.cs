@@ -95,7 +95,12 @@ namespace Org.LLRP.LTK.LLRPV1
                         FrequencyInformation = new PARAM_FrequencyInformation() { FrequencyHopTable = new[] { new PARAM_FrequencyHopTable() { Frequency = hopTable } } }
                     }
                 },
-                Custom = new ICustom_Parameter[] { new PARAM_ImpinjFrequencyCapabilities() { FrequencyList = hopTable } }
+                // The simulated reader has no polarized antennas, so its antenna capabilities list none.
+                Custom = new ICustom_Parameter[]
+                {
+                    new PARAM_ImpinjAntennaCapabilities() { ImpinjAntennaPolarizationCapability = new PARAM_ImpinjAntennaPolarizationCapability[0] },
+                    new PARAM_ImpinjFrequencyCapabilities() { FrequencyList = hopTable }
+                }
             };
         }
 
