@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Xml.Linq;
+using Impinj.OctaneSdk;
+using ItemTest;
+using ItemTest.source.regulatory;
+using Org.LLRP.LTK.LLRPV1.Impinj;
+using Xunit;
+
+namespace Tests.ItemTest
+{
+    public class ItemTestCoreTests
+    {
+        /// <summary>
+        /// Runs the action with a fresh temporary folder as the working directory, since the
+        /// program's files live in relative folders.
+        /// </summary>
+        private static void InTempDirectory(Action action)
+        {
+            string previous = Directory.GetCurrentDirectory();
+            string temp = Path.Combine(Path.GetTempPath(), "itemtest-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(temp);
+            try
+            {
+                Directory.SetCurrentDirectory(temp);
+                action();
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(previous);
+                Directory.Delete(temp, true);
+            }
+        }
+
+        [Fact]
+        public void ReaderList_SavedAndParsedBack()
+        {
+            InTempDirectory(() =>
+            {
+                AllReaders saved = new AllReaders() { IsAllActive = true };
+                saved.Add(new ReaderConfiguration() { Name = "reader-1:5084", Nickname = "Dock", NickNameOverridden = true, Profile = "Default", IsActive = true, ReaderModel = ReaderModel.XArray, Region = RegulatoryRegionFactory.get(ENUM_ImpinjRegulatoryRegion.ETSI_EN_302_208_v1_2_1) });
+                saved.Add(new ReaderConfiguration() { Name = "reader-2" });
+
+                ReaderSettingsXML.SaveSettingsFile(Path.Combine("app", "readers.xml"), saved);
+                AllReaders parsed = new AllReaders();
+                ReaderSettingsXML.ParseSettingsFile(Path.Combine("app", "readers.xml"), parsed);
+
+                Assert.True(parsed.IsAllActive);
+                Assert.Equal(2, parsed.Count);
+                ReaderConfiguration first = parsed[0];
+                Assert.Equal(new object[] { "reader-1:5084", "Dock", true, "Default", true, ReaderModel.XArray, "ETSI" },
+                    new object[] { first.Name, first.Nickname, first.NickNameOverridden, first.Profile, first.IsActive, first.ReaderModel, first.Region.Name });
+                Assert.False(parsed[1].IsActive);
+                Assert.Equal(ReaderModel.Unknown, parsed[1].ReaderModel);
+                Assert.Same(RegulatoryRegionFactory.REGION_UNKNOWN, parsed[1].Region);
+            });
+        }
+
+        [Fact]
+        public void CreateReader_WritesStockProfiles_ThatParseBack()
+        {
+            InTempDirectory(() =>
+            {
+                Assert.True(FileSystem.CreateReader("xspan-1:5084", ReaderModel.XSpan));
+
+                string folder = Path.Combine("profiles", "xspan-1~5084");
+                Assert.Equal(3, Directory.GetFiles(folder).Length);
+                ProfileConfiguration defaultProfile = new ProfileConfiguration();
+                ProfileSettingsXML.ParseSettingsXML(Path.Combine(folder, "Default.profile"), defaultProfile, ReaderModel.XSpan, RegulatoryRegionFactory.REGION_UNKNOWN, 81);
+                Assert.Equal(new[] { true, true, false, false, false, false, false, false }, defaultProfile.DirectionConfiguration.ActiveSectors);
+
+                ProfileConfiguration drmProfile = new ProfileConfiguration();
+                ProfileSettingsXML.ParseSettingsXML(Path.Combine(folder, "DRM Inventory.profile"), drmProfile, ReaderModel.XSpan, RegulatoryRegionFactory.REGION_UNKNOWN, 81);
+                Assert.Equal(ProfileConfiguration.RecommendedProfiles.DRMInventory, drmProfile.RecommendedProfile);
+                Assert.Equal(1004u, drmProfile.WAMConfiguration.ModeIndex);
+                Assert.Equal(2u, drmProfile.WAMConfiguration.Session);
+            });
+        }
+
+        [Fact]
+        public void ReaderConfiguration_ReadsCapabilitiesAndRegionFromTheReader()
+        {
+            ReaderConfiguration config = new ReaderConfiguration() { Name = "127.0.0.1" };
+            Assert.False(config.AreReaderCapabilitiesKnown());
+
+            string message;
+            Assert.True(config.SetReaderCapabilities(out message), message);
+            Assert.True(config.SetLLRPReaderCapabilities(out message), message);
+            Assert.True(config.SetReaderConfig(out message), message);
+
+            Assert.Equal(ReaderModel.SpeedwayR420, config.ReaderModel);
+            Assert.False(config.IsXArray() || config.IsXSpan());
+            Assert.Equal(81u, config.MaxPowerIndex);
+            Assert.Equal(30.0, config.TransmitPowers[81]);
+            Assert.Equal("FCC", config.Region.Name);
+            Assert.True(config.AreReaderCapabilitiesKnown());
+
+            ReaderConfiguration missing = new ReaderConfiguration() { Name = "no-such-reader.invalid" };
+            Assert.False(missing.SetReaderCapabilities(out message));
+            Assert.Contains("no-such-reader.invalid", message);
+        }
+
+        [Fact]
+        public void GetValue_MissingOrUnparsableElement_GivesTheDefault()
+        {
+            XElement root = new XElement("Root", new XElement("Count", "twelve"), new XElement("Flag", "true"));
+
+            Assert.Null(XMLHandler.GetValue<string>(root.Element("Name")));
+            Assert.Equal(7u, XMLHandler.GetValue<uint>(root.Element("Missing"), uint.TryParse, 7u));
+            Assert.Equal(7u, XMLHandler.GetValue<uint>(root.Element("Count"), uint.TryParse, 7u));
+            Assert.Equal(0, XMLHandler.GetValue<int>(root.Element("Count"), int.TryParse));
+            Assert.True(XMLHandler.GetValue<bool>(root.Element("Flag"), bool.TryParse));
+        }
+    }
+}
