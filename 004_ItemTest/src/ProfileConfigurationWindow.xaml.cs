@@ -1456,7 +1456,7 @@ namespace ItemTest
             {
                 tabItemTagDirection.IsSelected = true;
                 DisplayErrorMessage("update interval",
-                    DirectionConfiguration.TAG_AGE_INTERVAL_MIN.ToString(), DirectionConfiguration.TAG_AGE_INTERVAL_MAX.ToString());
+                    DirectionConfiguration.UPDATE_INTERVAL_MIN.ToString(), DirectionConfiguration.UPDATE_INTERVAL_MAX.ToString());
                 return false;
             }
 
