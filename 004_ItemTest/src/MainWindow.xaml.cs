@@ -94,6 +94,7 @@ namespace ItemTest
             tagInventory.TagReport += OnTagReport;
             tagInventory.ReaderErrorEvent += OnReaderError;
             tagInventory.PropertyChanged += OnTagInventoryPropertyChanged;
+            tagInventory.GpiChangedEvent += (sender, e) => Dispatcher.BeginInvoke(new Action(() => textBlockStatus.Text = string.Format("GPI {0}: {1}", e.PortNumber, e.State ? "high" : "low")));
             tagDirection.TagMoved += (sender, e) => Dispatcher.BeginInvoke(new Action(() => MoveTagSquare(e)));
             tagDirection.TagPopulationChanged += (sender, e) => Dispatcher.BeginInvoke(new Action(() => labelDirectionStatus.Content = "Tag population: " + e.TagStatus));
             tagDirection.ReaderConnectionLost += OnReaderConnectionLost;
@@ -462,7 +463,7 @@ namespace ItemTest
                 epcToTagRow.Add(epc, row);
                 tagRows.Add(row);
                 CountNewTag(epc, totalsRow);
-                if (uniqueTagPlot != null)
+                if (uniqueTagPlot != null && !uniqueTagPlot.IsDisposed)
                 {
                     uniqueTagPlot.Add(tagRows.Count, runStopwatch.ElapsedMilliseconds);
                 }

@@ -505,7 +505,7 @@ namespace ItemTest
         /// <summary>
         /// Any index not listed falls back to MaxThroughput.
         /// </summary>
-        private ReaderMode GetInventoryMode(uint modeIndex)
+        internal static ReaderMode GetInventoryMode(uint modeIndex)
         {
             ReaderMode mode;
             

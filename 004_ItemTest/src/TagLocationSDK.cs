@@ -126,7 +126,7 @@ namespace ItemTest
             locationConfig.DisabledAntennaList.AddRange(locationConfiguration.DisabledAntennas);
 
             // The mode index uses the same numbering as the inventory mode.
-            settings.ReaderMode = GetReaderMode(locationConfiguration.ModeIndex);
+            settings.ReaderMode = TagInventorySDK.GetInventoryMode(locationConfiguration.ModeIndex);
             settings.Session = (ushort)locationConfiguration.Session;
 
             // As in direction mode, the filter is applied only when a mask is configured.
@@ -137,27 +137,6 @@ namespace ItemTest
                 settings.Filters.TagFilter1.TagMask = locationConfiguration.Filter;
                 settings.Filters.TagFilter1.BitCount = (int)locationConfiguration.MaskLength;
                 settings.Filters.Mode = TagFilterMode.OnlyFilter1;
-            }
-        }
-
-        /// <summary>
-        /// Any index not listed falls back to MaxThroughput.
-        /// </summary>
-        private ReaderMode GetReaderMode(uint modeIndex)
-        {
-            switch (modeIndex)
-            {
-                case 1: return ReaderMode.Hybrid;
-                case 2: return ReaderMode.DenseReaderM4;
-                case 3: return ReaderMode.DenseReaderM8;
-                case 4: return ReaderMode.MaxMiller;
-                case 5: return ReaderMode.DenseReaderM4Two;
-                case 1000: return ReaderMode.AutoSetDenseReader;
-                case 1002: return ReaderMode.AutoSetDenseReaderDeepScan;
-                case 1003: return ReaderMode.AutoSetStaticFast;
-                case 1004: return ReaderMode.AutoSetStaticDRM;
-                case 1005: return ReaderMode.AutoSetCustom;
-                default: return ReaderMode.MaxThroughput;
             }
         }
 
