@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Windows;
 
 namespace ItemTest
@@ -20,28 +19,11 @@ namespace ItemTest
         }
 
         /// <summary>
-        /// The reader folders under "profiles". Folder names hold ':' as '~' (for IPv6 literals),
-        /// so the mapping is reversed here. CreateDirectory makes sure the listing does not fail on
-        /// first use.
+        /// The same listing as the reader setup window's reader combo.
         /// </summary>
         public static List<string> GetAllReaderNames()
         {
-            List<string> returnNames = new List<string>();
-
-            try
-            {
-                Directory.CreateDirectory(FileSystem.PROFILES_FILE_LOCATION);
-                foreach (string directory in Directory.GetDirectories(FileSystem.PROFILES_FILE_LOCATION))
-                {
-                    returnNames.Add(Path.GetFileName(directory).Replace('~', ':'));
-                }
-            }
-            catch (IOException)
-            {
-                // The profiles directory could not be read.
-            }
-
-            return returnNames;
+            return ReaderSetupWindow.GetReaderComboBoxItems();
         }
 
         private void OnDeleteClick(object sender, RoutedEventArgs e)

@@ -471,7 +471,7 @@ namespace ItemTest
         /// literals), so the mapping is reversed for display. CreateDirectory makes sure the
         /// listing does not fail on first use.
         /// </summary>
-        private List<string> GetReaderComboBoxItems()
+        internal static List<string> GetReaderComboBoxItems()
         {
             List<string> returnNames = new List<string>();
 
