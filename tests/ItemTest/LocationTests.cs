@@ -17,31 +17,27 @@ namespace Tests.ItemTest
         [Fact]
         public void LocationRunTurnsTwoReadersReportsIntoOneWeightedPosition()
         {
+            // With the profile's default compute window and update interval, one report weighs
+            // its read count over 1 + 10 / 5 cycles.
+            double cycles = 1 + LocationConfiguration.COMPUTE_WINDOW_DEFAULT / LocationConfiguration.UPDATE_INTERVAL_DEFAULT;
             TagLocationSDK location = new TagLocationSDK();
-            ConcurrentDictionary<string, CalculatedPosition> byReader = new ConcurrentDictionary<string, CalculatedPosition>();
-            CalculatedPosition first = null;
+            ConcurrentDictionary<string, CalculatedPosition> joined = new ConcurrentDictionary<string, CalculatedPosition>();
             location.TagLocated += (reader, report, position) =>
             {
-                if (report.Epc == EPC_1 && position != null)
+                // A position that weighs more than its own report takes in the other reader's.
+                if (report.Epc == EPC_1 && position != null && position.Confidence > report.ReadCount / cycles + 1e-6)
                 {
-                    if (first == null)
-                    {
-                        first = position;
-                    }
-                    byReader[reader.Address] = position;
+                    joined[reader.Address] = position;
                 }
             };
 
             Assert.True(location.StartTagLocation(new[] { NewReader("localhost"), NewReader("127.0.0.1") }, "location", false));
-            Assert.True(WaitFor(() => byReader.Count == 2));
+            Assert.True(StandInRun.WaitFor(() => joined.Count > 0));
             location.StopLocation();
 
-            // Both readers see the tag where the file puts it; the position that takes in both
-            // reports weighs more than the first reader's alone.
-            CalculatedPosition both = byReader.Values.OrderByDescending(p => p.Confidence).First();
+            CalculatedPosition both = joined.Values.First();
             Assert.Equal(150, both.Position.X, 3);
             Assert.Equal(-80, both.Position.Y, 3);
-            Assert.True(both.Confidence > first.Confidence);
             string log = File.ReadAllText(Directory.GetFiles("log", "location_*.csv").Single());
             Assert.Contains(EPC_1 + ",150,-80", log);
         }
