@@ -665,7 +665,7 @@ namespace ItemTest
 
             canvasLocation.Children.Clear();
             canvasLocation.Background = gui.LocationBlackBackground ? Brushes.Black : Brushes.White;
-            keepOutRegions = (gui.KeepOutAreaEnabled && File.Exists(gui.KeepOutAreaFilename))
+            keepOutRegions = (gui.KeepOutAreaEnabled && KeepOutAreas.IsValidKeepOutAreaFile(gui.KeepOutAreaFilename))
                 ? TagLocationSDK.LoadKeepOutAreas(gui.KeepOutAreaFilename)
                 : new List<GraphicsRegion>();
 
