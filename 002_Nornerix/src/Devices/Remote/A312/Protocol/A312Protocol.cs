@@ -260,7 +260,7 @@ namespace Nornerix.Devices.Remote.A312.Protocol
 
                 m_PackAssembly.Enqueue(buffer);
                 // Parsing runs on its own task, so several ProcessData calls may drain the same
-                // assembly at once; ReadPacket itself takes no lock.
+                // assembly at once; ReadPacket takes a lock, so each frame is taken once.
                 Task.Run(() =>
                 {
                     ProcessData();

@@ -94,9 +94,16 @@ namespace Nornerix.Devices.Remote.A312.Protocol.Packets
 
         /// <summary>
         /// Returns null while fewer than 7 bytes, or less than a whole frame, are buffered; the
-        /// partial bytes remain for the next call.
+        /// partial bytes remain for the next call. Several ProcessData tasks may drain the assembly
+        /// at once, so each frame is cut under the buffer's lock.
         /// </summary>
         public A312PacketBlock ReadPacket()
+        {
+            lock (m_lockIO)
+                return ReadWholePacket();
+        }
+
+        private A312PacketBlock ReadWholePacket()
         {
             if (m_nSize < 7)
                 return null;
