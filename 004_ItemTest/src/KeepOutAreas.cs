@@ -1,6 +1,6 @@
 using System;
-using System.Globalization;
 using System.IO;
+using System.Linq;
 
 namespace ItemTest
 {
@@ -12,35 +12,15 @@ namespace ItemTest
     public static class KeepOutAreas
     {
         /// <summary>
-        /// True when the file can be read and every other line is a rectangle.
+        /// True when the file can be read and every remaining line is a rectangle that
+        /// TagLocationSDK.LoadKeepOutAreas reads.
         /// </summary>
         public static bool IsValidKeepOutAreaFile(string filename)
         {
             try
             {
-                foreach (string line in File.ReadAllLines(filename))
-                {
-                    string trimmedLine = line.Trim();
-                    if (trimmedLine.Length == 0 || trimmedLine.StartsWith("//"))
-                    {
-                        continue;
-                    }
-
-                    string[] corners = trimmedLine.Split(',');
-                    double[] values = new double[4];
-                    if (corners.Length != 4)
-                    {
-                        return false;
-                    }
-                    for (int i = 0; i < corners.Length; i++)
-                    {
-                        if (!double.TryParse(corners[i], NumberStyles.Float, CultureInfo.InvariantCulture, out values[i]))
-                        {
-                            return false;
-                        }
-                    }
-                }
-                return true;
+                int areaLines = File.ReadAllLines(filename).Count(line => line.Trim().Length > 0 && !line.Trim().StartsWith("//"));
+                return TagLocationSDK.LoadKeepOutAreas(filename).Count == areaLines;
             }
             catch (Exception)
             {
