@@ -56,11 +56,11 @@ namespace ItemTest
         }
 
         /// <summary>
-        /// Separators are ignored; a TID too short for the section gives an empty string.
+        /// A TID too short for the section gives an empty string.
         /// </summary>
         private string GetTIDSection(int start, int length)
         {
-            string tid = (TID ?? string.Empty).Replace(" ", string.Empty).Replace("-", string.Empty).ToUpperInvariant();
+            string tid = TID ?? string.Empty;
             return tid.Length >= start + length ? tid.Substring(start, length) : string.Empty;
         }
     }
