@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using Impinj.OctaneSdk;
 using ItemTest;
@@ -110,6 +113,44 @@ namespace Tests.ItemTest
             Assert.Equal(7u, XMLHandler.GetValue<uint>(root.Element("Count"), uint.TryParse, 7u));
             Assert.Equal(0, XMLHandler.GetValue<int>(root.Element("Count"), int.TryParse));
             Assert.True(XMLHandler.GetValue<bool>(root.Element("Flag"), bool.TryParse));
+        }
+
+        [Fact]
+        public void LogFileEngine_AppendsCaptureChunksOnlyOnceStarted()
+        {
+            InTempDirectory(() =>
+            {
+                LogFileEngine engine = new LogFileEngine("reader-1:5084", "capture", FileSystem.RDD_DOT_FILE_EXTENSION);
+                engine.WriteToLog(new byte[] { 9 }, 1);
+                Assert.False(Directory.Exists(FileSystem.RDD_FILE_LOCATION));
+
+                engine.Start(0);
+                engine.WriteToLog(new byte[] { 1, 2, 3, 4 }, 3);
+                engine.WriteToLog(new byte[] { 5 }, 1);
+
+                string file = Directory.GetFiles(FileSystem.RDD_FILE_LOCATION).Single();
+                Assert.StartsWith("reader-1~5084_capture_", Path.GetFileName(file));
+                Assert.EndsWith(".rdd", file);
+                Assert.Equal(new byte[] { 1, 2, 3, 5 }, File.ReadAllBytes(file));
+            });
+        }
+
+        [Fact]
+        public void DirectionSquare_CountdownsRaiseWithTheSquare_ExitReplacesEntry_DisabledStaysSilent()
+        {
+            ConcurrentQueue<string> raised = new ConcurrentQueue<string>();
+            DirectionSquareInfo[] squares = { new DirectionSquareInfo(1, 1) { Epc = "A" }, new DirectionSquareInfo(1, 1) { Epc = "B" }, new DirectionSquareInfo(1, 1) { Epc = "C" } };
+            foreach (DirectionSquareInfo square in squares)
+            {
+                square.EntryIntervalElapsed += (sender, e) => raised.Enqueue(((TagSquareInfo)sender).Epc + " entry");
+                square.ExitIntervalElapsed += (sender, e) => raised.Enqueue(((TagSquareInfo)sender).Epc + " exit");
+                square.StartEntryCountdown();
+            }
+            squares[1].StartExitCountdown();
+            squares[2].CurrentState = DirectionSquareInfo.State.Disabled;
+
+            Thread.Sleep(2500);
+            Assert.Equal(new[] { "A entry", "B exit" }, raised.OrderBy(r => r));
         }
     }
 }
