@@ -10,9 +10,8 @@ namespace Org.LLRP.LTK.LLRPV1
     public static class LLRPXmlParser
     {
         /// <summary>
-        /// The root element SET_READER_CONFIG (with an optional ResetToFactoryDefault child, "true" or
-        /// "1") or ADD_ROSPEC gives that message. Any other document, or text that is not XML, gives a null
-        /// message.
+        /// The root element SET_READER_CONFIG or ADD_ROSPEC gives that message. Any other document, or
+        /// text that is not XML, gives a null message.
         /// </summary>
         public static void ParseXMLToLLRPMessage(string xml, out Message msg, out ENUM_LLRP_MSG_TYPE type)
         {
@@ -30,8 +29,7 @@ namespace Org.LLRP.LTK.LLRPV1
 
             if (root.Name.LocalName == "SET_READER_CONFIG")
             {
-                XElement reset = root.Element(root.Name.Namespace + "ResetToFactoryDefault");
-                msg = new MSG_SET_READER_CONFIG() { ResetToFactoryDefault = reset != null && (reset.Value.Trim() == "1" || reset.Value.Trim().ToLowerInvariant() == "true") };
+                msg = new MSG_SET_READER_CONFIG();
                 type = ENUM_LLRP_MSG_TYPE.SET_READER_CONFIG;
             }
             else if (root.Name.LocalName == "ADD_ROSPEC")
