@@ -28,7 +28,7 @@ namespace Nornerix.Rfid.Types
             m_Params = new AntParamEx[A312Const.MAX_ANT_COUNT];
             for (int i = 0; i < m_Params.Length; i++)
             {
-                m_Params[i] = new AntParamEx(new AntParam(false, 0, 0));
+                m_Params[i] = new AntParamEx(new RfidConfig());
             }
             m_RevInfo = new AntRevInfo(0, 0, 0, 0);
         }
@@ -125,9 +125,9 @@ namespace Nornerix.Rfid.Types
     /// </summary>
     public class AntParamEx
     {
-        internal AntParam Param { get; set; }
+        internal RfidConfig Param { get; set; }
 
-        internal AntParamEx(AntParam param)
+        internal AntParamEx(RfidConfig param)
         {
             this.Param = param;
         }

@@ -93,6 +93,7 @@ namespace Nornerix.Rfid.Types
     public class RfidConfig
     {
         public bool Enabled { get; set; }
+        public bool Used { get { return this.Enabled; } set { this.Enabled = value; } }
         public int DWellTime { get; set; }
         public int Power { get; set; }
 
