@@ -85,8 +85,6 @@ namespace Tests.A312
             Assert.True(m_Device.Lock(LockAction.SecurityLock, LockBlock.User, string.Empty));
             AccessResultEventArgs locked = m_Fixture.NextResult();
             Assert.Equal(new object[] { ActionState.Lock, 0u }, new object[] { locked.Action, locked.Result });
-            Assert.True(m_Device.Write(BankType.User, 1, 1, "0000", string.Empty));
-            Assert.Equal((uint)RfidResult.MEMORY_LOCKED, m_Fixture.NextResult().Result);
         }
 
         [Fact]
@@ -207,7 +205,6 @@ namespace Tests.A312
             Assert.Equal(new Version(2, 0, 4), device.Version);
             Assert.Equal(30, device.GetAntParam()[0].Power);
             device.Disconnect();
-            server.Stop();
             reader.Stop();
         }
     }

@@ -36,17 +36,10 @@ namespace Nornerix.Devices.Remote.A312
         #region INTERFACE IMPLEMENTATION::
 
         /// <summary>
-        /// Listens on the port on every local address. Returns false when already listening or
-        /// when the port cannot be bound.
+        /// Listens on the port on every local address. Returns false when the port cannot be bound.
         /// </summary>
         public bool Start(int port)
         {
-            if (m_Listener != null)
-            {
-                ATrace.e(TAG, true, "ERROR. Start({0}) - Failed to already started server", port);
-                return false;
-            }
-
             try
             {
                 m_Listener = new TcpListener(IPAddress.Any, port);
@@ -62,20 +55,6 @@ namespace Nornerix.Devices.Remote.A312
 
             ATrace.i(TAG, true, "INFO. Start({0})", port);
             return true;
-        }
-
-        /// <summary>
-        /// Stops listening; devices already accepted stay connected.
-        /// </summary>
-        public void Stop()
-        {
-            if (m_Listener == null)
-                return;
-
-            m_Listener.Stop();
-            m_Listener = null;
-
-            ATrace.i(TAG, true, "INFO. Stop()");
         }
 
         #endregion
@@ -96,8 +75,7 @@ namespace Nornerix.Devices.Remote.A312
             }
             catch (Exception e)
             {
-                // Stop disposes the listener, which ends the pending accept here.
-                ATrace.i(TAG, true, "INFO. AcceptSocket() - Stopped accepting [{0}]", e.Message);
+                ATrace.e(TAG, true, e, "ERROR. AcceptSocket() - Failed to accept [{0}]", e.Message);
                 return;
             }
 
