@@ -49,8 +49,9 @@ namespace A312Reader
         #region CONSTRUCTOR::
 
         /// <summary>
-        /// The EPC bank holds the CRC, the PC (whose top five bits give the EPC length in words)
-        /// and the EPC; the reserved bank holds kill and access passwords, both zero.
+        /// The EPC bank holds the CRC word (zero: the driver does not check it), the PC (whose top
+        /// five bits give the EPC length in words) and the EPC; the reserved bank holds kill and
+        /// access passwords, both zero.
         /// </summary>
         public SimulatedTag(string epc, int antenna, double rssi, string tid, string user)
         {
@@ -61,7 +62,6 @@ namespace A312Reader
             m_Banks[1][2] = (byte)(pc >> 8);
             m_Banks[1][3] = (byte)pc;
             Buffer.BlockCopy(epcBytes, 0, m_Banks[1], 4, epcBytes.Length);
-            UpdateCrc();
             m_Banks[2] = GetBytes(tid);
             m_Banks[3] = GetBytes(user);
             Antenna = antenna;
@@ -161,8 +161,6 @@ namespace A312Reader
 
             for (int i = 0; i < count * 2; i++)
                 m_Banks[bank][offset * 2 + i] = data == null ? (byte)0 : data[i];
-            if (bank == 1)
-                UpdateCrc();
             return SUCCESS;
         }
 
@@ -223,24 +221,6 @@ namespace A312Reader
                 return NO_TAG_REPLY;
             uint accessPassword = ToUInt32(m_Banks[0], 4);
             return accessPassword != 0 && password != accessPassword ? INVALID_PASSWORD : SUCCESS;
-        }
-
-        /// <summary>
-        /// The stored CRC is the CRC-16 (CCITT, preset 0xFFFF, inverted) of the PC and EPC words.
-        /// </summary>
-        private void UpdateCrc()
-        {
-            byte[] pcEpc = GetPcEpc();
-            int crc = 0xFFFF;
-            foreach (byte b in pcEpc)
-            {
-                crc ^= b << 8;
-                for (int i = 0; i < 8; i++)
-                    crc = (crc & 0x8000) != 0 ? ((crc << 1) ^ 0x1021) & 0xFFFF : (crc << 1) & 0xFFFF;
-            }
-            crc = ~crc & 0xFFFF;
-            m_Banks[1][0] = (byte)(crc >> 8);
-            m_Banks[1][1] = (byte)crc;
         }
 
         #endregion
