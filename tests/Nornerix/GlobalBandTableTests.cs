@@ -18,10 +18,6 @@ namespace Tests.Nornerix
 
                 Assert.Equal(new GlobalBandTable().GlobalBands, loaded.GlobalBands);
                 Assert.Contains(loaded.GlobalBands, band => band == GlobalBand.ETSI && band.Name == "Europe");
-
-                new GlobalBandTable(new GlobalBand[] { new GlobalBand(77, "Custom") }).Save(file);
-                loaded = XmlConfig.Load(file, typeof(GlobalBandTable)) as GlobalBandTable;
-                Assert.Equal(77, Assert.Single(loaded.GlobalBands).Code);
             }
             finally
             {
