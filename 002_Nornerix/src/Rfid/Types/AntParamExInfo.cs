@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Text;
 
 using Nornerix.Devices.Remote.A312.Types;
 
@@ -104,19 +103,7 @@ namespace Nornerix.Rfid.Types
 
         public override string ToString()
         {
-            StringBuilder sb = new StringBuilder();
-
-            foreach (AntParamEx param in m_Params)
-            {
-                if (sb.Length > 0)
-                {
-                    sb.Append(", ");
-                }
-
-                sb.AppendFormat("[{0}]", param);
-            }
-
-            return string.Format("{0} rev [{1}] cal [{2}, {3}]", sb, m_RevInfo, m_nRevCal0, m_nRevCal1);
+            return string.Format("{0} rev [{1}] cal [{2}, {3}]", GetParamInfo(), m_RevInfo, m_nRevCal0, m_nRevCal1);
         }
     }
 
@@ -135,10 +122,5 @@ namespace Nornerix.Rfid.Types
         public bool Enabled { get; internal set; }
 
         public bool Used { get { return Param.Used; } set { Param.Used = value; } }
-
-        public override string ToString()
-        {
-            return string.Format("{0}, {1}", this.Enabled, this.Param);
-        }
     }
 }
