@@ -136,14 +136,9 @@ namespace ItemTest
                 }
             }
             VisualizationSettingsXML.ParseSettingsFile(VisualizationConfiguration.GUI_SETTINGS_FILE, visualizationConfiguration);
-            LoadTagsOfInterest();
-            MainWindowSettingsXML.ParseSettingsXML(MainWindowSettingsXML.MAIN_SETTINGS_FILE, this);
-        }
-
-        private void LoadTagsOfInterest()
-        {
+            // ResetWAMView loads the tags-of-interest lists into captureInformation.
             TOISettingsXML.ParseTOISettingsXML(TOISettingsXML.TOI_SETTINGS_FILE, toiConfigurations);
-            captureInformation.ReloadTagOfInterestInformation(toiConfigurations);
+            MainWindowSettingsXML.ParseSettingsXML(MainWindowSettingsXML.MAIN_SETTINGS_FILE, this);
         }
 
         private void OnMainWindowClosing(object sender, CancelEventArgs e)
@@ -180,7 +175,7 @@ namespace ItemTest
                 // between runs.
                 if (runningTab == null)
                 {
-                    LoadTagsOfInterest();
+                    TOISettingsXML.ParseTOISettingsXML(TOISettingsXML.TOI_SETTINGS_FILE, toiConfigurations);
                     ResetWAMView();
                 }
                 SetupTagColumns();
