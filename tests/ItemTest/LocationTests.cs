@@ -43,6 +43,19 @@ namespace Tests.ItemTest
         }
 
         [Fact]
+        public void LocationRunThatCannotConnectAReaderReportsItAndStopsTheOthers()
+        {
+            TagLocationSDK location = new TagLocationSDK();
+            List<string> failedHosts = new List<string>();
+            location.ReaderErrorEvent += (sender, e) => failedHosts.Add(e.Hostname);
+
+            Assert.False(location.StartTagLocation(new[] { NewReader("localhost"), NewReader(" ") }, string.Empty, false));
+
+            Assert.Equal(new[] { " " }, failedHosts);
+            Assert.False(ConcreteImpinjFactory.Instance.CreateImpinjReader("localhost", "localhost").IsConnected);
+        }
+
+        [Fact]
         public void KeepOutFileIsParsedIntoRegions()
         {
             File.WriteAllLines("keepout.txt", new[] { "// shelves", "0,0,100,50", "", "-10,-10,-30,-20" });
