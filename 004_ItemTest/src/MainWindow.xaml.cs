@@ -661,7 +661,7 @@ namespace ItemTest
             canvasLocation.Children.Clear();
             canvasLocation.Background = gui.LocationBlackBackground ? Brushes.Black : Brushes.White;
             keepOutRegions = (gui.KeepOutAreaEnabled && KeepOutAreas.IsValidKeepOutAreaFile(gui.KeepOutAreaFilename))
-                ? TagLocationSDK.LoadKeepOutAreas(gui.KeepOutAreaFilename)
+                ? KeepOutAreas.LoadKeepOutAreas(gui.KeepOutAreaFilename)
                 : new List<GraphicsRegion>();
 
             // Without user-defined bounds the plot grows to take in every reader.

@@ -5,7 +5,6 @@ using ItemTest.source.readermodes;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 
 namespace ItemTest
 {
@@ -167,29 +166,6 @@ namespace ItemTest
             {
                 TagLocated(reader, locationReport, position);
             }
-        }
-
-        /// <summary>
-        /// Reads the rectangles of a keep-out area file (see KeepOutAreas) into regions; lines
-        /// that are not a rectangle are skipped.
-        /// </summary>
-        public static List<GraphicsRegion> LoadKeepOutAreas(string filename)
-        {
-            List<GraphicsRegion> regions = new List<GraphicsRegion>();
-            foreach (string line in File.ReadAllLines(filename))
-            {
-                string[] corners = line.Trim().Split(',');
-                double[] values = new double[4];
-                if (corners.Length == 4 && !line.Trim().StartsWith("//")
-                    && double.TryParse(corners[0], NumberStyles.Float, CultureInfo.InvariantCulture, out values[0])
-                    && double.TryParse(corners[1], NumberStyles.Float, CultureInfo.InvariantCulture, out values[1])
-                    && double.TryParse(corners[2], NumberStyles.Float, CultureInfo.InvariantCulture, out values[2])
-                    && double.TryParse(corners[3], NumberStyles.Float, CultureInfo.InvariantCulture, out values[3]))
-                {
-                    regions.Add(new GraphicsRegion(values[0], values[1], values[2], values[3]));
-                }
-            }
-            return regions;
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace Tests.ItemTest
             File.WriteAllLines("keepout.txt", new[] { "// shelves", "0,0,100,50", "", "-10,-10,-30,-20" });
 
             Assert.True(KeepOutAreas.IsValidKeepOutAreaFile("keepout.txt"));
-            List<GraphicsRegion> regions = TagLocationSDK.LoadKeepOutAreas("keepout.txt");
+            List<GraphicsRegion> regions = KeepOutAreas.LoadKeepOutAreas("keepout.txt");
 
             Assert.Equal(2, regions.Count);
             Assert.True(regions[0].IsWithinRegion(new Point(50, 25)));
