@@ -179,8 +179,9 @@ namespace Tests.A312
         }
 
         [Fact]
-        public void DigitalInputChange_RaisesChangeInputStatus()
+        public void DigitalInputChange_AfterGetDigitalInputStatus_RaisesChangeInputStatus()
         {
+            m_Device.GetDigitalInputStatus();
             m_Fixture.Reader.ChangeInput(true);
             Assert.True(A312Fixture.Next(m_Fixture.Inputs).Input);
         }

@@ -7,7 +7,8 @@ namespace Nornerix.Devices.Remote.A312.Protocol.Types
 {
     /// <summary>
     /// Single-slot rendezvous between one waiting request and the packet that answers it. Only one
-    /// command can be pending at a time; a new Prepare replaces the previous one.
+    /// command can be pending at a time; a new Prepare replaces the previous one, and the end of
+    /// WaitRecv clears it, so later packets of that command are raised as events.
     /// </summary>
     internal class DataReceiver : IDisposable
     {
@@ -57,11 +58,13 @@ namespace Nornerix.Devices.Remote.A312.Protocol.Types
         }
         /// <summary>
         /// Throws TimeoutException when no matching packet arrives in time. On success it can still
-        /// return null if the matching packet carried no data.
+        /// return null if the matching packet carried no data. Either way the command is no longer
+        /// pending.
         /// </summary>
         public byte[] WaitRecv(int timeout)
         {
             bool isReceived = m_Event.WaitOne(timeout);
+            m_Cmd = A312Command.CMD_UNKNOWN;
             if (isReceived == false)
             {
                 m_Data = null;
