@@ -55,15 +55,16 @@ namespace ItemTest
         }
 
         /// <summary>
-        /// A missing file leaves allReaders unchanged. The opened stream is not disposed here.
+        /// A missing file leaves allReaders unchanged. The opened stream is disposed once it is parsed.
         /// </summary>
         public static void ParseSettingsFile(string filepath, AllReaders allReaders)
         {
-            Stream inStream = GetSettingsFileStream(filepath);
-
-            if (inStream != null && ParseSettingsFile(inStream, allReaders) == false)
+            using (Stream inStream = GetSettingsFileStream(filepath))
             {
-                Console.WriteLine("Unable to load profile from file: " + filepath);
+                if (inStream != null && ParseSettingsFile(inStream, allReaders) == false)
+                {
+                    Console.WriteLine("Unable to load profile from file: " + filepath);
+                }
             }
         }
         /// <summary>

@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using Impinj.OctaneSdk;
 using ItemTest;
 using ItemTest.source.regulatory;
+using ItemTest.source.viewmodel;
 using Org.LLRP.LTK.LLRPV1.Impinj;
 using Xunit;
 
@@ -56,6 +57,13 @@ namespace Tests.ItemTest
                 Assert.False(parsed[1].IsActive);
                 Assert.Equal(ReaderModel.Unknown, parsed[1].ReaderModel);
                 Assert.Same(RegulatoryRegionFactory.REGION_UNKNOWN, parsed[1].Region);
+
+                // Reader Setup's OK saves over the file that the main window parsed at start.
+                parsed[1].Nickname = "Gate";
+                ReaderSettingsXML.SaveSettingsFile(Path.Combine("app", "readers.xml"), parsed);
+                AllReaders reparsed = new AllReaders();
+                ReaderSettingsXML.ParseSettingsFile(Path.Combine("app", "readers.xml"), reparsed);
+                Assert.Equal(new[] { "Dock", "Gate" }, reparsed.Select(reader => reader.Nickname));
             });
         }
 
@@ -101,6 +109,27 @@ namespace Tests.ItemTest
             ReaderConfiguration missing = new ReaderConfiguration() { Name = "no-such-reader.invalid" };
             Assert.False(missing.SetReaderCapabilities(out message));
             Assert.Contains("no-such-reader.invalid", message);
+        }
+
+        [Fact]
+        public void MarginTest_PowerListRunsUpToTheActiveReadersTopPower()
+        {
+            ReaderConfiguration reader = new ReaderConfiguration() { Name = "localhost", IsActive = true };
+            AllReaders allReaders = new AllReaders() { reader };
+            InventoryRunConfigurationViewModel runConfiguration = new InventoryRunConfigurationViewModel() { RunScenario = EInventoryRunScenario.MarginTest };
+
+            // Until the power table is read, the run configuration keeps no power list.
+            runConfiguration.SetMaxPowerIndex(allReaders.ActiveReaders);
+            Assert.Null(runConfiguration.PowerList);
+
+            string message;
+            Assert.True(reader.SetReaderCapabilities(out message), message);
+            runConfiguration.SetMaxPowerIndex(allReaders.ActiveReaders);
+
+            double topPower = reader.TransmitPowers[(ushort)reader.MaxPowerIndex];
+            Assert.Equal(topPower, runConfiguration.PowerList.Last());
+            Assert.Equal(topPower, runConfiguration.EndPower);
+            Assert.Equal(5u, runConfiguration.TotalRuns);
         }
 
         [Fact]

@@ -312,6 +312,20 @@ namespace ItemTest.source.viewmodel
 
     #region Methods
     /// <summary>
+    /// Sets the maximum power index to the lowest of the readers', so that every reader can run
+    /// each listed power. While a reader's power table is not read yet (index 0), it stays as it is.
+    /// </summary>
+    /// <param name="readers">The readers that run.</param>
+    public void SetMaxPowerIndex(IEnumerable<ReaderConfiguration> readers)
+    {
+      uint lowest = readers.Select(reader => reader.MaxPowerIndex).DefaultIfEmpty(0u).Min();
+      if (lowest > 0)
+      {
+        this.MaxPowerIndex = lowest;
+      }
+    }
+
+    /// <summary>
     /// Generates the selectable power levels, starting at 10 dBm in 0.25 dBm steps.
     /// </summary>
     /// <param name="maxPowerIndex">The number of power levels.</param>
