@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Impinj.OctaneSdk;
 
 namespace ItemTest
 {
@@ -32,23 +33,21 @@ namespace ItemTest
         }
 
         /// <summary>
-        /// One check box, checked, for each antenna ID in the comma-separated list.
+        /// One check box for each antenna of an xArray, with the IDs of the comma-separated list
+        /// checked.
         /// </summary>
         public XArrayAntennaSelectionWindow(string antennas)
         {
             InitializeComponent();
             initialAntennas = antennas;
+            HashSet<string> selected = new HashSet<string>(antennas.Split(',').Select(antenna => antenna.Trim()));
 
-            foreach (string antenna in antennas.Split(','))
+            for (uint antenna = 1; antenna <= ReaderUtilities.GetMaxAntenna(ReaderModel.XArray); antenna++)
             {
-                string id = antenna.Trim();
-                if (string.IsNullOrEmpty(id))
-                {
-                    continue;
-                }
+                string id = antenna.ToString();
                 CheckBox checkBox = new CheckBox();
                 checkBox.Content = id;
-                checkBox.IsChecked = true;
+                checkBox.IsChecked = selected.Contains(id);
                 checkBox.Width = 50;
                 checkBox.Margin = new Thickness(0, 2, 0, 2);
                 antennaCheckBoxes.Add(checkBox);
