@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
+using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
@@ -106,6 +107,7 @@ namespace ItemTest
             dataGridTags.ItemsSource = tagRows;
             dataGridReaders.ItemsSource = readerRows;
             listBoxTOIFiles.ItemsSource = toiFiles;
+            listBoxLocationTOIFiles.ItemsSource = toiFiles;
             lastSeenTimer.Tick += OnLastSeenTimerTick;
 
             LoadSettings();
@@ -139,6 +141,7 @@ namespace ItemTest
             // ResetWAMView loads the tags-of-interest lists into captureInformation.
             TOISettingsXML.ParseTOISettingsXML(TOISettingsXML.TOI_SETTINGS_FILE, toiConfigurations);
             MainWindowSettingsXML.ParseSettingsXML(MainWindowSettingsXML.MAIN_SETTINGS_FILE, this);
+            InventoryRunConfigurationData.SetMaxPowerIndex(allReaders.ActiveReaders);
         }
 
         private void OnMainWindowClosing(object sender, CancelEventArgs e)
@@ -157,6 +160,7 @@ namespace ItemTest
             window.Apply += (s, args) =>
             {
                 allReaders = args.Result;
+                InventoryRunConfigurationData.SetMaxPowerIndex(allReaders.ActiveReaders);
                 ResetWAMView();
                 DrawLocationPlot();
             };
@@ -236,10 +240,16 @@ namespace ItemTest
                 averagePoints.Clear();
                 readPoints.Clear();
                 heatMapPoints.Clear();
+                // The tags-of-interest summary counts the located tags from zero.
+                ResetWAMView();
                 DrawLocationPlot();
                 if (tagLocation.StartTagLocation(allReaders.ActiveReaders, textBoxLogFile.Text, uniqueTagLogEnabled))
                 {
                     SetRunning(tabItemLocation);
+                    if (visualizationConfiguration.LocationConfiguration.MaximizeWindowSize)
+                    {
+                        WindowState = WindowState.Maximized;
+                    }
                 }
             }
         }
@@ -660,6 +670,7 @@ namespace ItemTest
 
             canvasLocation.Children.Clear();
             canvasLocation.Background = gui.LocationBlackBackground ? Brushes.Black : Brushes.White;
+            listBoxLocationTOIFiles.Visibility = gui.TagOfInterestSummaryEnabled ? Visibility.Visible : Visibility.Collapsed;
             keepOutRegions = (gui.KeepOutAreaEnabled && KeepOutAreas.IsValidKeepOutAreaFile(gui.KeepOutAreaFilename))
                 ? KeepOutAreas.LoadKeepOutAreas(gui.KeepOutAreaFilename)
                 : new List<GraphicsRegion>();
@@ -755,11 +766,39 @@ namespace ItemTest
             }
         }
 
+        /// <summary>
+        /// A point that still slides is drawn where it is on its way and goes on for the rest of
+        /// the transition time.
+        /// </summary>
         private void DrawPoint(PlotPointInfo point, double radius, double opacity)
         {
             Ellipse dot = new Ellipse() { Width = 2 * radius, Height = 2 * radius, Fill = new SolidColorBrush(point.PointColor), Opacity = opacity, ToolTip = point.Epc };
-            PlaceOnCanvas(locationPointLayer, dot, ToCanvas(point.Coordinates), radius);
+            Point shown = GetShownCoordinates(point);
+            PlaceOnCanvas(locationPointLayer, dot, ToCanvas(shown), radius);
+            TimeSpan remaining = point.MovedAt.AddSeconds(GetTagTransitionTime()) - DateTime.Now;
+            if (shown != point.Coordinates && remaining > TimeSpan.Zero)
+            {
+                Point to = ToCanvas(point.Coordinates);
+                dot.BeginAnimation(Canvas.LeftProperty, new DoubleAnimation(to.X - radius, remaining));
+                dot.BeginAnimation(Canvas.TopProperty, new DoubleAnimation(to.Y - radius, remaining));
+            }
             point.RenderedPoint = dot;
+        }
+
+        private int GetTagTransitionTime()
+        {
+            LocationGUIConfiguration gui = visualizationConfiguration.LocationConfiguration;
+            return gui.SmoothMovementEnabled ? gui.TagTransitionTime : gui.NO_TAG_TRANSITION_TIME;
+        }
+
+        /// <summary>
+        /// Where the point is shown now: on its way from MovedFrom while the transition time since
+        /// its last move runs, else at its coordinates. With no transition time it jumps.
+        /// </summary>
+        private Point GetShownCoordinates(PlotPointInfo point)
+        {
+            double fraction = (DateTime.Now - point.MovedAt).TotalSeconds / GetTagTransitionTime();
+            return fraction < 1 ? point.MovedFrom + (point.Coordinates - point.MovedFrom) * fraction : point.Coordinates;
         }
 
         /// <summary>
@@ -791,8 +830,16 @@ namespace ItemTest
                 if (confident && !double.IsNaN(average.X) && !double.IsNaN(average.Y))
                 {
                     PlotPointInfo averagePoint = GetPlotPoint(averagePoints, report.Epc, report.Epc, out created);
-                    if (created || !gui.MovementThresholdEnabled || (average - averagePoint.Coordinates).Length >= gui.MovementThreshold)
+                    if (created)
                     {
+                        CountNewTag(report.Epc, totalsRow);
+                        averagePoint.Coordinates = average;
+                    }
+                    else if (!gui.MovementThresholdEnabled || (average - averagePoint.Coordinates).Length >= gui.MovementThreshold)
+                    {
+                        // The tag slides on from where it is shown now.
+                        averagePoint.MovedFrom = GetShownCoordinates(averagePoint);
+                        averagePoint.MovedAt = DateTime.Now;
                         averagePoint.Coordinates = average;
                     }
                 }

@@ -21,6 +21,12 @@ namespace ItemTest
 		public IReader Reader { get; set; }
 		public String Epc { get; set; }
 		public Point Coordinates { get; set; }
+		/// <summary>
+		/// Where the point was shown when it last moved, and when; it slides from there to
+		/// Coordinates.
+		/// </summary>
+		public Point MovedFrom { get; set; }
+		public DateTime MovedAt { get; set; }
 		public Color PointColor { get; set; }
 		public FrameworkElement RenderedPoint { get; set; }
 		/// <summary>
