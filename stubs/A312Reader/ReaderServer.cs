@@ -1,6 +1,6 @@
-// Stand-in for the A312 RFID reader device: holds the device's settings, registers and tag
-// population, listens on a loopback TCP port (or connects out to a host that accepts readers) and
-// hands each link to a ReaderSession.
+// Stand-in for the A312 RFID reader device: holds the device's settings, registers, select masks and
+// tag population, decides which tags the select masks let through, listens on a loopback TCP port
+// (or connects out to a host that accepts readers) and hands each link to a ReaderSession.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -18,6 +18,17 @@ namespace A312Reader
 
         // OEM register HW_OPTIONS0: a low byte other than 0 turns antenna echo detection off.
         private const uint OEM_HW_OPTIONS0 = 0x9F;
+
+        // MAC registers of the 8 select mask slots: HST_TAGMSK_DESC_SEL picks the slot that the
+        // registers after it, up to the last mask word, address.
+        private const uint HST_TAGMSK_DESC_SEL = 0x800;
+        private const uint HST_TAGMSK_DESC_CFG = 0x801;     // bit 0 valid
+        private const uint HST_TAGMSK_BANK = 0x802;
+        private const uint HST_TAGMSK_PTR = 0x803;          // bit offset
+        private const uint HST_TAGMSK_LEN = 0x804;          // bit length
+        private const uint HST_TAGMSK_0_3 = 0x805;          // first mask word
+        private const uint HST_TAGMSK_28_31 = 0x80C;        // last mask word
+        private const int MASK_SLOTS = 8;
 
         /// <summary>
         /// Each set command and the get command whose held value it changes.
@@ -66,7 +77,7 @@ namespace A312Reader
                 { 0x32, antennas },
                 { 0x3F, (byte[])antennas.Clone() },
                 { 0x42, new byte[] { 1, 4, 15, 0, 4 } },    // type, start Q, max Q, min Q, multiplier
-                { 0x44, new byte[4] },
+                { 0x44, BitConverter.GetBytes(0x180) },     // query configuration: selection SL
                 { 0x48, new byte[4] },
                 { 0x4A, new byte[] { 1, 50, 0, 150, 0 } },  // enable, on and off time in ms
                 { 0x4C, new byte[4] },
@@ -96,6 +107,12 @@ namespace A312Reader
         internal Dictionary<uint, uint> OemRegisters { get; private set; }
 
         internal Dictionary<uint, uint> MacRegisters { get; private set; }
+
+        /// <summary>
+        /// The select mask as command 0x60 sent it, [bank][bit offset u16][bit length u16][mask],
+        /// offset and length big-endian with their nibbles reversed; null when cleared.
+        /// </summary>
+        internal byte[] SelectMask { get; set; }
 
         #endregion
 
@@ -152,9 +169,70 @@ namespace A312Reader
             Notify(0x81, Values[0x81]);
         }
 
+        /// <summary>
+        /// The key that MacRegisters holds a MAC register under: the select mask slot registers are
+        /// kept for each slot, the one HST_TAGMSK_DESC_SEL picks.
+        /// </summary>
+        internal uint MacKey(uint address)
+        {
+            uint slot;
+            MacRegisters.TryGetValue(HST_TAGMSK_DESC_SEL, out slot);
+            return address > HST_TAGMSK_DESC_SEL && address <= HST_TAGMSK_28_31 ? address | ((slot & 0x07) << 16) : address;
+        }
+
+        /// <summary>
+        /// Whether the query takes the tag in, by the selection in bits 7-8 of the query
+        /// configuration: All (1, or 0) every tag, SL (3) the tags that match every mask in force
+        /// (the select mask and each valid slot), NotSL (2) the others. A slot's target, action and
+        /// truncate bits are held but not acted on.
+        /// </summary>
+        internal bool IsSelected(SimulatedTag tag)
+        {
+            int selection = (BitConverter.ToInt32(Values[0x44], 0) >> 7) & 0x03;
+            if (selection < 2)
+                return true;
+
+            bool isMatched = true;
+            lock (tag)
+            {
+                byte[] mask = SelectMask;
+                if (mask != null)
+                    isMatched = tag.Matches(mask[0], ReverseNibbles(mask, 1), ReverseNibbles(mask, 3), mask, 5);
+                for (uint slot = 0; slot < MASK_SLOTS && isMatched; slot++)
+                {
+                    if ((SlotRegister(slot, HST_TAGMSK_DESC_CFG) & 0x01) == 0)
+                        continue;
+
+                    // Each mask word holds four mask bytes in host (little-endian) order.
+                    int length = (int)(SlotRegister(slot, HST_TAGMSK_LEN) & 0xFFFF);
+                    byte[] bytes = new byte[(length + 31) / 32 * 4];
+                    for (uint i = 0; i < bytes.Length / 4; i++)
+                        BitConverter.GetBytes(SlotRegister(slot, HST_TAGMSK_0_3 + i)).CopyTo(bytes, i * 4);
+                    isMatched = tag.Matches((int)SlotRegister(slot, HST_TAGMSK_BANK), (int)SlotRegister(slot, HST_TAGMSK_PTR), length, bytes, 0);
+                }
+            }
+            return isMatched == (selection == 3);
+        }
+
         #endregion
 
         #region PRIVATE METHODS::
+
+        private uint SlotRegister(uint slot, uint address)
+        {
+            uint value;
+            MacRegisters.TryGetValue(address | (slot << 16), out value);
+            return value;
+        }
+
+        /// <summary>
+        /// A u16, big-endian, with its four nibbles in reverse order: 02 00 is 32.
+        /// </summary>
+        private static int ReverseNibbles(byte[] data, int offset)
+        {
+            int value = (data[offset] << 8) | data[offset + 1];
+            return ((value & 0x0F) << 12) | ((value & 0xF0) << 4) | ((value >> 4) & 0xF0) | (value >> 12);
+        }
 
         private void AcceptSocket(IAsyncResult ar)
         {

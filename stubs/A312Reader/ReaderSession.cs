@@ -145,8 +145,8 @@ namespace A312Reader
 
         /// <summary>
         /// Gets answer the held value, sets change it and answer [0]; tag access acts on the first
-        /// tag and answers [result] (a read answers its data); inventory and multi-bank read
-        /// answer with notifications on the same command.
+        /// tag the query takes in and answers [result] (a read answers its data); inventory and
+        /// multi-bank read answer with notifications on the same command.
         /// </summary>
         private void Process(byte cmd, byte seq, byte[] data)
         {
@@ -182,7 +182,7 @@ namespace A312Reader
                     {
                         uint address = SimulatedTag.ToUInt32(data, 0);
                         uint register;
-                        m_Server.MacRegisters.TryGetValue(address, out register);
+                        m_Server.MacRegisters.TryGetValue(m_Server.MacKey(address), out register);
                         value = new byte[8];
                         BitConverter.GetBytes((ushort)address).CopyTo(value, 2);
                         BitConverter.GetBytes(register).CopyTo(value, 4);
@@ -195,7 +195,7 @@ namespace A312Reader
                     Send(cmd, seq, new byte[] { 0 });
                     break;
                 case 0xF3:      // write MAC
-                    m_Server.MacRegisters[SimulatedTag.ToUInt32(data, 0)] = SimulatedTag.ToUInt32(data, 4);
+                    m_Server.MacRegisters[m_Server.MacKey(SimulatedTag.ToUInt32(data, 0))] = SimulatedTag.ToUInt32(data, 4);
                     Send(cmd, seq, new byte[] { 0 });
                     break;
                 case 0x39:      // digital output, box output
@@ -204,8 +204,11 @@ namespace A312Reader
                 case 0x51:
                 case 0x52:
                 case 0x53:
+                    Send(cmd, seq, new byte[] { 0 });
+                    break;
                 case 0x60:      // select mask, clear select mask
                 case 0x61:
+                    m_Server.SelectMask = cmd == 0x60 ? data : null;
                     Send(cmd, seq, new byte[] { 0 });
                     break;
                 case 0x2A:      // inventory: rounds until stopped
@@ -241,10 +244,10 @@ namespace A312Reader
 
         private byte[] Access(byte cmd, byte[] data)
         {
-            if (m_Server.TagCount == 0)
+            SimulatedTag tag = m_Server.Tags.Find(m_Server.IsSelected);
+            if (tag == null)
                 return new byte[] { SimulatedTag.NO_TAG_REPLY };
 
-            SimulatedTag tag = m_Server.Tags[0];
             int bank = data[0];
             int offset = data.Length > 2 ? data[1] + data[2] * 256 : 0;
             int count = data.Length > 3 ? data[3] : 0;
@@ -276,17 +279,17 @@ namespace A312Reader
         }
 
         /// <summary>
-        /// One notification a live tag: [PC 2][EPC][CRC 2][antenna][RSSI i16 LE, tenths of dBm].
+        /// One notification a tag seen: [PC 2][EPC][CRC 2][antenna][RSSI i16 LE, tenths of dBm].
         /// </summary>
         private void InventoryRound(byte cmd)
         {
             foreach (SimulatedTag tag in m_Server.Tags)
             {
+                if (!IsSeen(tag))
+                    continue;
                 List<byte> data = new List<byte>();
                 lock (tag)
                 {
-                    if (tag.Killed)
-                        continue;
                     data.AddRange(tag.GetPcEpc());
                     data.AddRange(tag.GetCrc());
                 }
@@ -299,7 +302,7 @@ namespace A312Reader
         /// <summary>
         /// The request is [option][res off][res len][0][0][TID off][TID len][user off][user len]
         /// [pwd 4], option bits 0x01 reserved, 0x04 TID, 0x08 user, offsets and lengths in words.
-        /// One notification a live tag and bank:
+        /// One notification a tag seen and bank:
         /// [2 + EPC + 2][PC 2][EPC][CRC 2][bank][data length][data][antenna].
         /// </summary>
         private void MultiReadRound(byte cmd, byte[] request)
@@ -309,6 +312,8 @@ namespace A312Reader
             int[] offsets = new int[] { 1, 5, 7 };
             foreach (SimulatedTag tag in m_Server.Tags)
             {
+                if (!IsSeen(tag))
+                    continue;
                 for (int i = 0; i < banks.Length; i++)
                 {
                     if ((request[0] & options[i]) == 0)
@@ -318,7 +323,7 @@ namespace A312Reader
                     lock (tag)
                     {
                         byte[] words = tag.ReadWords(banks[i], request[offsets[i]], request[offsets[i] + 1]);
-                        if (tag.Killed || words == null)
+                        if (words == null)
                             continue;
                         byte[] pcEpc = tag.GetPcEpc();
                         data.Add((byte)(pcEpc.Length + 2));
@@ -332,6 +337,14 @@ namespace A312Reader
                     Send(cmd, 0, data.ToArray());
                 }
             }
+        }
+
+        /// <summary>
+        /// A round sees the live tags that the query takes in.
+        /// </summary>
+        private bool IsSeen(SimulatedTag tag)
+        {
+            return !tag.Killed && m_Server.IsSelected(tag);
         }
 
         private void StartRounds(Action round)

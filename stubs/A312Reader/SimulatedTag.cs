@@ -128,6 +128,25 @@ namespace A312Reader
             return data;
         }
 
+        /// <summary>
+        /// Whether the length bits of the bank from bit offset on equal the first length bits of
+        /// mask from byte start on.
+        /// </summary>
+        public bool Matches(int bank, int offset, int length, byte[] mask, int start)
+        {
+            byte[] memory = m_Banks[bank & 0x03];
+            if (offset < 0 || offset + length > memory.Length * 8 || length > (mask.Length - start) * 8)
+                return false;
+
+            for (int i = 0; i < length; i++)
+            {
+                int bit = offset + i;
+                if (((memory[bit / 8] >> (7 - bit % 8)) & 1) != ((mask[start + i / 8] >> (7 - i % 8)) & 1))
+                    return false;
+            }
+            return true;
+        }
+
         public byte Read(int bank, int offset, int count, uint password, out byte[] data)
         {
             data = null;

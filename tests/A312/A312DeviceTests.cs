@@ -100,14 +100,18 @@ namespace Tests.A312
         }
 
         [Fact]
-        public void SetSelectionMask_ThenClearSelectionMask()
+        public void SetSelectionMask_InventoryAndReadTakeTheMatchingTag_ThenClearSelectionMask()
         {
-            Assert.True(m_Device.SetSelectionMask(BankType.EPC, 32, 16, "E200"));
+            Assert.True(m_Device.SetSelectionMask(BankType.EPC, 32, 16, "3008"));
             Assert.True(m_Device.UseSelectionMask);
-            Assert.Equal("E200", m_Device.GetSelectionMask().Mask);
+            Assert.Equal("3008", m_Device.GetSelectionMask().Mask);
+            Assert.Equal(new HashSet<string> { A312Fixture.EPC2 }, m_Fixture.InventoryOnce());
+            Assert.True(m_Device.Read(BankType.EPC, 1, 7, string.Empty));
+            Assert.Equal("3000" + A312Fixture.EPC2, m_Fixture.NextResult().Data);
 
             Assert.True(m_Device.ClearSelectionMask());
             Assert.False(m_Device.UseSelectionMask);
+            Assert.Contains(A312Fixture.EPC1, m_Fixture.InventoryOnce());
         }
 
         [Fact]
@@ -137,8 +141,8 @@ namespace Tests.A312
         [Fact]
         public void RfidQueryConfig_SetThenGet()
         {
-            Assert.True(m_Device.SetRfidQueryConfig(new RfidQueryConfigInfo(TargetType.B, SessionType.S2, SelectionType.NotSL)));
-            Assert.Equal("B, S2, NotSL", m_Device.GetRfidQueryConfig().ToString());
+            Assert.True(m_Device.SetRfidQueryConfig(new RfidQueryConfigInfo(TargetType.B, SessionType.S2, SelectionType.SL)));
+            Assert.Equal("B, S2, SL", m_Device.GetRfidQueryConfig().ToString());
         }
 
         [Fact]

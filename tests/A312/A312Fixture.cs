@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using A312Reader;
@@ -44,7 +45,8 @@ namespace Tests.A312
         }
 
         /// <summary>
-        /// Two tags; the first, which tag access acts on, has TID and user memory.
+        /// Two tags; the first, which tag access acts on when no mask is in force, has TID and user
+        /// memory.
         /// </summary>
         public static ReaderServer StartReader()
         {
@@ -87,6 +89,20 @@ namespace Tests.A312
             AccessResultEventArgs e = Next(Results);
             Assert.True(SpinWait.SpinUntil(() => Device.Action == ActionState.Stop, 3000));
             return e;
+        }
+
+        /// <summary>
+        /// Runs one inventory round and gives the EPCs it reported.
+        /// </summary>
+        public HashSet<string> InventoryOnce()
+        {
+            Assert.True(Device.InventoryOnce());
+            Assert.Equal(ActionState.Stop, NextResult().Action);
+            HashSet<string> epcs = new HashSet<string>();
+            InventoryEventArgs tag;
+            while (Tags.TryTake(out tag, 300))
+                epcs.Add(tag.EPC);
+            return epcs;
         }
 
         public void Dispose()
