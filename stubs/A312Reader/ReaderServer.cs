@@ -1,6 +1,7 @@
 // Stand-in for the A312 RFID reader device: holds the device's settings, registers, select masks and
-// tag population, decides which tags the select masks let through, listens on a loopback TCP port
-// (or connects out to a host that accepts readers) and hands each link to a ReaderSession.
+// tag population, decides which tags the select masks and antenna settings let through, listens on
+// a loopback TCP port (or connects out to a host that accepts readers) and hands each link to a
+// ReaderSession.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -69,13 +70,18 @@ namespace A312Reader
                 BitConverter.GetBytes(2000).CopyTo(antennas, 4 + i * 4);
                 BitConverter.GetBytes(300).CopyTo(antennas, 20 + i * 4);
             }
+            // The RFID configuration starts with every antenna enabled, so that the antenna
+            // parameters alone decide which antennas are used until it is set.
+            byte[] config = (byte[])antennas.Clone();
+            for (int i = 1; i < 4; i++)
+                config[i] = 1;
 
             Values = new Dictionary<byte, byte[]>()
             {
                 { 0x31, Encoding.ASCII.GetBytes(VERSION) },
                 { 0x70, Encoding.ASCII.GetBytes(DEFAULT_NAME) },
                 { 0x32, antennas },
-                { 0x3F, (byte[])antennas.Clone() },
+                { 0x3F, config },
                 { 0x42, new byte[] { 1, 4, 15, 0, 4 } },    // type, start Q, max Q, min Q, multiplier
                 { 0x44, BitConverter.GetBytes(0x180) },     // query configuration: selection SL
                 { 0x48, new byte[4] },
@@ -178,6 +184,15 @@ namespace A312Reader
             uint slot;
             MacRegisters.TryGetValue(HST_TAGMSK_DESC_SEL, out slot);
             return address > HST_TAGMSK_DESC_SEL && address <= HST_TAGMSK_28_31 ? address | ((slot & 0x07) << 16) : address;
+        }
+
+        /// <summary>
+        /// Whether both the antenna parameters and the RFID configuration mark the antenna (1 to 4)
+        /// used.
+        /// </summary>
+        internal bool IsAntennaUsed(int antenna)
+        {
+            return antenna >= 1 && antenna <= 4 && Values[0x32][antenna - 1] != 0 && Values[0x3F][antenna - 1] != 0;
         }
 
         /// <summary>

@@ -340,11 +340,11 @@ namespace A312Reader
         }
 
         /// <summary>
-        /// A round sees the live tags that the query takes in.
+        /// A round sees the live tags on used antennas that the query takes in.
         /// </summary>
         private bool IsSeen(SimulatedTag tag)
         {
-            return !tag.Killed && m_Server.IsSelected(tag);
+            return !tag.Killed && m_Server.IsAntennaUsed(tag.Antenna) && m_Server.IsSelected(tag);
         }
 
         private void StartRounds(Action round)

@@ -53,14 +53,13 @@ namespace Tests.A312
         {
             Assert.True(m_Device.Inventory());
             HashSet<string> epcs = new HashSet<string>();
-            while (epcs.Count < 2)
+            while (!epcs.IsSupersetOf(new string[] { A312Fixture.EPC1, A312Fixture.EPC2 }))
             {
                 InventoryEventArgs tag = A312Fixture.Next(m_Fixture.Tags);
                 if (tag.EPC == A312Fixture.EPC1)
                     Assert.Equal(new object[] { "3000", -55.5, 1 }, new object[] { tag.PC, tag.RSSI, tag.Antenna });
                 epcs.Add(tag.EPC);
             }
-            Assert.Contains(A312Fixture.EPC2, epcs);
 
             Assert.True(m_Device.StopAction());
             AccessResultEventArgs stop = m_Fixture.NextResult();
@@ -125,9 +124,18 @@ namespace Tests.A312
         [Fact]
         public void RfidConfig_SetThenGet()
         {
-            RfidConfigInfo info = new RfidConfigInfo(new bool[] { false, true, true, false }, new int[] { 500, 600, 700, 800 }, new int[] { 15, 16, 17, 18 });
+            RfidConfigInfo info = new RfidConfigInfo(new bool[] { true, true, true, false }, new int[] { 500, 600, 700, 800 }, new int[] { 15, 16, 17, 18 });
             Assert.True(m_Device.SetRfidConfig(info));
             Assert.Equal(info.ToString(), m_Device.GetRfidConfig().ToString());
+        }
+
+        [Fact]
+        public void InventoryOnce_ReportsNoTagOfAnAntennaThatAntParamOrRfidConfigMarkUnused()
+        {
+            int[] dwellTimes = new int[] { 100, 100, 100, 100 }, powers = new int[] { 20, 20, 20, 20 };
+            Assert.True(m_Device.SetAntParam(new AntParamInfo(new bool[] { true, false, true, false }, dwellTimes, powers)));
+            Assert.True(m_Device.SetRfidConfig(new RfidConfigInfo(new bool[] { true, true, false, false }, dwellTimes, powers)));
+            Assert.Equal(new HashSet<string> { A312Fixture.EPC1, A312Fixture.EPC2 }, m_Fixture.InventoryOnce());
         }
 
         [Fact]

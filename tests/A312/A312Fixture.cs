@@ -21,6 +21,8 @@ namespace Tests.A312
     {
         public const string EPC1 = "E20000172211011818909D3F";
         public const string EPC2 = "300833B2DDD9014000000001";
+        public const string EPC3 = "AD0000000000000000000003";
+        public const string EPC4 = "AD0000000000000000000004";
         public const string TID1 = "E2801160200071AB";
 
         public ReaderServer Reader { get; private set; }
@@ -45,13 +47,13 @@ namespace Tests.A312
         }
 
         /// <summary>
-        /// Two tags; the first, which tag access acts on when no mask is in force, has TID and user
-        /// memory.
+        /// Two tags on antenna 1, one on antenna 2 and one on antenna 3; the first, which tag access
+        /// acts on when no mask is in force, has TID and user memory.
         /// </summary>
         public static ReaderServer StartReader()
         {
             string file = Path.GetTempFileName();
-            File.WriteAllLines(file, new string[] { "# EPC antenna RSSI TID user", EPC1 + " 1 -55.5 " + TID1 + " 1111 2222", EPC2 + " 2 -61.0" });
+            File.WriteAllLines(file, new string[] { "# EPC antenna RSSI TID user", EPC1 + " 1 -55.5 " + TID1 + " 1111 2222", EPC2 + " 1 -61.0", EPC3 + " 2 -60.0", EPC4 + " 3 -60.0" });
             ReaderServer reader = new ReaderServer(file);
             File.Delete(file);
             reader.Start(0);
