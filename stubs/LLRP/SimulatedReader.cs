@@ -1,5 +1,5 @@
 // Stand-in for a reader device: the simulated reader shared by the LLRP toolkit stand-in and the reader SDK
-// stand-in (model, host check, GPO outputs, report cycle, and the tag population with its tag memory).
+// stand-in (model, host check, GPO outputs, GPI inputs, report cycle, and the tag population with its tag memory).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -143,8 +143,8 @@ namespace Org.LLRP.LTK.LLRPV1
 
     /// <summary>
     /// What the simulated reader is, and what it sees. The environment variables READER_STANDIN_MODEL
-    /// (model name, default "Speedway R420"), READER_STANDIN_TAGS (tag-population file) and
-    /// READER_STANDIN_CYCLE_MS (report cycle, default 500) set it up.
+    /// (model name, default "Speedway R420"), READER_STANDIN_TAGS (tag-population file),
+    /// READER_STANDIN_GPI (GPI input file) and READER_STANDIN_CYCLE_MS (report cycle, default 500) set it up.
     /// </summary>
     internal static class SimulatedReader
     {
@@ -154,6 +154,7 @@ namespace Org.LLRP.LTK.LLRPV1
         internal static readonly object Sync = new object();
         internal static readonly string[] MODEL_NAMES = { "Speedway R120", "Speedway R220", "Speedway R420", "xArray", "xArray WM", "xPortal", "xSpan" };
         internal static readonly ushort[] ANTENNA_COUNTS = { 2, 4, 4, 52, 52, 4, 13 };
+        internal const int GPI_COUNT = 4;
         const int DEFAULT_MODEL = 2;
         /// <summary>
         /// The hop table: 50 channels from 902.75 to 927.25 MHz, in kHz.
@@ -229,6 +230,17 @@ namespace Org.LLRP.LTK.LLRPV1
                 }
                 return gpoStates[key];
             }
+        }
+
+        /// <summary>
+        /// The states of GPI inputs 1 to GPI_COUNT: high for the ports that the file READER_STANDIN_GPI
+        /// lists, e.g. "1" or "1,3"; no file, every input low.
+        /// </summary>
+        internal static bool[] GpiStates()
+        {
+            string path = Environment.GetEnvironmentVariable("READER_STANDIN_GPI");
+            string[] high = !string.IsNullOrEmpty(path) && File.Exists(path) ? File.ReadAllText(path).Split(',').Select(f => f.Trim()).ToArray() : new string[0];
+            return Enumerable.Range(1, GPI_COUNT).Select(port => high.Contains(port.ToString(CultureInfo.InvariantCulture))).ToArray();
         }
 
         /// <summary>

@@ -16,13 +16,21 @@ namespace Impinj.OctaneSdk
         XSpan
     }
 
+    /// <summary>
+    /// None (0), the default: the reader starts on Start.
+    /// </summary>
     public enum AutoStartMode
     {
+        None,
         GpiTrigger
     }
 
+    /// <summary>
+    /// None (0), the default: the reader stops on Stop.
+    /// </summary>
     public enum AutoStopMode
     {
+        None,
         GpiTrigger
     }
 

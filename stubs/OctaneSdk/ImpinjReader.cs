@@ -13,12 +13,16 @@ namespace Impinj.OctaneSdk
     /// <summary>
     /// Between Start and Stop, a report cycle runs every READER_STANDIN_CYCLE_MS milliseconds (default 500).
     /// Each cycle reads every tag that passes the filter on its antenna, or on every enabled antenna when the
-    /// tag file names none, then:
+    /// tag file names none, where its RSSI, the file's less the antenna's drop below the top power, reaches the
+    /// receive sensitivity, then:
     /// - in inventory mode, reports each read through TagsReported;
     /// - runs the optimized read ops on each tag, and each queued op sequence once on the first tag it
     ///   targets, reporting the results through TagOpComplete;
-    /// - in direction mode, raises an entry report for a tag's first cycle and update reports after;
-    /// - in location mode, does the same with location reports at the tag's x/y.
+    /// - in direction mode, raises an entry report for a tag's first cycle in an enabled sector and update
+    ///   reports after, and an exit report once it is no longer read there;
+    /// - in location mode, does the same with location reports at the tag's x/y, on the antennas that location
+    ///   does not disable.
+    /// While connected, the reader reads its GPI inputs as often (see OnGpiPoll).
     /// </summary>
     public class ImpinjReader
     {
@@ -34,8 +38,8 @@ namespace Impinj.OctaneSdk
         public event TagOpCompleteHandler TagOpComplete;
         public event DirectionReportedHandler DirectionReported;
         public event LocationReportedHandler LocationReported;
-#pragma warning disable CS0067 // The simulated reader has no inputs, no diagnostics and never loses its connection.
         public event GpiChangedHandler GpiChanged;
+#pragma warning disable CS0067 // The simulated reader has no diagnostics and never loses its connection.
         public event DiagnosticsReportedHandler DiagnosticsReported;
         public event ConnectionLostHandler ConnectionLost;
 #pragma warning restore CS0067
@@ -43,17 +47,28 @@ namespace Impinj.OctaneSdk
         const int GPO_COUNT = 4;
         const int TX_POWER_COUNT = 81;
         const double MIN_TX_POWER_DBM = 10.0, TX_POWER_STEP_DBM = 0.25;
+        const double MAX_TX_POWER_DBM = MIN_TX_POWER_DBM + (TX_POWER_COUNT - 1) * TX_POWER_STEP_DBM;
+        /// <summary>
+        /// The receive sensitivity of an antenna set to its maximum.
+        /// </summary>
+        const double MAX_RX_SENSITIVITY_DBM = -80.0;
         const ushort DEFAULT_SECTOR = 2;
 
         readonly object sync = new object();
         readonly object cycleLock = new object();
         readonly List<TagOpSequence> sequences = new List<TagOpSequence>();
         /// <summary>
-        /// First-seen time of each EPC reported in a spatial mode since Start.
+        /// First-seen time of each EPC reported in a spatial mode since Start and not exited.
         /// </summary>
         readonly Dictionary<string, ulong> firstSeen = new Dictionary<string, ulong>();
+        /// <summary>
+        /// The tag of each EPC in firstSeen, as last reported.
+        /// </summary>
+        readonly Dictionary<string, SimulatedTag> lastReported = new Dictionary<string, SimulatedTag>();
         Settings applied;
         Timer timer;
+        Timer gpiTimer;
+        bool[] gpiStates;
         int cycle;
 
         public string Address { get; private set; }
@@ -68,16 +83,19 @@ namespace Impinj.OctaneSdk
             }
             Address = address;
             IsConnected = true;
+            gpiStates = SimulatedReader.GpiStates();
+            gpiTimer = new Timer(OnCycle, (Action)OnGpiPoll, SimulatedReader.CycleMs, SimulatedReader.CycleMs);
         }
 
         public void Disconnect()
         {
-            Stop();
             lock (sync)
             {
+                IsConnected = false;
+                gpiTimer?.Dispose();
                 sequences.Clear();
             }
-            IsConnected = false;
+            Stop();
         }
 
         public FeatureSet QueryFeatureSet()
@@ -103,7 +121,7 @@ namespace Impinj.OctaneSdk
             Settings settings = new Settings();
             foreach (ushort port in AntennaUtilities.Ports((ReaderModel)(SimulatedReader.ModelIndex + 1)))
             {
-                settings.Antennas.AntennaConfigs.Add(new AntennaConfig(port) { IsEnabled = true, TxPowerInDbm = MIN_TX_POWER_DBM + (TX_POWER_COUNT - 1) * TX_POWER_STEP_DBM, MaxRxSensitivity = true });
+                settings.Antennas.AntennaConfigs.Add(new AntennaConfig(port) { IsEnabled = true, TxPowerInDbm = MAX_TX_POWER_DBM, MaxRxSensitivity = true });
             }
             return settings;
         }
@@ -164,7 +182,8 @@ namespace Impinj.OctaneSdk
         }
 
         /// <summary>
-        /// Restarts the cycles when they already run. A tag file that cannot be read is an error here.
+        /// Restarts the cycles when they already run; with a GPI auto-start, they wait for its input. A tag
+        /// file that cannot be read is an error here.
         /// </summary>
         public void Start()
         {
@@ -181,8 +200,26 @@ namespace Impinj.OctaneSdk
             lock (sync)
             {
                 applied = applied ?? QueryDefaultSettings();
-                firstSeen.Clear();
-                timer = new Timer(OnCycle, null, 0, SimulatedReader.CycleMs);
+            }
+            if (applied.AutoStart.Mode != AutoStartMode.GpiTrigger)
+            {
+                StartCycles();
+            }
+        }
+
+        /// <summary>
+        /// Does nothing when the cycles already run or the reader is not connected.
+        /// </summary>
+        void StartCycles()
+        {
+            lock (sync)
+            {
+                if (timer == null && IsConnected)
+                {
+                    firstSeen.Clear();
+                    lastReported.Clear();
+                    timer = new Timer(OnCycle, (Action)RunCycle, 0, SimulatedReader.CycleMs);
+                }
             }
         }
 
@@ -222,7 +259,8 @@ namespace Impinj.OctaneSdk
         }
 
         /// <summary>
-        /// A cycle that is still running when the next is due makes that one skip.
+        /// Runs the report cycle or GPI poll that is the state; one that is still running when the next of
+        /// either is due makes that one skip.
         /// </summary>
         void OnCycle(object state)
         {
@@ -232,12 +270,90 @@ namespace Impinj.OctaneSdk
             }
             try
             {
-                RunCycle();
+                ((Action)state)();
             }
             finally
             {
                 Monitor.Exit(cycleLock);
             }
+        }
+
+        /// <summary>
+        /// Raises GpiChanged for each change of an enabled input. A change of the input of a GPI auto-start
+        /// or auto-stop to its level starts or stops the cycles.
+        /// </summary>
+        void OnGpiPoll()
+        {
+            Settings settings = applied ?? new Settings();
+            bool[] states = SimulatedReader.GpiStates();
+            for (ushort port = 1; port <= states.Length; port++)
+            {
+                bool state = states[port - 1];
+                if (state == gpiStates[port - 1])
+                {
+                    continue;
+                }
+                gpiStates[port - 1] = state;
+                if (settings.Gpis.GetGpi(port).IsEnabled)
+                {
+                    GpiChanged?.Invoke(this, new GpiEvent() { PortNumber = port, State = state });
+                }
+                if (settings.AutoStart.Mode == AutoStartMode.GpiTrigger && settings.AutoStart.GpiPortNumber == port && settings.AutoStart.GpiLevel == state)
+                {
+                    StartCycles();
+                }
+                if (settings.AutoStop.Mode == AutoStopMode.GpiTrigger && settings.AutoStop.GpiPortNumber == port && settings.AutoStop.GpiLevel == state)
+                {
+                    Stop();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The file's RSSI less the antenna's drop below the top power.
+        /// </summary>
+        static double RssiOn(AntennaConfig antenna, SimulatedTag tag)
+        {
+            return tag.Rssi - (MAX_TX_POWER_DBM - antenna.TxPowerInDbm);
+        }
+
+        static double RxSensitivity(Settings settings, AntennaConfig antenna)
+        {
+            return settings.Antennas.RxSensitivityMax || antenna.MaxRxSensitivity ? MAX_RX_SENSITIVITY_DBM : settings.Antennas.RxSensitivityInDbm;
+        }
+
+        /// <summary>
+        /// The tag's sector in the file, or the first enabled sector when it names none.
+        /// </summary>
+        static ushort SectorOf(Settings settings, SimulatedTag tag)
+        {
+            return tag.Sector != 0 ? tag.Sector : settings.SpatialConfig.Direction.EnabledSectorIDs.DefaultIfEmpty(DEFAULT_SECTOR).First();
+        }
+
+        static DirectionReport NewDirectionReport(DirectionReportType type, SimulatedTag tag, ushort sector, ulong now, ulong firstSeenTime)
+        {
+            return new DirectionReport()
+            {
+                ReportType = type,
+                Epc = new TagData(tag.EpcWords),
+                LastReadSector = sector,
+                FirstSeenSector = sector,
+                LastReadTimestamp = now,
+                FirstSeenTimestamp = firstSeenTime,
+                TagPopulationStatus = DirectionTagPopulationStatus.Ok
+            };
+        }
+
+        static LocationReport NewLocationReport(LocationReportType type, SimulatedTag tag, int readCount)
+        {
+            return new LocationReport()
+            {
+                ReportType = type,
+                Epc = new TagData(tag.EpcWords),
+                LocationXCm = tag.XCm,
+                LocationYCm = tag.YCm,
+                ConfidenceFactors = new LocationConfidenceFactors() { ReadCount = readCount }
+            };
         }
 
         void RunCycle()
@@ -248,7 +364,7 @@ namespace Impinj.OctaneSdk
                 ? settings.TxFrequenciesInMhz[cycle % settings.TxFrequenciesInMhz.Count]
                 : SimulatedReader.HOP_TABLE_KHZ[cycle % SimulatedReader.HOP_TABLE_KHZ.Length] / 1000.0;
             cycle++;
-            List<ushort> enabled = settings.Antennas.AntennaConfigs.Where(a => a.IsEnabled).Select(a => a.PortNumber).ToList();
+            List<AntennaConfig> enabled = settings.Antennas.AntennaConfigs.Where(a => a.IsEnabled).ToList();
             TagFilter filter = settings.Filters.TagFilter1;
             SpatialMode mode = settings.SpatialConfig.Mode;
 
@@ -256,26 +372,28 @@ namespace Impinj.OctaneSdk
             TagOpReport opReport = new TagOpReport();
             List<DirectionReport> directionReports = new List<DirectionReport>();
             List<LocationReport> locationReports = new List<LocationReport>();
+            HashSet<string> reported = new HashSet<string>();
             lock (SimulatedReader.Sync)
             {
                 foreach (SimulatedTag simulated in SimulatedReader.Tags())
                 {
-                    List<ushort> antennas = enabled.Where(a => simulated.Antenna == 0 || a == simulated.Antenna).ToList();
+                    List<AntennaConfig> antennas = enabled.Where(a => (simulated.Antenna == 0 || a.PortNumber == simulated.Antenna)
+                        && RssiOn(a, simulated) >= RxSensitivity(settings, a)).ToList();
                     if (antennas.Count == 0 || !simulated.Matches((int)filter.MemoryBank, filter.BitPointer, filter.TagMask, filter.BitCount))
                     {
                         continue;
                     }
 
                     Tag tag = null;
-                    foreach (ushort antenna in antennas)
+                    foreach (AntennaConfig antenna in antennas)
                     {
                         tag = new Tag()
                         {
                             Epc = new TagData(simulated.EpcWords),
                             Tid = new TagData(settings.Report.IncludeFastId ? simulated.TidWords : new ushort[0]),
-                            AntennaPortNumber = antenna,
+                            AntennaPortNumber = antenna.PortNumber,
                             ChannelInMhz = channel,
-                            PeakRssiInDbm = simulated.Rssi,
+                            PeakRssiInDbm = RssiOn(antenna, simulated),
                             FirstSeenTime = new ImpinjTimestamp() { Utc = now }
                         };
                         if (mode == SpatialMode.Inventory)
@@ -301,39 +419,46 @@ namespace Impinj.OctaneSdk
                     }
 
                     string epc = tag.Epc.ToHexString();
+                    ushort sector = SectorOf(settings, simulated);
+                    int readCount = antennas.Count(a => !settings.SpatialConfig.Location.DisabledAntennaList.Contains(a.PortNumber));
+                    if (mode == SpatialMode.Inventory
+                        || (mode == SpatialMode.Direction ? !settings.SpatialConfig.Direction.EnabledSectorIDs.Contains(sector) : readCount == 0))
+                    {
+                        continue;
+                    }
+                    reported.Add(epc);
                     bool entry = !firstSeen.ContainsKey(epc);
-                    if (entry && mode != SpatialMode.Inventory)
+                    if (entry)
                     {
                         firstSeen[epc] = now;
                     }
+                    lastReported[epc] = simulated;
                     if (mode == SpatialMode.Direction
                         && (entry ? settings.SpatialConfig.Direction.EntryReportEnabled : settings.SpatialConfig.Direction.UpdateReportEnabled))
                     {
-                        ushort sector = simulated.Sector != 0 ? simulated.Sector : settings.SpatialConfig.Direction.EnabledSectorIDs.DefaultIfEmpty(DEFAULT_SECTOR).First();
-                        directionReports.Add(new DirectionReport()
-                        {
-                            ReportType = entry ? DirectionReportType.Entry : DirectionReportType.Update,
-                            Epc = tag.Epc,
-                            LastReadSector = sector,
-                            FirstSeenSector = sector,
-                            LastReadTimestamp = now,
-                            FirstSeenTimestamp = firstSeen[epc],
-                            TagPopulationStatus = DirectionTagPopulationStatus.Ok
-                        });
+                        directionReports.Add(NewDirectionReport(entry ? DirectionReportType.Entry : DirectionReportType.Update, simulated, sector, now, firstSeen[epc]));
                     }
-                    int readCount = antennas.Count(a => !settings.SpatialConfig.Location.DisabledAntennaList.Contains(a));
-                    if (mode == SpatialMode.Location && readCount > 0
+                    if (mode == SpatialMode.Location
                         && (entry ? settings.SpatialConfig.Location.EntryReportEnabled : settings.SpatialConfig.Location.UpdateReportEnabled))
                     {
-                        locationReports.Add(new LocationReport()
-                        {
-                            ReportType = entry ? LocationReportType.Entry : LocationReportType.Update,
-                            Epc = tag.Epc,
-                            LocationXCm = simulated.XCm,
-                            LocationYCm = simulated.YCm,
-                            ConfidenceFactors = new LocationConfidenceFactors() { ReadCount = readCount }
-                        });
+                        locationReports.Add(NewLocationReport(entry ? LocationReportType.Entry : LocationReportType.Update, simulated, readCount));
                     }
+                }
+
+                // A tag seen in a spatial mode that this cycle did not report exits, and is forgotten.
+                foreach (string epc in firstSeen.Keys.Where(e => !reported.Contains(e)).ToList())
+                {
+                    SimulatedTag simulated = lastReported[epc];
+                    if (mode == SpatialMode.Direction && settings.SpatialConfig.Direction.ExitReportEnabled)
+                    {
+                        directionReports.Add(NewDirectionReport(DirectionReportType.Exit, simulated, SectorOf(settings, simulated), now, firstSeen[epc]));
+                    }
+                    if (mode == SpatialMode.Location && settings.SpatialConfig.Location.ExitReportEnabled)
+                    {
+                        locationReports.Add(NewLocationReport(LocationReportType.Exit, simulated, 0));
+                    }
+                    firstSeen.Remove(epc);
+                    lastReported.Remove(epc);
                 }
             }
 

@@ -43,6 +43,25 @@ namespace Tests.ItemTest
         }
 
         [Fact]
+        public void TagTakenOutOfTheTagFileEndsWithAnExitInTheRunsLog()
+        {
+            TagLocationSDK location = new TagLocationSDK();
+            ConcurrentQueue<string> reports = new ConcurrentQueue<string>();
+            location.TagLocated += (reader, report, position) => reports.Enqueue(report.Epc + "," + report.ReadCount);
+
+            Assert.True(location.StartTagLocation(new[] { NewReader("localhost") }, "location", false));
+            Assert.True(StandInRun.WaitFor(() => reports.Contains(EPC_2 + ",1")));
+            File.WriteAllLines("tags.txt", new[] { EPC_1 + ",1,-50,E28011052000,2,150,-80" });
+            File.SetLastWriteTimeUtc("tags.txt", System.DateTime.UtcNow.AddMinutes(1));
+            Assert.True(StandInRun.WaitFor(() => reports.Contains(EPC_2 + ",0")));
+            location.StopLocation();
+
+            string log = File.ReadAllText(Directory.GetFiles("log", "location_*.csv").Single());
+            Assert.Contains("Exit," + EPC_2 + ",40,20,0,localhost", log);
+            Assert.DoesNotContain("Exit," + EPC_1, log);
+        }
+
+        [Fact]
         public void LocationRunThatCannotConnectAReaderReportsItAndStopsTheOthers()
         {
             TagLocationSDK location = new TagLocationSDK();

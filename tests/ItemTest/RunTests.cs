@@ -71,6 +71,59 @@ namespace Tests.ItemTest
         }
 
         [Fact]
+        public void GpiTriggeredInventoryReadsOnlyOnceTheStartInputGoesHigh()
+        {
+            IUnityContainer container = NewContainer();
+            InventoryRunConfigurationViewModel runConfiguration = container.Resolve<InventoryRunConfigurationViewModel>();
+            runConfiguration.RunScenario = EInventoryRunScenario.GPITriggered;
+            runConfiguration.GpiConfigs[0].GpiActive = true;
+            runConfiguration.GpiConfigs[0].GpiStartTrigger = GpiTriggerOption.Rising;
+            // A second input, without triggers, shows when the reader has read its inputs.
+            runConfiguration.GpiConfigs[1].GpiActive = true;
+            TagInventorySDK inventory = container.Resolve<TagInventorySDK>();
+            int reads = 0;
+            inventory.TagReport += (sender, e) => System.Threading.Interlocked.Increment(ref reads);
+            ConcurrentQueue<string> inputs = new ConcurrentQueue<string>();
+            inventory.GpiChangedEvent += (sender, e) => inputs.Enqueue(e.PortNumber + (e.State ? " high" : " low"));
+
+            inventory.SetupTagInventory(new[] { NewReader("localhost") }, string.Empty, false);
+            inventory.StartGPITriggeredTagInventory();
+            File.WriteAllText("gpi.txt", "2");
+            Assert.True(WaitFor(() => inputs.Contains("2 high")));
+            Assert.Equal(0, reads);
+
+            File.WriteAllText("gpi.txt", "1,2");
+            Assert.True(WaitFor(() => reads > 0));
+            inventory.Stop();
+            Assert.Contains("1 high", inputs);
+        }
+
+        [Fact]
+        public void MarginTestStopsReadingTheWeakTagBelowItsPower()
+        {
+            // At full power (30 dBm) the weak tag reads at -78 dBm, within the -80 dBm sensitivity; at 25 dBm it would read at -83.
+            File.WriteAllLines("tags.txt", new[] { EPC_1 + ",1,-50", EPC_2 + ",1,-78" });
+            IUnityContainer container = NewContainer();
+            InventoryRunConfigurationViewModel runConfiguration = container.Resolve<InventoryRunConfigurationViewModel>();
+            runConfiguration.RunScenario = EInventoryRunScenario.MarginTest;
+            runConfiguration.OnTime = 1;
+            runConfiguration.StartPower = 30;
+            runConfiguration.EndPower = 25;
+            runConfiguration.PowerStep = 5;
+            TagInventorySDK inventory = container.Resolve<TagInventorySDK>();
+            ConcurrentQueue<string> reads = new ConcurrentQueue<string>();
+            inventory.TagReport += (sender, e) => reads.Enqueue(e.Epc.ToHexString() + "," + e.Rssi);
+
+            inventory.SetupTagInventory(new[] { NewReader("localhost") }, string.Empty, false);
+            inventory.StartAdvancedTagInventory();
+
+            Assert.Equal(2u, inventory.RunNumber);
+            Assert.Contains(EPC_2 + ",-78", reads);
+            Assert.Contains(EPC_1 + ",-55", reads);
+            Assert.DoesNotContain(reads, read => read.StartsWith(EPC_2) && read != EPC_2 + ",-78");
+        }
+
+        [Fact]
         public void DirectionRaisesTagMovedForATagEnteringASector()
         {
             TagDirectionSDK direction = new TagDirectionSDK();

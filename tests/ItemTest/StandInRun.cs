@@ -7,7 +7,7 @@ namespace Tests.ItemTest
 {
     /// <summary>
     /// Runs a test in a temporary working directory (the program writes log/ relative to it) with
-    /// a tag file for the reader SDK stand-in.
+    /// a tag file for the reader SDK stand-in, and its GPI file gpi.txt (none: every input low).
     /// </summary>
     public class StandInRun : IDisposable
     {
@@ -31,6 +31,7 @@ namespace Tests.ItemTest
             });
             Environment.SetEnvironmentVariable("READER_STANDIN_TAGS", Path.Combine(workDirectory, "tags.txt"));
             Environment.SetEnvironmentVariable("READER_STANDIN_CYCLE_MS", "50");
+            Environment.SetEnvironmentVariable("READER_STANDIN_GPI", Path.Combine(workDirectory, "gpi.txt"));
         }
 
         public static ReaderConfiguration NewReader(string name)
@@ -54,6 +55,7 @@ namespace Tests.ItemTest
         {
             Environment.SetEnvironmentVariable("READER_STANDIN_TAGS", null);
             Environment.SetEnvironmentVariable("READER_STANDIN_CYCLE_MS", null);
+            Environment.SetEnvironmentVariable("READER_STANDIN_GPI", null);
             Directory.SetCurrentDirectory(oldDirectory);
             try
             {
