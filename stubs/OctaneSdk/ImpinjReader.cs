@@ -84,6 +84,8 @@ namespace Impinj.OctaneSdk
             Address = address;
             IsConnected = true;
             gpiStates = SimulatedReader.GpiStates();
+            // Direction and tag access connect a reader that may still be connected: one poll a reader.
+            gpiTimer?.Dispose();
             gpiTimer = new Timer(OnCycle, (Action)OnGpiPoll, SimulatedReader.CycleMs, SimulatedReader.CycleMs);
         }
 
