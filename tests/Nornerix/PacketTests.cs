@@ -24,6 +24,8 @@ namespace Tests.Nornerix
                 builder.WriteEx(IPAddress.Parse("192.168.0.1"));
                 builder.WriteEx(new byte[] { 0xAA, 0xBB, 0xCC, 0xDD, 0xEE, 0xFF });
                 builder.WriteEx("xyz");
+                // A field longer than its one-byte prefix can tell is refused, and nothing is written.
+                Assert.Throws<ArgumentOutOfRangeException>(() => builder.WriteEx(new string('x', 256)));
                 packet = builder.GetBytes();
             }
 
@@ -63,6 +65,9 @@ namespace Tests.Nornerix
             Assert.Equal(mac.GetHashCode(), new MacAddress("00-1A-FF-00-00-00", '-').GetHashCode());
             Assert.True(mac != new MacAddress("00:1A:FE"));
             Assert.False(mac.Equals(null));
+            MacAddress none = null;
+            Assert.True(none == null);
+            Assert.True(none != mac);
         }
     }
 }

@@ -109,7 +109,7 @@ namespace ANetworkLib.Types
         //
         // Operators
         //
-        public static bool operator ==(MacAddress addr1, MacAddress addr2) { return addr1.Equals(addr2); }
-        public static bool operator !=(MacAddress addr1, MacAddress addr2) { return !addr1.Equals(addr2); }
+        public static bool operator ==(MacAddress addr1, MacAddress addr2) { return (object)addr1 == null ? (object)addr2 == null : addr1.Equals(addr2); }
+        public static bool operator !=(MacAddress addr1, MacAddress addr2) { return !(addr1 == addr2); }
     }
 }

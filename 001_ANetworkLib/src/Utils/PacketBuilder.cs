@@ -482,8 +482,8 @@ namespace ANetworkLib.Utils {
         }
 
         /// <summary>
-        /// Offset and length are not validated here; the stream's Write raises on a range outside
-        /// the array, after the prefix byte has already been written.
+        /// Offset and length are validated only against the one-byte prefix; the stream's Write
+        /// raises on a range outside the array, after the prefix byte has already been written.
         /// </summary>
         public void WriteEx(byte[] value, int offset, int length) {
             if(m_Stream == null) {
@@ -497,9 +497,10 @@ namespace ANetworkLib.Utils {
                 if(value == null)
                     m_Stream.WriteByte(0);
                 else {
-                    // The prefix is the low 8 bits of length, so a field must stay at or under 255
-                    // bytes; 300 bytes would write a prefix of 44 and then all 300 bytes,
-                    // misframing whatever follows.
+                    // The prefix is one byte, so a field over 255 bytes cannot be framed and is
+                    // refused before anything is written.
+                    if(length > byte.MaxValue)
+                        throw new ArgumentOutOfRangeException("length", "Failed to frame more than 255 bytes");
                     m_Stream.WriteByte((byte)length);
                     m_Stream.Write(value, offset, length);
                 }
