@@ -153,9 +153,6 @@ namespace Impinj.Location.Algorithms
                 if (data[i] == MetricNumberOfCycles)
                 {
                     numberOfCycles = data[i + 1];
-                    // The loop stops at the first cycle count, so a confidence pair placed after
-                    // it is never read.
-                    break;
                 }
             }
 

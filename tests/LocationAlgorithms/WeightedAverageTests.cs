@@ -42,6 +42,8 @@ namespace Tests.LocationAlgorithms
             CalculatedPosition alone = algorithm.AddRead(withMetrics, Report(10, 1, 130, 300, 136, 10));
             Assert.Equal(10f, alone.Position.X, 3);
             Assert.Equal(30d, alone.Confidence, 3);
+            // The cycle count may come before the confidence.
+            Assert.Equal(30d, algorithm.AddRead(withMetrics, Report(10, 1, 136, 10, 130, 300)).Confidence, 3);
         }
     }
 }
