@@ -839,6 +839,10 @@ namespace ItemTest
         {
             string antenna = textBoxAID.Text;
             uint max = ReaderUtilities.GetMaxAntenna(readerType);
+            if (antennaHubEnabled)
+            {
+                max *= ProfileConfiguration.ANTENNA_HUB_MULTIPLIER;
+            }
             if (!WAMConfiguration.IsValidAntennaSet(antenna, max))
             {
                 ShowAntennaConfigurationError();
