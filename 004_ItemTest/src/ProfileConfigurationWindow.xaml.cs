@@ -1026,8 +1026,8 @@ namespace ItemTest
             }
 
             // Reverses the mapping in SetupComboBoxInventory: the selected position picks the
-            // stored string.
-            string inventoryMode = ProfileConfiguration.ACTUAL_TARGET_STRING[comboBoxTarget.SelectedIndex];
+            // stored string. No selection (-1) gives null, which fails the check below.
+            string inventoryMode = comboBoxTarget.SelectedIndex < 0 ? null : ProfileConfiguration.ACTUAL_TARGET_STRING[comboBoxTarget.SelectedIndex];
             if (!wamConfiguration.IsValidInventoryMode(inventoryMode))
             {
                 tabItemWAM.IsSelected = true;
