@@ -1683,7 +1683,7 @@ namespace ItemTest
                 SaveSettingsToProfile(profileName);
                 okButton.Visibility = System.Windows.Visibility.Visible;
                 EnableFields();
-                ProfileName = Path.GetFileNameWithoutExtension(profileName);
+                ProfileName = profileName;
             }
         }
 
