@@ -1768,7 +1768,7 @@ namespace ItemTest
                 gpoToggles[0].IsChecked = !gpoToggles[0].IsChecked;
                 gpoToggles[0].Checked += OnCheckedChangedGPOControl1;
                 gpoToggles[0].Unchecked += OnCheckedChangedGPOControl1;
-                MessageBox.Show(string.Format("Unable to connect to reader {0}: " + ex.Message, readerName), "Error");
+                MessageBox.Show(string.Format("Unable to connect to reader {0}: {1}", readerName, ex.Message), "Error");
             }
 
         }
@@ -1786,7 +1786,7 @@ namespace ItemTest
                 gpoToggles[1].IsChecked = !gpoToggles[1].IsChecked;
                 gpoToggles[1].Checked += OnCheckedChangedGPOControl2;
                 gpoToggles[1].Unchecked += OnCheckedChangedGPOControl2;
-                MessageBox.Show(string.Format("Unable to connect to reader {0}: " + ex.Message, readerName), "Error");
+                MessageBox.Show(string.Format("Unable to connect to reader {0}: {1}", readerName, ex.Message), "Error");
             }
 
         }
@@ -1805,7 +1805,7 @@ namespace ItemTest
                 gpoToggles[2].IsChecked = !gpoToggles[2].IsChecked;
                 gpoToggles[2].Checked += OnCheckedChangedGPOControl3;
                 gpoToggles[2].Unchecked += OnCheckedChangedGPOControl3;
-                MessageBox.Show(string.Format("Unable to connect to reader {0}: " + ex.Message, readerName), "Error");
+                MessageBox.Show(string.Format("Unable to connect to reader {0}: {1}", readerName, ex.Message), "Error");
             }
 
         }
@@ -1824,7 +1824,7 @@ namespace ItemTest
                 gpoToggles[3].IsChecked = !gpoToggles[3].IsChecked;
                 gpoToggles[3].Checked += OnCheckedChangedGPOControl4;
                 gpoToggles[3].Unchecked += OnCheckedChangedGPOControl4;
-                MessageBox.Show(string.Format("Unable to connect to reader {0}: " + ex.Message, readerName), "Error");
+                MessageBox.Show(string.Format("Unable to connect to reader {0}: {1}", readerName, ex.Message), "Error");
             }
 
         }
