@@ -355,10 +355,11 @@ namespace ItemTest
             for (int i = 0; i < strings_to_write.Length; i++)
             {
                 // A single non-hex box aborts the whole write. Nothing is sent and every box is
-                // marked "xxxx".
+                // marked "xxxx". A short word is padded with leading zeros, so "1" is written as
+                // "0001".
                 if (TagUtilities.IsHexadecimal(MemoryTextBoxes[i].Text))
                 {
-                    strings_to_write[i] = MemoryTextBoxes[i].Text;
+                    strings_to_write[i] = MemoryTextBoxes[i].Text.PadLeft(CHARS_PER_WORD, '0');
                 }
                 else
                 {
