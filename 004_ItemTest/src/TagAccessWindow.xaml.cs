@@ -619,8 +619,9 @@ namespace ItemTest
 
         private string GetHexChar(char c)
         {
-            // Gives at least two uppercase hex digits, so 'A' gives "41".
-            return Convert.ToInt32(c).ToString("X2");
+            // Gives two uppercase hex digits, so 'A' gives "41". A character that does not fit in
+            // one byte is written as '?' ("3F").
+            return Convert.ToInt32(c > 0xFF ? '?' : c).ToString("X2");
         }
 
         /// <summary>
