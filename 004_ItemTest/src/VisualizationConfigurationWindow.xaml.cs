@@ -232,6 +232,12 @@ namespace ItemTest
                 }
             }
 
+            if (isValues && !Int32.TryParse(textBoxUpdateInterval.Text, out int updateInterval))
+            {
+                MessageBox.Show(@"WAM parameter ""Update Interval"" invalid. Must be integer in milliseconds.", "Error");
+                isValues = false;
+            }
+
             return isValues;
         }
 
