@@ -562,7 +562,7 @@ namespace ItemTest
 
         /// <summary>
         /// Connects, queries the feature set, then disconnects. An Octane failure counts as no hub;
-        /// if the query throws, Disconnect is skipped.
+        /// a reader left connected by a failed query is disconnected as well.
         /// </summary>
         public static bool isAntennaHubEnabled(ReaderConfiguration readerConfiguration)
         {
@@ -578,12 +578,15 @@ namespace ItemTest
                     if ((readerFeatures.AntennaCount == R420_ANTENNA_HUB_ANTENNA_COUNT && readerFeatures.ModelName == "Speedway R420")
                         || (readerFeatures.AntennaCount == R120_ANTENNA_HUB_ANTENNA_COUNT && readerFeatures.ModelName == "Speedway R120"))
                         antennaHubEnabled = true;
-
-                    readerConfiguration.Reader.Disconnect();
                 }
                 catch (OctaneSdkException ex)
                 {
                     System.Windows.MessageBox.Show(ex.Message + "\nFailed to check for antenna hub.");
+                }
+                finally
+                {
+                    if (readerConfiguration.Reader.IsConnected)
+                        readerConfiguration.Reader.Disconnect();
                 }
             }
 
