@@ -905,9 +905,9 @@ namespace ItemTest
             // Get a proposed nickname for this reader, based on its name.
             string nickname = ProposedNickName(nicknameTextBoxes[index].Text, allReadersCopy[index].NickNameOverridden, readerName);
 
-            // Marking the row as active only changes the button; IsActive in the model is not set
-            // here.
+            // The row is marked active in the model as well as on the button.
             allReadersCopy[index].Nickname = nicknameTextBoxes[index].Text = nickname;
+            allReadersCopy[index].IsActive = true;
             SetActiveButtonProperties(activeButtons[index], true);
             configButtons[index].IsEnabled = !string.IsNullOrEmpty(readerName);
             profileComboBoxes[index].IsEnabled = !string.IsNullOrEmpty(readerName);
