@@ -87,7 +87,7 @@ namespace ItemTest
                         Math.Abs(pos.Y - pointYPixel) < Y_THRESHOLD)
                     {
                         DataPoint maxYValue = plotDisplay.Series[UNIQUE_TAGS].Points.FindMaxByValue("Y1", 0);
-                        double percentMax = point.YValues[0] / maxYValue.YValues[0] * 100;
+                        double percentMax = maxYValue.YValues[0] == 0 ? 0 : point.YValues[0] / maxYValue.YValues[0] * 100;
                         tooltip.Show("Time: " + point.XValue + " seconds, Tags Read: " + point.YValues[0] + " (" + percentMax.ToString("F2") + "%)",
                             this.plotDisplay, pos.X, pos.Y - TOOLTIP_DOWN_OFFSET);
                     }
