@@ -124,6 +124,10 @@ namespace ItemTest
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                tooltip.Dispose();
+            }
             base.Dispose(disposing);
         }
         private void InitializeComponent()
