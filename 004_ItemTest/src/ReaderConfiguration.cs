@@ -129,6 +129,8 @@ namespace ItemTest
             }
             catch (OctaneSdkException error)
             {
+                if (Reader.IsConnected)
+                    Reader.Disconnect();
                 message = "Unable to read the capabilities of reader '" + Name + "': " + error.Message;
             }
             return success;
