@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -130,6 +131,29 @@ namespace Tests.ItemTest
             Assert.Equal(topPower, runConfiguration.PowerList.Last());
             Assert.Equal(topPower, runConfiguration.EndPower);
             Assert.Equal(5u, runConfiguration.TotalRuns);
+        }
+
+        [Fact]
+        public void AdvancedTxPower_CancelRestoresThePowersHeldAtBeginEdit()
+        {
+            // Applied edits survive a later open and cancel.
+            AdvancedTxPowerConfigurationViewModel viewModel = new AdvancedTxPowerConfigurationViewModel();
+            viewModel.InitializeAntennaConfigurations("1,2", 2, 30.0, 30.0, "reader-1");
+            viewModel.BeginEdit();
+            viewModel.AntennaConfigurations[0].TxPower = 25.0;
+            viewModel.EndEdit();
+            viewModel.BeginEdit();
+            viewModel.AntennaConfigurations[0].TxPower = 20.0;
+            viewModel.CancelEdit();
+            Assert.Equal(new[] { 25.0, 30.0 }, viewModel.AntennaConfigurations.Select(ac => ac.TxPower));
+
+            // A loaded list shorter than the maximum keeps its own antennas.
+            viewModel.LoadAntennaConfigurations("3", 4, new List<IndividualAntennaConfiguration> { new IndividualAntennaConfiguration(1, false, 30.0, 22.0), new IndividualAntennaConfiguration(3, true, 30.0, 27.0) }, 30.0, "reader-1");
+            viewModel.BeginEdit();
+            viewModel.AntennaConfigurations[1].TxPower = 15.0;
+            viewModel.CancelEdit();
+            Assert.Equal(new[] { "1:22", "3:27" }, viewModel.AntennaConfigurations.Select(ac => ac.AntennaNumber + ":" + ac.TxPower));
+            Assert.Equal(new ushort[] { 3 }, viewModel.EnabledAntennas);
         }
 
         [Fact]

@@ -36,9 +36,9 @@ namespace ItemTest.source.viewmodel
     public object Clone()
     {
       AdvancedTxPowerConfigurationViewModel atpcvm = new AdvancedTxPowerConfigurationViewModel();
-      // Only the parsed state is copied; the new instance rebuilds its antenna list from it, so
-      // edits made to existing entries after cloning do not reach the copy.
-      atpcvm.InitializeAntennaConfigurations(_commaSeparatedAntennaList, _maxAntennas, _selectedValues, _maxPower, ReaderName);
+      // The copy gets new entries with the current antennas and powers, so edits made to the
+      // existing entries after cloning do not reach it.
+      atpcvm.LoadAntennaConfigurations(_commaSeparatedAntennaList, _maxAntennas, AntennaConfigurations, _maxPower, ReaderName);
       return atpcvm;
     }
 
@@ -132,12 +132,12 @@ namespace ItemTest.source.viewmodel
     {
       if (_backupViewModel != null)
       {
-        // Rebuilding from the backup's saved fields discards edits made to the current entries,
-        // because the backup cloned only those fields. ReaderName is kept from the current object.
-        InitializeAntennaConfigurations(
+        // Rebuilding from the backup's entries restores the antennas and powers held at
+        // BeginEdit. ReaderName is kept from the current object.
+        LoadAntennaConfigurations(
           _backupViewModel._commaSeparatedAntennaList,
           _backupViewModel._maxAntennas,
-          _backupViewModel._selectedValues,
+          _backupViewModel.AntennaConfigurations,
           _backupViewModel._maxPower,
           ReaderName);
 
@@ -212,8 +212,7 @@ namespace ItemTest.source.viewmodel
       // Save for later in case the user cancels.
       _commaSeparatedAntennaList = commaSeparatedAntennaList;
       _maxAntennas = maxAntennas;
-      // The caller's list is kept by reference, so later changes the caller makes to it show up on
-      // cancel or clone.
+      // The caller's list is kept by reference.
       _selectedValues = selectedValues;
       _maxPower = maxPower;
       ReaderName = readerName;
