@@ -88,9 +88,11 @@ namespace ItemTest
         {
             readerConfiguration = readerConfiguration ?? new ReaderConfiguration();
             // Detaches the handler before removing, so a removed reader no longer updates
-            // RDDCaptureActive.
+            // RDDCaptureActive, then recomputes it without that reader.
             readerConfiguration.PropertyChanged -= OnPropertyChanged;
-            return ReaderConfigurations.Remove(readerConfiguration);
+            var removed = ReaderConfigurations.Remove(readerConfiguration);
+            OnPropertyChanged(this, EventArgs.Empty);
+            return removed;
         }
 
         public void Remove(int index)
@@ -105,13 +107,16 @@ namespace ItemTest
 
         public void Clear()
         {
+            foreach (var reader in ReaderConfigurations)
+                reader.PropertyChanged -= OnPropertyChanged;
             ReaderConfigurations.Clear();
+            OnPropertyChanged(this, EventArgs.Empty);
         }
 
         /// <summary>
-        /// Runs on any property change of any subscribed reader. It assigns only when the aggregate
-        /// actually flips, because the RDDCaptureActive setter raises PropertyChanged on every
-        /// assignment.
+        /// Runs on any property change of any subscribed reader, and once a reader leaves the list.
+        /// It assigns only when the aggregate actually flips, because the RDDCaptureActive setter
+        /// raises PropertyChanged on every assignment.
         /// </summary>
         private void OnPropertyChanged(object sender, EventArgs e)
         {
@@ -254,7 +259,7 @@ namespace ItemTest
                 if (IsDeleted(reader.Name))
                     deletedReaders.Add(reader);
             foreach (var reader in deletedReaders)
-                ReaderConfigurations.Remove(reader);
+                Remove(ReaderConfigurations.IndexOf(reader));
         }
 
 
@@ -354,7 +359,15 @@ namespace ItemTest
         public ReaderConfiguration this[int index]
         {
             get => ReaderConfigurations[index];
-            set => ReaderConfigurations[index] = value;
+            set
+            {
+                // The replaced reader is detached and the new one subscribed, as Remove and Add do.
+                value = value ?? new ReaderConfiguration();
+                ReaderConfigurations[index].PropertyChanged -= OnPropertyChanged;
+                ReaderConfigurations[index] = value;
+                value.PropertyChanged += OnPropertyChanged;
+                OnPropertyChanged(this, EventArgs.Empty);
+            }
         }
 
         public int IndexOf(ReaderConfiguration item)
@@ -364,12 +377,14 @@ namespace ItemTest
 
         public void Insert(int index, ReaderConfiguration item)
         {
+            item = item ?? new ReaderConfiguration();
             ReaderConfigurations.Insert(index, item);
+            item.PropertyChanged += OnPropertyChanged;
         }
 
         public void RemoveAt(int index)
         {
-            ReaderConfigurations.RemoveAt(index);
+            Remove(index);
         }
 
         public bool Contains(ReaderConfiguration item)
