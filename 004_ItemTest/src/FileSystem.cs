@@ -52,9 +52,9 @@ namespace ItemTest
         public static string GetTimestamp()
         {
             // Gives month-day-year with a leading underscore, e.g. "_03-07-2024_14h_05m_09s".
-            // DateTime.Now is read once per part, so a second rollover between reads can mix two
-            // times.
-            return string.Format("_{0}-{1}-{2}_{3}h_{4}m_{5}s", DateTime.Now.Month.ToString("00"), DateTime.Now.Day.ToString("00"), DateTime.Now.Year.ToString("0000"), DateTime.Now.Hour.ToString("00"), DateTime.Now.Minute.ToString("00"), DateTime.Now.Second.ToString("00"));
+            // DateTime.Now is read once, so every part comes from the same moment.
+            DateTime now = DateTime.Now;
+            return string.Format("_{0}-{1}-{2}_{3}h_{4}m_{5}s", now.Month.ToString("00"), now.Day.ToString("00"), now.Year.ToString("0000"), now.Hour.ToString("00"), now.Minute.ToString("00"), now.Second.ToString("00"));
         }
 
         // Item Test dialog box to rename imported files with conflicting names
