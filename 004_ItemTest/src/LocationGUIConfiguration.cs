@@ -223,23 +223,23 @@ namespace ItemTest
                     // Invariant culture matches how ToXElement writes these doubles. Without it, a
                     // machine whose culture uses a decimal comma would misread "12.5" written
                     // elsewhere, or reject it.
-                    if (double.TryParse(XMLHandler.GetValue<string>(location.Element(X_NAME)), NumberStyles.Number, NumberFormatInfo.InvariantInfo, out val))
+                    if (double.TryParse(XMLHandler.GetValue<string>(location.Element(X_NAME)), NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out val))
                     {
                         this.FloorPlanX = val;
                     }
-                    if (double.TryParse(XMLHandler.GetValue<string>(location.Element(Y_NAME)), NumberStyles.Number, NumberFormatInfo.InvariantInfo, out val))
+                    if (double.TryParse(XMLHandler.GetValue<string>(location.Element(Y_NAME)), NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out val))
                     {
                         this.FloorPlanY = val;
                     }
-                    if (double.TryParse(XMLHandler.GetValue<string>(location.Element(WIDTH_NAME)), NumberStyles.Number, NumberFormatInfo.InvariantInfo, out val))
+                    if (double.TryParse(XMLHandler.GetValue<string>(location.Element(WIDTH_NAME)), NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out val))
                     {
                         this.FloorPlanWidth = val;
                     }
-                    if (double.TryParse(XMLHandler.GetValue<string>(location.Element(HEIGHT_NAME)), NumberStyles.Number, NumberFormatInfo.InvariantInfo, out val))
+                    if (double.TryParse(XMLHandler.GetValue<string>(location.Element(HEIGHT_NAME)), NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out val))
                     {
                         this.FloorPlanHeight = val;
                     }
-                    if (double.TryParse(XMLHandler.GetValue<string>(location.Element(ROTATION_NAME)), NumberStyles.Number, NumberFormatInfo.InvariantInfo, out val))
+                    if (double.TryParse(XMLHandler.GetValue<string>(location.Element(ROTATION_NAME)), NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out val))
                     {
                         this.FloorPlanRotation = val;
                     }
