@@ -125,6 +125,7 @@ namespace ItemTest
         public void ClearPercent()
         {
             percentValue.Clear();
+            NotifyPropertyChanged();
         }
 
         /// <summary>
