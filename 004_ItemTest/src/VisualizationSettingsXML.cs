@@ -30,7 +30,10 @@ namespace ItemTest
         {
             try
             {
-                System.IO.Directory.CreateDirectory(Path.GetDirectoryName(filename));
+                // A plain file name has no folder to create.
+                string directory = Path.GetDirectoryName(filename);
+                if (!string.IsNullOrEmpty(directory))
+                    System.IO.Directory.CreateDirectory(directory);
                 visualizationConfiguration.ToXDocument().Save(filename);
             }
             catch (System.Exception error)
