@@ -300,9 +300,9 @@ namespace ItemTest
 
         /// <summary>
         /// The list is cleared before checking, so a rejected entry leaves only the entries that
-        /// preceded it, and the config type stays unchanged. An empty input clears the list and
-        /// returns false. Each TxPower must lie between POWER_MIN_DBM and the dBm of
-        /// readerMaxPower.
+        /// preceded it, and the config type stays unchanged. An empty input clears the list, keeps
+        /// the config type and returns false. Each TxPower must lie between POWER_MIN_DBM and the
+        /// dBm of readerMaxPower.
         /// </summary>
         public bool TrySetIndividualAntennaPowers(List<IndividualAntennaConfiguration> viewModelAntennaConfigurations, uint readerMaxPower)
         {
@@ -322,7 +322,8 @@ namespace ItemTest
             }
             // Reached only when every entry passed. Accepting per-antenna powers switches the mode
             // away from the shared Power value.
-            TxPowerConfigType = TxPowerConfigurationType.Individual;
+            if (success)
+                TxPowerConfigType = TxPowerConfigurationType.Individual;
             return success;
         }
 
