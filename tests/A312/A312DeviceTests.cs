@@ -87,6 +87,25 @@ namespace Tests.A312
         }
 
         [Fact]
+        public void AccessAndStopAction_WithNoAccessResultSubscriber_ReturnToStop_AndLaterInputsAreRaised()
+        {
+            ReaderServer reader = A312Fixture.StartReader();
+            A312Device device = A312Fixture.Connect(reader.Port);
+            BlockingCollection<ChangeInputStatusEventArgs> inputs = new BlockingCollection<ChangeInputStatusEventArgs>();
+            device.ChangeInputStatus += (sender, e) => inputs.Add(e);
+
+            Assert.True(device.Write(BankType.User, 1, 1, "ABCD", string.Empty));
+            Assert.True(SpinWait.SpinUntil(() => device.Action == ActionState.Stop, 3000));
+            Assert.True(device.Inventory());
+            Assert.True(device.StopAction());
+            reader.ChangeInput(true);
+            Assert.True(A312Fixture.Next(inputs).Input);
+
+            device.Disconnect();
+            reader.Stop();
+        }
+
+        [Fact]
         public void MultReadMemory_RaisesMultiReadTag_ThenStopActionEndsIt()
         {
             Assert.True(m_Device.MultReadMemory(false, 0, 0, true, 0, 4, false, 0, 0, string.Empty));

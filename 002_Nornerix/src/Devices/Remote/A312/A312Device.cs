@@ -1523,9 +1523,8 @@ namespace Nornerix.Devices.Remote.A312
                                     m_isStopFlag = false;
                                 }
 
-                                // Action returns to Stop only here, in the async callback, when a
-                                // handler is attached. If AccessResult has no subscribers, nothing
-                                // resets Action and the device keeps reporting busy.
+                                // With a handler attached, Action returns to Stop here, in the
+                                // async callback; with none, right away below.
                                 Action = ActionState.Stop;
 
                                 // Packets queued during the stop are handed back to the thread
@@ -1543,10 +1542,24 @@ namespace Nornerix.Devices.Remote.A312
                     catch (System.Exception e)
                     {
                         ATrace.e(TAG, true, e, "ERROR. OnAccess({0}, [{1}]) - Failed to process access result event [{2}, {3:X08}] [{4}]", cmd, ATrace.Dump(data, " "), action, result, e.Message);
-                        // With no handler attached, this path is not reached, and Action is not
-                        // reset to Stop by OnAccess at all.
+                        lock (this)
+                        {
+                            m_isStopFlag = false;
+                        }
                         Action = ActionState.Stop;
                         return;
+                    }
+                }
+                else
+                {
+                    lock (this)
+                    {
+                        m_isStopFlag = false;
+                        Action = ActionState.Stop;
+                        if (m_quePackets.Count > 0)
+                        {
+                            ThreadPool.QueueUserWorkItem(m_fnAsyncQueuedPacket);
+                        }
                     }
                 }
 
