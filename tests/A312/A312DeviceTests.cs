@@ -106,6 +106,28 @@ namespace Tests.A312
         }
 
         [Fact]
+        public void InputChangesHeldWhileAStopIsPending_AreAllRaisedOnceItEnds()
+        {
+            ReaderServer reader = A312Fixture.StartReader();
+            A312Device device = A312Fixture.Connect(reader.Port);
+            ManualResetEventSlim release = new ManualResetEventSlim();
+            BlockingCollection<ChangeInputStatusEventArgs> inputs = new BlockingCollection<ChangeInputStatusEventArgs>();
+            device.AccessResult += (sender, e) => release.Wait(5000);
+            device.ChangeInputStatus += (sender, e) => inputs.Add(e);
+
+            Assert.True(device.Inventory());
+            Assert.True(device.StopAction());
+            reader.ChangeInput(true);
+            reader.ChangeInput(false);
+            Thread.Sleep(500);
+            release.Set();
+            Assert.Equal(new bool[] { false, true }, new bool[] { A312Fixture.Next(inputs).Input, A312Fixture.Next(inputs).Input }.OrderBy(on => on));
+
+            device.Disconnect();
+            reader.Stop();
+        }
+
+        [Fact]
         public void MultReadMemory_RaisesMultiReadTag_ThenStopActionEndsIt()
         {
             Assert.True(m_Device.MultReadMemory(false, 0, 0, true, 0, 4, false, 0, 0, string.Empty));

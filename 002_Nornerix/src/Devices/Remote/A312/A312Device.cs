@@ -1167,7 +1167,10 @@ namespace Nornerix.Devices.Remote.A312
                         // arrival order once OnAccess clears the flag.
                         if (m_isStopFlag)
                         {
-                            m_quePackets.Enqueue(new RecvPacket(cmd, data));
+                            lock (this)
+                            {
+                                m_quePackets.Enqueue(new RecvPacket(cmd, data));
+                            }
                         }
                         else
                         {
@@ -1181,7 +1184,10 @@ namespace Nornerix.Devices.Remote.A312
                     {
                         if (m_isStopFlag)
                         {
-                            m_quePackets.Enqueue(new RecvPacket(cmd, data));
+                            lock (this)
+                            {
+                                m_quePackets.Enqueue(new RecvPacket(cmd, data));
+                            }
                         }
                         else
                         {
@@ -1528,8 +1534,8 @@ namespace Nornerix.Devices.Remote.A312
                                 Action = ActionState.Stop;
 
                                 // Packets queued during the stop are handed back to the thread
-                                // pool one at a time. AsyncQueuedPacket replays one, and the next
-                                // arrival or completion schedules the rest.
+                                // pool one at a time. AsyncQueuedPacket replays one, then
+                                // schedules the rest.
                                 lock (this)
                                 {
                                     if (m_quePackets.Count > 0)
@@ -1733,27 +1739,34 @@ namespace Nornerix.Devices.Remote.A312
 
         /// <summary>
         /// Runs on a thread-pool thread and replays one packet that was held back while a stop was
-        /// pending. It dequeues only one packet per call. The rest are drained because each replay
-        /// goes back through Protocol_ReceivePacket, and the default branch and OnAccess queue this
-        /// method again while packets remain. The count check outside the lock can race with
-        /// another worker. Dequeue throws on an empty queue.
+        /// pending. It dequeues only one packet per call, and once it is replayed queues itself
+        /// again while packets remain. The queue is checked and taken under the same lock as it is
+        /// filled, so a second worker for the same packet finds it empty and returns.
         /// </summary>
         private void AsyncQueuedPacket(object state)
         {
-            if (m_quePackets.Count <= 0)
-            {
-                return;
-            }
-
             RecvPacket packet;
-            lock (m_quePackets)
+            lock (this)
             {
+                if (m_quePackets.Count <= 0)
+                {
+                    return;
+                }
+
                 packet = m_quePackets.Dequeue();
             }
             if (packet != null)
             {
                 this.Protocol_ReceivePacket(packet.Command, packet.Data);
                 packet = null;
+            }
+
+            lock (this)
+            {
+                if (!m_isStopFlag && m_quePackets.Count > 0)
+                {
+                    ThreadPool.QueueUserWorkItem(m_fnAsyncQueuedPacket);
+                }
             }
         }
 
