@@ -780,6 +780,10 @@ namespace Nornerix.Devices.Remote.A312
                         if ((result = m_Protocol.PostPacket(A312Command.CMD_PC_STOP_INVENTORY)) != A312Result.ERR_SUCCESSFUL)
                         {
                             ATrace.e(TAG, true, "ERROR. StopAction() - Failed to send stop inventory command [{0}]", A312Result.ToString(result));
+                            lock (this)
+                            {
+                                m_isStopFlag = false;
+                            }
                             LastError = result;
                             return false;
                         }
@@ -799,6 +803,10 @@ namespace Nornerix.Devices.Remote.A312
                         if ((result = m_Protocol.PostPacket(A312Command.CMD_PC_STOP_SELECT_AUTO_READ)) != A312Result.ERR_SUCCESSFUL)
                         {
                             ATrace.e(TAG, true, "ERROR. StopAction() - Failed to send stop select auto read command [{0}]", A312Result.ToString(result));
+                            lock (this)
+                            {
+                                m_isStopFlag = false;
+                            }
                             LastError = result;
                             return false;
                         }
