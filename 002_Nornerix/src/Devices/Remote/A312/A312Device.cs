@@ -2600,13 +2600,12 @@ namespace Nornerix.Devices.Remote.A312
                 {
                     // The MAC register reply starts with a 16-bit field that is skipped, then a
                     // 16-bit echo of the address. Addresses above 0xFFFF can never match and
-                    // always return 0.
+                    // always fail.
                     parser.ReadUInt16();
                     uint read_address = parser.ReadUInt16();
-                    // On an address mismatch the method returns 0 with LastError still successful.
-                    // A caller cannot tell this from a register that really holds 0.
                     if (read_address != address)
                     {
+                        LastError = A312Result.ERR_PROTOCOL_INVLIAD_DATA;
                         ATrace.e(TAG, true, "ERROR. ReadMACRegister(0x{0:X08}) - Failed to read invalid MAC register [{1}]", address, read_address);
                         return 0;
                     }
@@ -2708,6 +2707,7 @@ namespace Nornerix.Devices.Remote.A312
                     uint read_address = parser.ReadUInt32();
                     if (read_address != address)
                     {
+                        LastError = A312Result.ERR_PROTOCOL_INVLIAD_DATA;
                         ATrace.e(TAG, true, "ERROR. ReadOEMRegister(0x{0:X08}) - Failed to read invalid OEM register [{1}]", address, read_address);
                         return 0;
                     }
