@@ -259,12 +259,9 @@ namespace Nornerix.Devices.Remote.A312.Protocol
                 }
 
                 m_PackAssembly.Enqueue(buffer);
-                // Parsing runs on its own task, so several ProcessData calls may drain the same
-                // assembly at once; ReadPacket takes a lock, so each frame is taken once.
-                Task.Run(() =>
-                {
-                    ProcessData();
-                });
+                // Parsing runs here, before the next read, so packets are handled one at a time
+                // and in the order they arrived.
+                ProcessData();
 
                 ReceiveData();
             });

@@ -94,16 +94,9 @@ namespace Nornerix.Devices.Remote.A312.Protocol.Packets
 
         /// <summary>
         /// Returns null while fewer than 7 bytes, or less than a whole frame, are buffered; the
-        /// partial bytes remain for the next call. Several ProcessData tasks may drain the assembly
-        /// at once, so each frame is cut under the buffer's lock.
+        /// partial bytes remain for the next call.
         /// </summary>
         public A312PacketBlock ReadPacket()
-        {
-            lock (m_lockIO)
-                return ReadWholePacket();
-        }
-
-        private A312PacketBlock ReadWholePacket()
         {
             if (m_nSize < 7)
                 return null;
