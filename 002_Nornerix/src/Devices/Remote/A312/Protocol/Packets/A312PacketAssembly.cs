@@ -65,14 +65,13 @@ namespace Nornerix.Devices.Remote.A312.Protocol.Packets
 
             ATrace.i(TAG, I, "INFO. Dispose()");
         }
-        /// <summary>
-        /// Resets the counters without taking the lock, so a concurrent Enqueue can interleave with
-        /// it.
-        /// </summary>
         public void Clear()
         {
-            m_nPos = 0;
-            m_nSize = 0;
+            lock (m_lockIO)
+            {
+                m_nPos = 0;
+                m_nSize = 0;
+            }
 
             ATrace.i(TAG, I, "INFO. Clear()");
         }
