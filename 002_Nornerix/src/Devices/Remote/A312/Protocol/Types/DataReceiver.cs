@@ -78,7 +78,7 @@ namespace Nornerix.Devices.Remote.A312.Protocol.Types
                 m_Data = null;
             }
 
-            ATrace.i(TAG, I, "INFO. WaitRecv({0}) - [{1}]", timeout, ATrace.Dump(m_Data, " "));
+            ATrace.i(TAG, I, "INFO. WaitRecv({0}) - [{1}]", timeout, ATrace.Dump(data, " "));
             return data;
         }
         /// <summary>
