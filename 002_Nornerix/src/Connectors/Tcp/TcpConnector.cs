@@ -217,25 +217,26 @@ namespace Nornerix.Connectors.Tcp
             }
             else
             {
-                // The socket is passed as the state object so the callback can end the disconnect
-                // on it, even if m_Sock has changed by then.
+                // The socket is passed as the state object so the callback ends the disconnect on
+                // it and disposes it, even if m_Sock has changed by then; a link connected again
+                // meanwhile is left alone.
                 m_Sock.BeginDisconnect(false, (ar) =>
                 {
+                    Socket sock = (Socket)ar.AsyncState;
                     try
                     {
-                        ((Socket)ar.AsyncState).EndDisconnect(ar);
+                        sock.EndDisconnect(ar);
                     }
                     catch (Exception error)
                     {
                         ATrace.e(TAG, E, error, "ERROR. Disconnect({0}, {1}) - Faield to disconnect socket [{2}]", isAsync, result, error.Message);
                     }
 
-                    if (m_Sock != null)
-                    {
-                        m_Sock.Dispose();
-                        m_Sock = null;
-                    }
+                    sock.Dispose();
+                    if (m_Sock != sock)
+                        return;
 
+                    m_Sock = null;
                     m_epLocal = null;
 
                     SetState(ConnectState.Disconnect, result);
