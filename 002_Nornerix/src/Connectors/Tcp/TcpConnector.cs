@@ -82,11 +82,11 @@ namespace Nornerix.Connectors.Tcp
         {
             get
             {
-                if (m_Sock == null)
-                    return ConnectState.Disconnect;
-
                 if (m_State == ConnectState.Connecting)
                     return m_State;
+
+                if (m_Sock == null)
+                    return ConnectState.Disconnect;
 
                 if ((m_State == ConnectState.Connected) && m_Sock.Connected)
                     return m_State;
@@ -113,8 +113,9 @@ namespace Nornerix.Connectors.Tcp
         }
 
         /// <summary>
-        /// Returning true only means the attempt has started. Every failure ends in
-        /// SetState(Disconnect, -1999).
+        /// Returning true only means the attempt has started; State reads Connecting from here on,
+        /// and the socket of a dropped link is closed first. Every failure ends in
+        /// SetState(Disconnect, -1999), and a Disconnect while connecting closes the new socket.
         /// </summary>
         public override bool Connect()
         {
@@ -124,10 +125,10 @@ namespace Nornerix.Connectors.Tcp
                 return false;
             }
 
+            CloseSocket();
+            SetState(ConnectState.Connecting);
             Task.Run(() =>
             {
-            SetState(ConnectState.Connecting);
-
             try
             {
                 m_Sock = new Socket(SocketType.Stream, ProtocolType.Tcp);
@@ -151,6 +152,12 @@ namespace Nornerix.Connectors.Tcp
 
                         SetState(ConnectState.Disconnect, -1999);
 
+                        return;
+                    }
+
+                    if (m_State != ConnectState.Connecting)
+                    {
+                        CloseSocket();
                         return;
                     }
 
@@ -187,7 +194,10 @@ namespace Nornerix.Connectors.Tcp
         public override void Disconnect(bool isAsync, int result)
         {
             if (m_Sock == null)
+            {
+                SetState(ConnectState.Disconnect, result);
                 return;
+            }
 
             try
             {
