@@ -100,11 +100,11 @@ namespace Nornerix.Connectors.Com
         {
             get
             {
-                if (m_ComPort == null)
-                    return ConnectState.Disconnect;
-
                 if (m_State == ConnectState.Connecting)
                     return m_State;
+
+                if (m_ComPort == null)
+                    return ConnectState.Disconnect;
 
                 if (m_ComPort.IsOpen && m_State == ConnectState.Connected)
                     return m_State;
@@ -155,8 +155,9 @@ namespace Nornerix.Connectors.Com
         }
 
         /// <summary>
-        /// Returning true only means the open has started. A failure ends in SetState(Disconnect,
-        /// -1999).
+        /// Returning true only means the open has started; State reads Connecting from here on. A
+        /// failure ends in SetState(Disconnect, -1999), and a Disconnect while the port opens
+        /// closes it again.
         /// </summary>
         public override bool Connect()
         {
@@ -166,12 +167,11 @@ namespace Nornerix.Connectors.Com
                 return false;
             }
 
+            SetState(ConnectState.Connecting);
             Task.Run(() =>
             {
                 try
                 {
-                    SetState(ConnectState.Connecting);
-
                     m_ComPort = new SerialPort(m_Dcb.PortName, m_Dcb.BaudRate, m_Dcb.Parity, m_Dcb.DataBits, m_Dcb.StopBits);
                     m_ComPort.Open();
                 }
@@ -181,6 +181,12 @@ namespace Nornerix.Connectors.Com
 
                     CloseSerialPort();
                     SetState(ConnectState.Disconnect, -1999);
+                    return;
+                }
+
+                if (m_State != ConnectState.Connecting)
+                {
+                    CloseSerialPort();
                     return;
                 }
 
