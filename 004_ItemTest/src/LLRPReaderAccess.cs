@@ -58,6 +58,13 @@ namespace ItemTest
         private static object unique_tag_log_file_lock = new object();
 
         /// <summary>
+        /// How many readers have the shared writers in use (IO_Init done, CleanUp not yet), and
+        /// whether this one does; the last one to clean up closes the writers.
+        /// </summary>
+        private static int log_file_users = 0;
+        private bool uses_log_files = false;
+
+        /// <summary>
         /// Static, so it counts reports across all readers in the process.
         /// </summary>
         static uint RO_ACCESS_REPORT_COUNT = 0;           // ROAccessReport Count
@@ -128,9 +135,13 @@ namespace ItemTest
         {
             get
             {
-                // Created lazily on first use and kept for the life of the instance; CleanUp
-                // closes it but does not clear it.
-                _llrp_conn = _llrp_conn ?? ConcreteImpinjFactory.Instance.CreateLLRPConnection();
+                // Created lazily on first use, with the report handler added once, and kept for the
+                // life of the instance; CleanUp closes it but does not clear it.
+                if (_llrp_conn == null)
+                {
+                    _llrp_conn = ConcreteImpinjFactory.Instance.CreateLLRPConnection();
+                    _llrp_conn.AddOnRoAccessReportReceived(AccessReport);
+                }
                 return _llrp_conn;
             }
         }
@@ -203,20 +214,28 @@ namespace ItemTest
         public void StartReading()
         {
             waiter = new AutoResetEvent(false);
+            // A Stop of an earlier run no longer drops the reports of this one.
+            this.isActive = true;
             // Each step runs only if the previous one succeeded; the log files are opened only
-            // after reading has started, and CleanUp runs either way.
-            if (CommonInit() && GetReaderCapabilities()
-                && SetConfig() && AddRospec() && EnableRospec()
-                && StartRospec())                            // Start Continous read, stops upon STOP special message or STOP_ROSPEC
+            // after reading has started, and CleanUp runs either way, also when a step throws.
+            try
             {
-                this.IO_Init();
-                // A negative test_timeout waits forever until Stop sets the event; 30 seconds
-                // becomes 30000 ms.
-                int waitDuration = this.test_timeout < 0 ? -1 : this.test_timeout * 1000;
-                waiter.WaitOne(waitDuration);                                // Wait for specifided amount of time or till we are stoped using STOP_ROSPEC
-                StopRospec();
+                if (CommonInit() && GetReaderCapabilities()
+                    && SetConfig() && AddRospec() && EnableRospec()
+                    && StartRospec())                            // Start Continous read, stops upon STOP special message or STOP_ROSPEC
+                {
+                    this.IO_Init();
+                    // A negative test_timeout waits forever until Stop sets the event; 30 seconds
+                    // becomes 30000 ms.
+                    int waitDuration = this.test_timeout < 0 ? -1 : this.test_timeout * 1000;
+                    waiter.WaitOne(waitDuration);                                // Wait for specifided amount of time or till we are stoped using STOP_ROSPEC
+                    StopRospec();
+                }
             }
-            CleanUp();
+            finally
+            {
+                CleanUp();
+            }
         }
 
         /// <summary>
@@ -340,7 +359,7 @@ namespace ItemTest
                 }
 
                 //Report the read-data to the demo gui
-                DataReport.Invoke(this, new ReaderReport() { EPC = epcRepo, TID = tidRepo, RSSI = rssiRepo, ReaderIndex = (int)ReaderIndex, Timestamp = timeRepo, Antenna = antennaRepo, Power = Power});
+                DataReport?.Invoke(this, new ReaderReport() { EPC = epcRepo, TID = tidRepo, RSSI = rssiRepo, ReaderIndex = (int)ReaderIndex, Timestamp = timeRepo, Antenna = antennaRepo, Power = Power});
 
                 // Write information to a batch file for data analysis
                 lock (batch_output_file_lock)
@@ -423,9 +442,6 @@ namespace ItemTest
 
             Console.WriteLine("Loading Impinj Extensions\n");
             Impinj_Installer.Install();
-
-            // Create a connection
-            llrp_conn.AddOnRoAccessReportReceived(AccessReport);
 
             // IDs restart at 1 on every connect; each later message takes the next one.
             message_id = 1;                                 // Message_ID start at 1 and increase by 1 for every message
@@ -562,7 +578,7 @@ namespace ItemTest
             {
                 // Only the first sub-regulatory region found is kept; if none is present,
                 // regulatoryRegion keeps its previous value.
-                for (int iParam = 0; iParam < rsp.Custom.Length; iParam++)
+                for (int iParam = 0; rsp.Custom != null && iParam < rsp.Custom.Length; iParam++)
                 {
                     PARAM_ImpinjSubRegulatoryRegion subRegulatory = rsp.Custom[iParam] as PARAM_ImpinjSubRegulatoryRegion;
                     if(subRegulatory != null)
@@ -676,6 +692,11 @@ namespace ItemTest
         {
             lock (batch_output_file_lock)
             {
+                if (!uses_log_files)
+                {
+                    uses_log_files = true;
+                    log_file_users++;
+                }
                 // Because the writers are shared, the first reader to start opens them and later
                 // readers reuse them. A writer closed by CleanUp is not reset to null here.
                 if (batch_output_file == null || batch_output_file.BaseStream == null)
@@ -700,8 +721,8 @@ namespace ItemTest
                 {
                     if (!string.IsNullOrEmpty(unique_tag_log_filename))
                     {
-                        // The "log" directory is created only in the batch branch above; if
-                        // merge_name is empty it may not exist.
+                        // merge_name may be empty, so the "log" directory is created here too.
+                        Directory.CreateDirectory("log");
                         unique_tag_log_file = new StreamWriter(File.Open(Path.Combine("log", unique_tag_log_filename), FileMode.Create));
                     }
                 }
@@ -745,16 +766,23 @@ namespace ItemTest
         {
             // Close log files and connection
             Console.WriteLine("Exiting.");
-            // Closes the shared writers, which affects every reader still using them.
+            // The shared writers are closed only when no other reader still logs to them.
+            bool lastUser;
             lock (batch_output_file_lock)
             {
-                if (batch_output_file != null)
+                if (uses_log_files)
+                {
+                    uses_log_files = false;
+                    log_file_users--;
+                }
+                lastUser = log_file_users == 0;
+                if (batch_output_file != null && lastUser)
                     batch_output_file.Close();
             }
 
             lock(unique_tag_log_file_lock)
             {
-                if (unique_tag_log_file != null)
+                if (unique_tag_log_file != null && lastUser)
                     unique_tag_log_file.Close();
             }
 
