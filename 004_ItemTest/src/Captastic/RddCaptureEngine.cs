@@ -42,6 +42,11 @@ namespace Captastic
             }
         }
 
+        /// <summary>
+        /// Why the last Start ended early; empty when its stream ended or Stop was called.
+        /// </summary>
+        public string ErrorMessage { get; private set; } = String.Empty;
+
         public RddCaptureEngine(string hostname, string username, string password)
         {
             this.hostname = hostname;
@@ -133,7 +138,9 @@ namespace Captastic
         {
             // Start blocks until the stream ends or Stop is seen, so Stop must come from another
             // thread or from a subscriber's handler. IsRunning is set before connecting so bound
-            // controls show the connection attempt.
+            // controls show the connection attempt, and goes false again when Start returns.
+            this.shutdown = false;
+            this.ErrorMessage = String.Empty;
             this.IsRunning = true;
 
             int n;
@@ -171,7 +178,7 @@ namespace Captastic
                             // after Stop is dropped rather than delivered.
                             if (this.shutdown == false)
                             {
-                                this._OnDataCapture(this, capture);
+                                this._OnDataCapture?.Invoke(this, capture);
                             }
                         }
                     } while (n > 0 && this.shutdown == false);
@@ -180,11 +187,14 @@ namespace Captastic
             catch (WebException we)
             {
                 Console.WriteLine("HTTP exception : {0}", we.Message);
+                this.ErrorMessage = we.Message;
             }
             catch (Exception e)
             {
                 Console.WriteLine("General exception : {0}", e.Message);
+                this.ErrorMessage = e.Message;
             }
+            this.IsRunning = false;
         }
 
         public event DataCaptureEventHandler OnDataCapture
