@@ -209,16 +209,18 @@ namespace ItemTest
             {
                 try
                 {
-                    FileStream filestream = File.Open(file, FileMode.Open);
-                    var streamReader = new StreamReader(filestream);
-
-                    string currentLine;
-                    while ((currentLine = streamReader.ReadLine()) != null)
+                    // Read access alone, so a read-only list loads; the stream is closed on an
+                    // error too.
+                    using (FileStream filestream = File.Open(file, FileMode.Open, FileAccess.Read))
                     {
-                        ParseTagOfInterestFileLine(currentLine, fileInfo);
-                    }
+                        var streamReader = new StreamReader(filestream);
 
-                    filestream.Close();
+                        string currentLine;
+                        while ((currentLine = streamReader.ReadLine()) != null)
+                        {
+                            ParseTagOfInterestFileLine(currentLine, fileInfo);
+                        }
+                    }
                 }
                 catch (Exception error)
                 {
