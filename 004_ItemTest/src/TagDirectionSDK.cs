@@ -55,7 +55,8 @@ namespace ItemTest
         /// <param name="logFilenameWithoutExtensions">The log file name. You can use this file name to tie the log history to a specific run</param>
         /// <param name="uniqueTagLogEnabled">Should a unique tag log be created</param>
         /// <param name="visualizationConfiguration">Configuration parameters for the visualization</param>
-        internal void StartTagDirection(ReaderConfiguration activeReader, string logFilenameWithoutExtensions, bool uniqueTagLogEnabled, VisualizationConfiguration visualizationConfiguration)
+        /// <returns>false when the reader could not be set up; it is then stopped again</returns>
+        internal bool StartTagDirection(ReaderConfiguration activeReader, string logFilenameWithoutExtensions, bool uniqueTagLogEnabled, VisualizationConfiguration visualizationConfiguration)
         {
             ActiveReader = activeReader;
 
@@ -82,6 +83,11 @@ namespace ItemTest
             {
                 fileThread.Start();
             }
+            else
+            {
+                StopDirection();
+            }
+            return fileThread != null;
         }
 
         /// <summary>
@@ -142,7 +148,7 @@ namespace ItemTest
             }
 
             // A null return means setup failed and reading was never started; StartTagDirection
-            // then silently does nothing more.
+            // then stops the reader and returns false.
             return null;
         }
 
@@ -473,14 +479,19 @@ namespace ItemTest
             info.EntryIntervalElapsed += OnEntryIntervalElapsed;
             info.ExitIntervalElapsed += OnExitIntervalElapsed;
 
-            // stash away the info so we know where things are
-            EpcToDirectionSquareInfo.TryAdd(epc, info);
+            // stash away the info so we know where things are; a tag that enters again replaces
+            // the square it had, whose countdowns stop
+            EpcToDirectionSquareInfo.AddOrUpdate(epc, info, (key, stale) =>
+            {
+                stale.CurrentState = DirectionSquareInfo.State.Disabled;
+                return info;
+            });
 
             // start the visualization's countdown timer
             info.StartEntryCountdown();
 
             // report back to the client that we should move this tag to its destination sector and change its visualization
-            TagMoved(this, new TagMoveEventArgs()
+            TagMoved?.Invoke(this, new TagMoveEventArgs()
             {
                 EpcToMove = epc,
                 DestinationSector = updatedSector
@@ -515,6 +526,8 @@ namespace ItemTest
         void OnExitIntervalElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             TagSquareInfo directionInfo = sender as TagSquareInfo;
+            // The tag has left, so its square is forgotten.
+            EpcToDirectionSquareInfo.TryRemove(directionInfo.Epc, out _);
             if ((TagMoved != null) && ActiveReader != null && ActiveReader.IsActive)
             {
                 TagMoveEventArgs moveEventArgs = new TagMoveEventArgs();

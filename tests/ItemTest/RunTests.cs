@@ -137,5 +137,13 @@ namespace Tests.ItemTest
             Assert.Equal((ushort)TagDirectionSDK.Sectors.Sector2, moves[EPC_1]);
             Assert.Equal((ushort)TagDirectionSDK.Sectors.Sector3, moves[EPC_2]);
         }
+
+        [Fact]
+        public void DirectionOnAReaderThatCannotConnectSaysItDidNotStart()
+        {
+            TagDirectionSDK direction = new TagDirectionSDK();
+
+            Assert.False(direction.StartTagDirection(NewReader(" "), string.Empty, false, new VisualizationConfiguration()));
+        }
     }
 }
