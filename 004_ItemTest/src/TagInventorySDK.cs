@@ -96,6 +96,8 @@ namespace ItemTest
             }
             else
             {
+                // The readers that were set up are disconnected again and the log is closed.
+                Pause();
                 CurrentState = ETagInventoryState.Idle;
             }
         }
@@ -173,6 +175,7 @@ namespace ItemTest
                 }
                 else
                 {
+                    Pause();
                     CurrentState = ETagInventoryState.Idle;
                     return;
                 }
@@ -226,6 +229,7 @@ namespace ItemTest
             }
             else
             {
+                Pause();
                 CurrentState = ETagInventoryState.Idle;
             }
         }
