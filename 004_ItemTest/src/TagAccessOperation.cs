@@ -158,6 +158,8 @@ namespace ItemTest
         
         void EndOperation()
         {
+            // Also detaches the handler when a step threw before the result came.
+            Reader.TagOpComplete -= OnTagOpComplete;
             Reader.Stop();
             Reader.Disconnect();
             complete = false;
