@@ -172,9 +172,8 @@ namespace ItemTest
         }
         
         /// <summary>
-        /// Returns the position of the match in ActiveReaders. With no match the loop runs to the
-        /// end and the last index is returned, not -1. -1 is returned only for an empty address or
-        /// an empty list.
+        /// Returns the position of the match in ActiveReaders, or -1 for an empty address or no
+        /// match.
         /// </summary>
         public static int GetReaderIndex(AllReaders allReaders, string readerAddress)
         {
@@ -186,11 +185,11 @@ namespace ItemTest
                     readerIndex++;
                     if (String.Compare(readerConfig.Name, readerAddress) == 0)
                     {
-                        break;
+                        return readerIndex;
                     }
                 }
             }
-            return readerIndex;
+            return -1;
         }
 
         static public ushort getPolarizedAntennaNumber(ushort antennaNumber, bool isHorizontalPolarization, ReaderModel readerModel)
