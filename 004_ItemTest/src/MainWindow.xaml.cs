@@ -227,8 +227,10 @@ namespace ItemTest
                     return;
                 }
                 BuildDirectionPanels(activeReader.ProfileConfiguration.DirectionConfiguration);
-                tagDirection.StartTagDirection(activeReader, textBoxLogFile.Text, uniqueTagLogEnabled, visualizationConfiguration);
-                SetRunning(tabItemDirection);
+                if (tagDirection.StartTagDirection(activeReader, textBoxLogFile.Text, uniqueTagLogEnabled, visualizationConfiguration))
+                {
+                    SetRunning(tabItemDirection);
+                }
             }
             else if (tabItemLocation.IsSelected)
             {
