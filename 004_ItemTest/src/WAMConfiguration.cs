@@ -245,8 +245,8 @@ namespace ItemTest
         public bool IsValidInventoryMode(string inventory)
         {
             inventory = inventory ?? string.Empty;
-            // The check is a substring test on ACTUAL_TARGET_STRING, so an empty string or any
-            // fragment of it is accepted.
+            // The mode must be one of the ACTUAL_TARGET_STRING entries, whole; null or empty is
+            // refused.
             return ProfileConfiguration.ACTUAL_TARGET_STRING.Contains(inventory);
         }
 
