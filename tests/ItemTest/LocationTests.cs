@@ -51,8 +51,10 @@ namespace Tests.ItemTest
 
             Assert.True(location.StartTagLocation(new[] { NewReader("localhost") }, "location", false));
             Assert.True(StandInRun.WaitFor(() => reports.Contains(EPC_2 + ",1")));
-            File.WriteAllLines("tags.txt", new[] { EPC_1 + ",1,-50,E28011052000,2,150,-80" });
-            File.SetLastWriteTimeUtc("tags.txt", System.DateTime.UtcNow.AddMinutes(1));
+            // The new file is swapped in whole, so the reader never reads it half written.
+            File.WriteAllLines("tags.new", new[] { EPC_1 + ",1,-50,E28011052000,2,150,-80" });
+            File.SetLastWriteTimeUtc("tags.new", System.DateTime.UtcNow.AddMinutes(1));
+            File.Replace("tags.new", "tags.txt", null);
             Assert.True(StandInRun.WaitFor(() => reports.Contains(EPC_2 + ",0")));
             location.StopLocation();
 
