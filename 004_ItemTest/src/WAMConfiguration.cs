@@ -320,8 +320,8 @@ namespace ItemTest
                 }
 
             }
-            // Reached only when every entry passed. Accepting per-antenna powers switches the mode
-            // away from the shared Power value.
+            // Reached when every entry passed, or the list was empty. Accepting per-antenna powers
+            // switches the mode away from the shared Power value.
             if (success)
                 TxPowerConfigType = TxPowerConfigurationType.Individual;
             return success;
