@@ -143,8 +143,8 @@ namespace Captastic
             this.ErrorMessage = String.Empty;
             this.IsRunning = true;
 
-            int n;
-            byte[] b = new byte[BUFFER_SIZE];
+            int bytesRead;
+            byte[] readBuffer = new byte[BUFFER_SIZE];
 
             try
             {
@@ -161,19 +161,19 @@ namespace Captastic
                 {
                     do
                     {
-                        n = stream.Read(b, 0, BUFFER_SIZE);
-                        if (n > 0)
+                        bytesRead = stream.Read(readBuffer, 0, BUFFER_SIZE);
+                        if (bytesRead > 0)
                         {
                             BinaryDataCapture capture = new BinaryDataCapture
                             {
-                                size = n,
+                                size = bytesRead,
                                 buffer = new byte[BUFFER_SIZE]
                             };
                             // The whole 1024-byte buffer is copied, but only the first size bytes
                             // are from this read. If Read returns 300, bytes 300 to 1023 are left
                             // over from earlier reads. Each capture gets its own array, so
-                            // subscribers may keep it while b is reused.
-                            b.CopyTo(capture.buffer, 0);
+                            // subscribers may keep it while readBuffer is reused.
+                            readBuffer.CopyTo(capture.buffer, 0);
                             // Stop can be called while Read is blocked, so a chunk that arrives
                             // after Stop is dropped rather than delivered.
                             if (this.shutdown == false)
@@ -181,7 +181,7 @@ namespace Captastic
                                 this._OnDataCapture?.Invoke(this, capture);
                             }
                         }
-                    } while (n > 0 && this.shutdown == false);
+                    } while (bytesRead > 0 && this.shutdown == false);
                 }
             }
             catch (WebException we)
