@@ -283,13 +283,13 @@ namespace ItemTest.source.viewmodel
     {
       _commaSeparatedAntennaList = commaSeparatedAntennaList;
 
-      List<ushort> commaSeperatedAntennaCollection = commaSeparatedAntennaList.Replace(" ", string.Empty).Split(',')
+      List<ushort> commaSeparatedAntennaCollection = commaSeparatedAntennaList.Replace(" ", string.Empty).Split(',')
                                                     .Where(s => !string.IsNullOrWhiteSpace(s))
                                                     .Select(antennaString => ushort.Parse(antennaString))
                                                     .ToList();
 
       // Only enable flags change; power levels and the antenna set stay as they are.
-      AntennaConfigurations.ForEach(ac => ac.IsEnabled = commaSeperatedAntennaCollection.Contains(ac.AntennaNumber));
+      AntennaConfigurations.ForEach(ac => ac.IsEnabled = commaSeparatedAntennaCollection.Contains(ac.AntennaNumber));
     }
     #endregion Methods
 

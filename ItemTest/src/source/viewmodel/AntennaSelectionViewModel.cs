@@ -197,10 +197,10 @@ namespace ItemTest.source.viewmodel
     /// <summary>
     /// Update configuration by enabling the given antennas.
     /// </summary>
-    /// <param name="commaSeperatedAntennaList">A csv list of the antennas to be enabled.</param>
-    public void EnableAntennas( string commaSeperatedAntennaList )
+    /// <param name="commaSeparatedAntennaList">A csv list of the antennas to be enabled.</param>
+    public void EnableAntennas( string commaSeparatedAntennaList )
     {
-      List<ushort> commaSeperatedAntennaCollection = commaSeperatedAntennaList.Replace(" ", string.Empty).Split(',')
+      List<ushort> commaSeparatedAntennaCollection = commaSeparatedAntennaList.Replace(" ", string.Empty).Split(',')
                                                     .Where(s => !string.IsNullOrWhiteSpace(s))
                                                     .Select(antennaString => ushort.Parse(antennaString))
                                                     .ToList();
@@ -211,7 +211,7 @@ namespace ItemTest.source.viewmodel
         {
           // Antennas not in the list are turned off, so this replaces the selection instead of
           // adding to it.
-          entry.Enabled = commaSeperatedAntennaCollection.Contains(entry.ID);
+          entry.Enabled = commaSeparatedAntennaCollection.Contains(entry.ID);
         }
       }
     }
