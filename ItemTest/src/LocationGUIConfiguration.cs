@@ -42,7 +42,7 @@ namespace ItemTest
 
         // Defaults
         public const int DEFAULT_DISTANCE = 400;
-        public const int DEFAULT_HEAPMAP_PERSISTENCE = 200; // Default to 200
+        public const int DEFAULT_HEATMAP_PERSISTENCE = 200; // Default to 200
         public const int DEFAULT_HEATMAP_RADIUS = 50;
         public const int DEFAULT_HEATMAP_INTENSITY = 50;
         public const bool DEFAULT_LOCATION_BLACK_BACKGROUND = false; // White background is default
@@ -108,7 +108,7 @@ namespace ItemTest
             GridLinesVisible = true;
             ReadersVisible = true;
             TagTransitionTime = DEFAULT_TAG_TRANSITION_TIME;
-            HeatMapPersistence = DEFAULT_HEAPMAP_PERSISTENCE;
+            HeatMapPersistence = DEFAULT_HEATMAP_PERSISTENCE;
             HeatMapRadius = DEFAULT_HEATMAP_RADIUS;
             HeatMapIntensity = DEFAULT_HEATMAP_INTENSITY;
             LocationBlackBackground = DEFAULT_LOCATION_BLACK_BACKGROUND;
