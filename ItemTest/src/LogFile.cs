@@ -52,8 +52,8 @@ namespace ItemTest
             UniqueTagLogFileStreamWriter?.Close();
             if (uniqueTagLogEnabled)
             {
-                string uniqueLoglogFilename = string.Format("{0}_unique_tag_log_{1}.csv", logFilenameWithoutExtension, FileSystem.GetTimestamp());
-                UniqueTagLogFileStreamWriter = new StreamWriter(System.IO.Path.Combine(FileSystem.LOG_FILE_LOCATION, uniqueLoglogFilename));
+                string uniqueLogFilename = string.Format("{0}_unique_tag_log_{1}.csv", logFilenameWithoutExtension, FileSystem.GetTimestamp());
+                UniqueTagLogFileStreamWriter = new StreamWriter(System.IO.Path.Combine(FileSystem.LOG_FILE_LOCATION, uniqueLogFilename));
             }
 
             // Store the Reader Profile into the Log-File
