@@ -595,17 +595,17 @@ namespace ItemTest
         public bool SetConfig()
         {
 
-            Org.LLRP.LTK.LLRPV1.DataType.Message preCusomizedMsg;
+            Org.LLRP.LTK.LLRPV1.DataType.Message preCustomizedMsg;
             ENUM_LLRP_MSG_TYPE msgType;
 
             // Locks on the string instance itself, which is shared by any other code holding the
             // same string.
             lock (config_file_contents)
             {
-                LLRPXmlParser.ParseXMLToLLRPMessage(config_file_contents, out preCusomizedMsg, out msgType);
+                LLRPXmlParser.ParseXMLToLLRPMessage(config_file_contents, out preCustomizedMsg, out msgType);
             }
 
-            if (preCusomizedMsg == null)
+            if (preCustomizedMsg == null)
             {
                 this.reportErrorMessage("Unable to set config because the Config file contained no message at all.");
                 return false;
@@ -619,7 +619,7 @@ namespace ItemTest
                 return false;
             }
 
-            MSG_SET_READER_CONFIG conf = (MSG_SET_READER_CONFIG)preCusomizedMsg;
+            MSG_SET_READER_CONFIG conf = (MSG_SET_READER_CONFIG)preCustomizedMsg;
             conf.MSG_ID = message_id;
             message_id++;
 
@@ -631,14 +631,14 @@ namespace ItemTest
 
         public bool AddRospec()
         {
-            Org.LLRP.LTK.LLRPV1.DataType.Message preCusomizedMsg;
+            Org.LLRP.LTK.LLRPV1.DataType.Message preCustomizedMsg;
             ENUM_LLRP_MSG_TYPE msg_type;
 
             lock (rospec_file_contents)
             {
-                LLRPXmlParser.ParseXMLToLLRPMessage(rospec_file_contents, out preCusomizedMsg, out msg_type);
+                LLRPXmlParser.ParseXMLToLLRPMessage(rospec_file_contents, out preCustomizedMsg, out msg_type);
             }
-            if (preCusomizedMsg == null)
+            if (preCustomizedMsg == null)
             {
                 this.reportErrorMessage("Unable to add rospec because the Rospec file contained no message at all.");
                 return false;
@@ -649,7 +649,7 @@ namespace ItemTest
                 return false;
             }
 
-            MSG_ADD_ROSPEC add = (MSG_ADD_ROSPEC)preCusomizedMsg;
+            MSG_ADD_ROSPEC add = (MSG_ADD_ROSPEC)preCustomizedMsg;
             // Post-increment: the message gets the current ID and the counter advances.
             add.MSG_ID = message_id++;
 
