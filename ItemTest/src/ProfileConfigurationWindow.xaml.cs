@@ -1046,7 +1046,7 @@ namespace ItemTest
                 if (!wamConfiguration.IsValidPowerIndex(powerIndex, readerMaxPower))
                 {
                     tabItemWAM.IsSelected = true;
-                    DisplayErrorMessage("WAM Power", 1.ToString(), 81.ToString());
+                    DisplayErrorMessage("WAM Power", WAMConfiguration.POWER_MIN_INDEX.ToString(), WAMConfiguration.DEFAULT_POWER_MAX_INDEX.ToString());
                     return false;
                 }
             }
@@ -1202,7 +1202,7 @@ namespace ItemTest
             {
                 tabItemLocation.IsSelected = true;
                 DisplayErrorMessage("location height",
-                    100.ToString(), 1000.ToString(), "cm");
+                    LocationConfiguration.HEIGHT_MIN.ToString(), LocationConfiguration.HEIGHT_MAX.ToString(), "cm");
                 return false;
             }
 
@@ -1229,7 +1229,7 @@ namespace ItemTest
             {
                 tabItemLocation.IsSelected = true;
                 DisplayErrorMessage("location orientation",
-                    (-180).ToString(), 180.ToString(), "degrees");
+                    LocationConfiguration.ORIENTATION_MIN.ToString(), LocationConfiguration.ORIENTATION_MAX.ToString(), "degrees");
                 return false;
             }
 
@@ -1238,7 +1238,7 @@ namespace ItemTest
             {
                 tabItemLocation.IsSelected = true;
                 DisplayErrorMessage("compute window",
-                    1.ToString(), 65535.ToString(), "seconds");
+                    LocationConfiguration.COMPUTE_WINDOW_MIN.ToString(), LocationConfiguration.COMPUTE_WINDOW_MAX.ToString(), "seconds");
                 return false;
             }
 
@@ -1247,7 +1247,7 @@ namespace ItemTest
             {
                 tabItemLocation.IsSelected = true;
                 DisplayErrorMessage("tag age interval",
-                    1.ToString(), 65535.ToString());
+                    LocationConfiguration.TAG_AGE_INTERVAL_MIN.ToString(), LocationConfiguration.TAG_AGE_INTERVAL_MAX.ToString());
                 return false;
             }
 
@@ -1256,7 +1256,7 @@ namespace ItemTest
             {
                 tabItemLocation.IsSelected = true;
                 DisplayErrorMessage("update interval",
-                    0.ToString(), 65535.ToString(), "seconds");
+                    LocationConfiguration.UPDATE_INTERVAL_MIN.ToString(), LocationConfiguration.UPDATE_INTERVAL_MAX.ToString(), "seconds");
                 return false;
             }
 
@@ -1304,7 +1304,7 @@ namespace ItemTest
             {
                 tabItemLocation.IsSelected = true;
                 DisplayErrorMessage("location session",
-                    2.ToString(), 3.ToString());
+                    LocationConfiguration.LOCATION_SESSION_MIN.ToString(), LocationConfiguration.LOCATION_SESSION_MAX.ToString());
                 return false;
             }
 
@@ -1333,7 +1333,7 @@ namespace ItemTest
             }
 
             // The count limit of 24 is checked before the per-value range of 1 to 52.
-            if (disabledBeamList.Count > 24)
+            if (disabledBeamList.Count > LocationConfiguration.MAX_DISABLED_ANTENNAS)
             {
                 tabItemLocation.IsSelected = true;
                 MessageBox.Show("Invalid Disabled Beam List! Cannot disable more than 24 beams at once.");
@@ -1342,7 +1342,7 @@ namespace ItemTest
 
             foreach (ushort disabledBeam in disabledBeamList)
             {
-                if (disabledBeam < 1 || disabledBeam > 52)
+                if (disabledBeam < LocationConfiguration.MIN_ANTENNA_NUMBER || disabledBeam > LocationConfiguration.MAX_ANTENNA_NUMBER)
                 {
                     tabItemLocation.IsSelected = true;
                     MessageBox.Show("Invalid Disabled Beam List! All values must be between 1 and 52.");
@@ -1469,7 +1469,7 @@ namespace ItemTest
             {
                 tabItemTagDirection.IsSelected = true;
                 DisplayErrorMessage("tag population limit",
-                    1.ToString(), 250.ToString());
+                    DirectionConfiguration.TAG_POPULATION_LIMIT_MIN.ToString(), DirectionConfiguration.TAG_POPULATION_LIMIT_MAX.ToString());
                 return false;
             }
 
