@@ -427,9 +427,9 @@ namespace ItemTest
                     UpdateInterval = XMLHandler.GetValue<ushort>(locationRoot.Element(UPDATE_INTERVAL_NAME), ushort.TryParse, UPDATE_INTERVAL_DEFAULT);
                     ModeIndex = XMLHandler.GetValue<uint>(locationRoot.Element(ProfileConfiguration.MODE_INDEX_NAME), uint.TryParse, LOCATION_MODE_INDEX_DEFAULT);
                     Session = XMLHandler.GetValue<uint>(locationRoot.Element(ProfileConfiguration.SESSION_NAME), uint.TryParse, SESSION_DEFAULT);
-                    // A missing or unparsable power index falls back to 81 here, not to
-                    // ProfileConfiguration.POWER_DEFAULT, which the constructor uses.
-                    Power = XMLHandler.GetValue<uint>(locationRoot.Element(ProfileConfiguration.POWER_INDEX_NAME), uint.TryParse, 81u);
+                    // A missing or unparsable power index falls back to
+                    // ProfileConfiguration.POWER_DEFAULT, which the constructor uses too.
+                    Power = XMLHandler.GetValue<uint>(locationRoot.Element(ProfileConfiguration.POWER_INDEX_NAME), uint.TryParse, ProfileConfiguration.POWER_DEFAULT);
                     // This raises a stored 0 to 1, so the loaded power index is never below 1. Any
                     // value from 1 up is kept as it is.
                     Power = Math.Max(1u, Power); // 0% Power is always bad, so minimum power must be 1%
