@@ -213,7 +213,7 @@ namespace ItemTest
                     }
                     Filter = XMLHandler.GetValue<string>(directionRoot.Element(ProfileConfiguration.FILTER_NAME));
                     MemoryBank = XMLHandler.GetValue<string>(directionRoot.Element(ProfileConfiguration.MEMORY_BANK_NAME));
-                    BitPointer = XMLHandler.GetValue<uint>(directionRoot.Element(ProfileConfiguration.BIT_POINTER_NAME), uint.TryParse, (uint)ProfileConfiguration.BITPOINTER_DEFAULT);
+                    BitPointer = XMLHandler.GetValue<uint>(directionRoot.Element(ProfileConfiguration.BIT_POINTER_NAME), uint.TryParse, ProfileConfiguration.BITPOINTER_DEFAULT);
                     MaskLength = XMLHandler.GetValue<uint>(directionRoot.Element(ProfileConfiguration.MASK_LENGTH_NAME), uint.TryParse, ProfileConfiguration.MASKLENGTH_DEFAULT);
                     Power = XMLHandler.GetValue<uint>(directionRoot.Element(ProfileConfiguration.POWER_INDEX_NAME), uint.TryParse, ProfileConfiguration.POWER_DEFAULT);
                     ModeIndex = XMLHandler.GetValue<uint>(directionRoot.Element(ProfileConfiguration.MODE_INDEX_NAME), uint.TryParse, DIRECTION_MODE_INDEX_DEFAULT);

@@ -434,7 +434,7 @@ namespace ItemTest
                     // value from 1 up is kept as it is.
                     Power = Math.Max(1u, Power); // 0% Power is always bad, so minimum power must be 1%
                     Filter = XMLHandler.GetValue<string>(locationRoot.Element(ProfileConfiguration.FILTER_NAME));
-                    BitPointer = XMLHandler.GetValue<uint>(locationRoot.Element(ProfileConfiguration.BIT_POINTER_NAME), uint.TryParse, (uint)ProfileConfiguration.BITPOINTER_DEFAULT);
+                    BitPointer = XMLHandler.GetValue<uint>(locationRoot.Element(ProfileConfiguration.BIT_POINTER_NAME), uint.TryParse, ProfileConfiguration.BITPOINTER_DEFAULT);
                     MaskLength = XMLHandler.GetValue<uint>(locationRoot.Element(ProfileConfiguration.MASK_LENGTH_NAME), uint.TryParse, ProfileConfiguration.MASKLENGTH_DEFAULT);
                     MemoryBank = XMLHandler.GetValue<string>(locationRoot.Element(ProfileConfiguration.MEMORY_BANK_NAME));
                     SelectedETSIFrequencyEnabled = XMLHandler.GetValue<bool>(locationRoot.Element(ProfileConfiguration.SELECTED_ETSI_FREQUENCY_NAME), bool.TryParse);
