@@ -359,7 +359,7 @@ namespace ItemTest
                 }
 
                 //Report the read-data to the demo gui
-                DataReport?.Invoke(this, new ReaderReport() { EPC = epcRepo, TID = tidRepo, RSSI = rssiRepo, ReaderIndex = (int)ReaderIndex, Timestamp = timeRepo, Antenna = antennaRepo, Power = Power});
+                DataReport?.Invoke(this, new ReaderReport() { EPC = epcRepo, TID = tidRepo, RSSI = rssiRepo, ReaderIndex = ReaderIndex, Timestamp = timeRepo, Antenna = antennaRepo, Power = Power});
 
                 // Write information to a batch file for data analysis
                 lock (batch_output_file_lock)
