@@ -242,10 +242,9 @@ namespace ItemTest
         {
             // The name is sanitized before it becomes a directory name. The relative "profiles"
             // path resolves against the process working directory.
-            var safeMode = FileSystem.GetSanitizedDirectoryName(name);
-            var dir = System.IO.Path.Combine("profiles", safeMode);
-            var isDeleted = System.IO.Directory.Exists(dir) == false;
-            return isDeleted;
+            var safeName = FileSystem.GetSanitizedDirectoryName(name);
+            var dir = System.IO.Path.Combine("profiles", safeName);
+            return System.IO.Directory.Exists(dir) == false;
         }
 
         public void RemoveDeleted()
@@ -514,16 +513,14 @@ namespace ItemTest
         {
             // Single throws InvalidOperationException unless exactly one active reader has this
             // nickname. Inactive readers are ignored.
-            var localReaderConfiguration = ReaderConfigurations.Single(r => string.Compare(r.Nickname, reader_nickname) == 0 && r.IsActive);
-            return localReaderConfiguration;
+            return ReaderConfigurations.Single(r => string.Compare(r.Nickname, reader_nickname) == 0 && r.IsActive);
         }
 
         internal ReaderConfiguration GetReaderConfigurationFromAddress(string reader_address)
         {
             // Single throws InvalidOperationException unless exactly one active reader has this
             // Name. Inactive readers are ignored.
-            var localReaderConfiguration = ReaderConfigurations.Single(r => string.Compare(r.Name, reader_address) == 0 && r.IsActive);
-            return localReaderConfiguration;
+            return ReaderConfigurations.Single(r => string.Compare(r.Name, reader_address) == 0 && r.IsActive);
         }
 
 
