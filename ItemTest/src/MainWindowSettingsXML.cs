@@ -131,7 +131,7 @@ namespace ItemTest
         /// </summary>
         public static XDocument CreateSettingsFile(MainWindow mainWindow)
         {
-            XDocument doc = new XDocument(
+            return new XDocument(
                 new XDeclaration("1.0", "UTF-8", "yes"),
                 new XElement(MAIN_WINDOW_SETTINGS,
                     new XElement(MAIN_WINDOW_SETTING,
@@ -167,8 +167,6 @@ namespace ItemTest
                     )
                 )
             );
-
-            return doc;
         }
     }
 }
