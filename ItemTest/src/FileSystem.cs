@@ -92,8 +92,8 @@ namespace ItemTest
             else if (result == MessageBoxResult.No)
             {
                 // Replace existing file
-                var result2 = MessageBox.Show(String.Format("Are you sure you want to replace the file {0}?", newFilename), "Replace File", MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.No);
-                if (result2 == MessageBoxResult.No)
+                var confirmResult = MessageBox.Show(String.Format("Are you sure you want to replace the file {0}?", newFilename), "Replace File", MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.No);
+                if (confirmResult == MessageBoxResult.No)
                     okToProceed = false;
             }
             else
@@ -112,8 +112,7 @@ namespace ItemTest
         private static string GetReaderFolderName(string readerName)
         {
             string readerFilename = GetSanitizedDirectoryName(readerName);
-            string readerFolder = System.IO.Path.Combine(PROFILES_FILE_LOCATION, readerFilename);
-            return readerFolder;
+            return System.IO.Path.Combine(PROFILES_FILE_LOCATION, readerFilename);
         }
 
         public static bool ReaderFolderExists(string readerName)
