@@ -762,8 +762,7 @@ namespace ItemTest
 
             advancedTxPowerConfigurationVM.BeginEdit();
 
-            AdvancedTxPowerConfigurationWindow atpcWindow = new AdvancedTxPowerConfigurationWindow(_unityContainer);
-            return atpcWindow;
+            return new AdvancedTxPowerConfigurationWindow(_unityContainer);
         }
 
         /// <summary>
@@ -1356,10 +1355,10 @@ namespace ItemTest
             // LocationAlgorithmConfigEnabled is off the box is blank, so an empty list is stored.
             foreach (var stringRep in LocationAlgorithmControlTextBox.Text.Split(','))
             {
-                uint test;
-                if (uint.TryParse(stringRep, out test))
+                uint configValue;
+                if (uint.TryParse(stringRep, out configValue))
                 {
-                    locationAlgoConfigList.Add(test);
+                    locationAlgoConfigList.Add(configValue);
                 }
             }
 
