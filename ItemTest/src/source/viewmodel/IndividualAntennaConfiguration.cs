@@ -43,7 +43,7 @@ namespace ItemTest.source.viewmodel
     {
       // Listed from maxPower downward in 0.25 steps while at least 10.0; a maxPower of 11.0 gives
       // 11.0, 10.75, 10.5, 10.25, 10.0. Below 10.0 the list is empty.
-      for (double power = maxPower; power >= 10.0; power -= .25)
+      for (double power = maxPower; power >= ReaderUtilities.POWER_MINIMUM_DBM; power -= ReaderUtilities.POWER_STEP_DBM)
       {
         this.SelectableTxPowerLevels.Add(power);
       }

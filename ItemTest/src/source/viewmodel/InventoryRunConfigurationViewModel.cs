@@ -209,7 +209,7 @@ namespace ItemTest.source.viewmodel
         {
           // The end power defaults to the top of the power list, and only while it is still 0.0.
           // For 81 levels: 10.0 + 80 × 0.25 = 30.0.
-          this.EndPower = 10.0 + ((this._maxPowerIndex - 1) * 0.25);
+          this.EndPower = ReaderUtilities.POWER_MINIMUM_DBM + ((this._maxPowerIndex - 1) * ReaderUtilities.POWER_STEP_DBM);
         }
         this.NotifyPropertyChanged(nameof(MaxPowerIndex));
       }
@@ -333,7 +333,7 @@ namespace ItemTest.source.viewmodel
     private List<double> GeneratePowerList(uint maxPowerIndex)
     {
       // Level n is 10.0 + n × 0.25, so 4 levels give 10.0, 10.25, 10.5, 10.75.
-      return new List<double>(Enumerable.Range(0, (int)maxPowerIndex).Select(index => 10.0 + index * 0.25));
+      return new List<double>(Enumerable.Range(0, (int)maxPowerIndex).Select(index => ReaderUtilities.POWER_MINIMUM_DBM + index * ReaderUtilities.POWER_STEP_DBM));
     }
 
     /// <summary>
@@ -344,7 +344,7 @@ namespace ItemTest.source.viewmodel
     {
       List<double> powerStepList = new List<double>();
       // Twenty steps, from 0.25 to 5.0 in increments of 0.25.
-      powerStepList.AddRange(Enumerable.Range(0, 20).Select(index => (1 + index) * 0.25));
+      powerStepList.AddRange(Enumerable.Range(0, 20).Select(index => (1 + index) * ReaderUtilities.POWER_STEP_DBM));
       return powerStepList;
     }
 
