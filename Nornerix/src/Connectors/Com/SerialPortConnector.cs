@@ -180,7 +180,7 @@ namespace Nornerix.Connectors.Com
                     ATrace.e(TAG, E, error, "ERROR. Connect() - Failed to open serial port [{0}] [{1}]", m_Dcb, error.Message);
 
                     CloseSerialPort();
-                    SetState(ConnectState.Disconnect, -1999);
+                    SetState(ConnectState.Disconnect, ConnResult.FailConnect);
                     return;
                 }
 

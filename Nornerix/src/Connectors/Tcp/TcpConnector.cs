@@ -150,7 +150,7 @@ namespace Nornerix.Connectors.Tcp
 
                         CloseSocket();
 
-                        SetState(ConnectState.Disconnect, -1999);
+                        SetState(ConnectState.Disconnect, ConnResult.FailConnect);
 
                         return;
                     }
@@ -169,7 +169,7 @@ namespace Nornerix.Connectors.Tcp
 
                     CloseSocket();
 
-                    SetState(ConnectState.Disconnect, -1999);
+                    SetState(ConnectState.Disconnect, ConnResult.FailConnect);
                 }
             }
             catch (Exception error)
@@ -178,7 +178,7 @@ namespace Nornerix.Connectors.Tcp
 
                 CloseSocket();
 
-                SetState(ConnectState.Disconnect, -1999);
+                SetState(ConnectState.Disconnect, ConnResult.FailConnect);
             }
             });
 

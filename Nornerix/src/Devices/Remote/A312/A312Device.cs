@@ -424,7 +424,7 @@ namespace Nornerix.Devices.Remote.A312
             if (!m_Protocol.Start())
             {
                 ATrace.e(TAG, true, "ERROR. StartService() - Failed to start protocol service");
-                Reconnect(-1010);
+                Reconnect(ConnResult.FailStartCommService);
                 return false;
             }
 
@@ -432,7 +432,7 @@ namespace Nornerix.Devices.Remote.A312
             if (version == null)
             {
                 ATrace.e(TAG, true, "ERROR. StartService() - Failed to get firmware version [{0}]", A312Result.ToString(LastError));
-                Reconnect(-1014);
+                Reconnect(ConnResult.FailGetVersion);
                 return false;
             }
 
@@ -440,7 +440,7 @@ namespace Nornerix.Devices.Remote.A312
             if (string.IsNullOrEmpty(devName))
             {
                 ATrace.e(TAG, true, "ERROR. StartService() - Failed to get device name [{0}]", A312Result.ToString(LastError));
-                Reconnect(-1019);
+                Reconnect(ConnResult.FailGetDevName);
                 return false;
             }
 
@@ -450,7 +450,7 @@ namespace Nornerix.Devices.Remote.A312
             if (LastError != A312Result.ERR_SUCCESSFUL)
             {
                 ATrace.e(TAG, true, "ERROR. StartService() - Failed to get antenna echo detection [{0}]", A312Result.ToString(LastError));
-                Reconnect(-1015);
+                Reconnect(ConnResult.FailGetEchoDetectAntenna);
                 return false;
             }
 
@@ -458,7 +458,7 @@ namespace Nornerix.Devices.Remote.A312
             if (antennaParams == null)
             {
                 ATrace.e(TAG, true, "ERROR. StartService() - Failed to get antenna parameters [{0}]", A312Result.ToString(LastError));
-                Reconnect(-1016);
+                Reconnect(ConnResult.FailGetAntParamEx);
                 return false;
             }
             // With echo detection on, antennas that detected an echo are marked used and pushed to
@@ -469,7 +469,7 @@ namespace Nornerix.Devices.Remote.A312
                 if (antennaParams.Enabled == false)
                 {
                     ATrace.e(TAG, true, "ERROR. StartService() - Failed to invalid all anteanna [{0}]", A312Result.ToString(LastError));
-                    Reconnect(-1013);
+                    Reconnect(ConnResult.InvalidAntenna);
                     return false;
                 }
                 foreach (AntParamEx antenna in antennaParams)
@@ -480,7 +480,7 @@ namespace Nornerix.Devices.Remote.A312
                 if (!SetAntParam(antennaParams.GetParamInfo()))
                 {
                     ATrace.e(TAG, true, "ERROR. StartService() - Failed to set antenna parameters [{0}]", A312Result.ToString(LastError));
-                    Reconnect(-1017);
+                    Reconnect(ConnResult.FailSetAntParam);
                     return false;
                 }
             }
@@ -493,7 +493,7 @@ namespace Nornerix.Devices.Remote.A312
                 if (!SetTxOnOffTime(onOffTime))
                 {
                     ATrace.e(TAG, true, "ERROR. StartService() - Failed to set default tx on/off time [{0}]", A312Result.ToString(LastError));
-                    Reconnect(-1012);
+                    Reconnect(ConnResult.FailInit);
                     return false;
                 }
             }
