@@ -489,7 +489,7 @@ namespace Nornerix.Devices.Remote.A312
             // above V108. Older firmware is left as it is.
             if (version > A312Ver.V108)
             {
-                RfidTxOnOffTimeInfo onOffTime = new RfidTxOnOffTimeInfo(true, 50, 150);
+                RfidTxOnOffTimeInfo onOffTime = new RfidTxOnOffTimeInfo(true, A312Const.DEFAULT_TX_ON_TIME, A312Const.DEFAULT_TX_OFF_TIME);
                 if (!SetTxOnOffTime(onOffTime))
                 {
                     ATrace.e(TAG, true, "ERROR. StartService() - Failed to set default tx on/off time [{0}]", A312Result.ToString(LastError));

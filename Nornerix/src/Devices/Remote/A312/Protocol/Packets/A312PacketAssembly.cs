@@ -3,6 +3,7 @@ using System;
 using Nornerix.Util.Diagnostics;
 
 using Nornerix.Devices.Remote.A312.Protocol.Types;
+using Nornerix.Devices.Remote.A312.Types;
 
 namespace Nornerix.Devices.Remote.A312.Protocol.Packets
 {
@@ -39,7 +40,7 @@ namespace Nornerix.Devices.Remote.A312.Protocol.Packets
         #region public methods
         public A312PacketAssembly()
         {
-            m_Buffer = new byte[1024];
+            m_Buffer = new byte[A312Const.DEFAULT_BUFFER_SIZE];
             m_nSize = 0;
             m_nPos = 0;
             m_lockIO = new object();
@@ -97,7 +98,7 @@ namespace Nornerix.Devices.Remote.A312.Protocol.Packets
         /// </summary>
         public A312PacketBlock ReadPacket()
         {
-            if (m_nSize < 7)
+            if (m_nSize < A312Const.MIN_PACKET_LEN)
                 return null;
 
             m_nPos = 0;
@@ -106,7 +107,7 @@ namespace Nornerix.Devices.Remote.A312.Protocol.Packets
             // the search waits for more data.
             while (m_Buffer[m_nPos] != 'C' || m_Buffer[m_nPos + 1] != 'M')
             {
-                if (m_nSize - (m_nPos + 1) < 7)
+                if (m_nSize - (m_nPos + 1) < A312Const.MIN_PACKET_LEN)
                 {
                     Dequeue(m_nPos);
                     return null;
@@ -120,7 +121,7 @@ namespace Nornerix.Devices.Remote.A312.Protocol.Packets
                 m_nPos = 0;
             }
 
-            if (m_nSize < 7)
+            if (m_nSize < A312Const.MIN_PACKET_LEN)
                 return null;
 
             m_nPos += 2;
@@ -128,7 +129,7 @@ namespace Nornerix.Devices.Remote.A312.Protocol.Packets
             int nSeq = m_Buffer[m_nPos++];
             // Length is little-endian; bytes 0x10 and 0x01 give 16 + 256 = 272.
             int nLength = m_Buffer[m_nPos++] + m_Buffer[m_nPos++] * 256;
-            if (m_nSize < (nLength + 7))
+            if (m_nSize < (nLength + A312Const.MIN_PACKET_LEN))
             {
                 return null;
             }
@@ -163,7 +164,7 @@ namespace Nornerix.Devices.Remote.A312.Protocol.Packets
         {
             byte[] data = null;
             int nPos = 0;
-            data = new byte[block.Length + 7];  // STX(2) + CMD(1) + SEQ(1) + LENGTH(2) + DATA(n) + BCC(1)
+            data = new byte[block.Length + A312Const.MIN_PACKET_LEN];  // STX(2) + CMD(1) + SEQ(1) + LENGTH(2) + DATA(n) + BCC(1)
 
             data[nPos++] = (byte)'C';
             data[nPos++] = (byte)'M';
