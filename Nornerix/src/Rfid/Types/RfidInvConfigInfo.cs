@@ -97,7 +97,7 @@ namespace Nornerix.Rfid.Types
         public void SetValue(int value)
         {
             // Bits 0-4 hold the algorithm; bit 5 is skipped, so stop count starts at bit 6.
-            Algorithm = (AlgorithmType)(byte)(value & 0b0001_1111);
+            Algorithm = (AlgorithmType)(value & 0b0001_1111);
             // Stop count is 8 bits (6-13), so any value from 0 to 255 round-trips.
             InvStopCount = (value >> 6) & 0b1111_1111;
 

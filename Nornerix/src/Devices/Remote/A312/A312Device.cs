@@ -712,7 +712,7 @@ namespace Nornerix.Devices.Remote.A312
             data = builder.GetBytes();
 
             uint result;
-            if ((result = m_Protocol.PostPacket((A312Command.CMD_PC_START_SELECT_AUTO_READ), data)) != A312Result.ERR_SUCCESSFUL)
+            if ((result = m_Protocol.PostPacket(A312Command.CMD_PC_START_SELECT_AUTO_READ, data)) != A312Result.ERR_SUCCESSFUL)
             {
                 ATrace.e(TAG, true, "ERROR. MultReadMemory({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, [{9}]) - Failed to send inventory command [{10}]", readReserved, reservedOffset, reservedLength, readTid, tidOffset, tidLength, readUser, userOffset, userLength, password, A312Result.ToString(result));
                 Action = ActionState.Stop;
@@ -2177,7 +2177,7 @@ namespace Nornerix.Devices.Remote.A312
                     int multiplier = parser.ReadByte();
                     // Wire order is type, start, max Q, min Q, multiplier. The constructor takes
                     // min before max, so both orders must stay matched with SetRfidAlgorithm.
-                    info = new AlgorithmInfo((AlgorithmType)(int)type, start, minQ, maxQ, multiplier);
+                    info = new AlgorithmInfo((AlgorithmType)type, start, minQ, maxQ, multiplier);
                 }
             }
             catch (System.Exception e)
@@ -2868,8 +2868,8 @@ namespace Nornerix.Devices.Remote.A312
                     builder.Write((byte)bank);
                     // The offset and length are nibble-reversed before sending, as this command's
                     // field layout requires. Plain values would land in the wrong nibbles.
-                    builder.Write((ushort)NumUtil.ReverseNibble((ushort)offset));
-                    builder.Write((ushort)NumUtil.ReverseNibble((ushort)length));
+                    builder.Write(NumUtil.ReverseNibble((ushort)offset));
+                    builder.Write(NumUtil.ReverseNibble((ushort)length));
                     builder.Write(HexUtil.GetBytes(data));
                     temp = builder.GetBytes();
                 }
@@ -3486,7 +3486,7 @@ namespace Nornerix.Devices.Remote.A312
             // StartService, m_aryGlobalBands is null and the foreach throws.
             foreach (GlobalBand band in m_aryGlobalBands)
             {
-                if (band.Code == (long)readValue)
+                if (band.Code == readValue)
                 {
                     m_GlobalBand = band;
                     ATrace.i(TAG, true, "INFO. GetGlobalBand() - [{0}]", m_GlobalBand);
