@@ -26,12 +26,12 @@ namespace Nornerix.Connectors.Tcp
         private const bool RECV = false;
 
         private Socket m_Sock;
-        private IPEndPoint m_epLocal;
+        private IPEndPoint m_epRemote;
 
         public TcpConnector() : base(typeof(TcpConnector).Name, ConnectType.TcpClient)
         {
             m_Sock = null;
-            m_epLocal = null;
+            m_epRemote = null;
             Address = string.Empty;
             Port = 0;
 
@@ -50,14 +50,14 @@ namespace Nornerix.Connectors.Tcp
         /// The base constructor runs first, so the address and port fields are overwritten with the
         /// values of the given endpoint.
         /// </summary>
-        public TcpConnector(IPEndPoint localEP) : this()
+        public TcpConnector(IPEndPoint remoteEP) : this()
         {
             m_Sock = null;
-            m_epLocal = localEP;
-            Address = m_epLocal.Address.ToString();
-            Port = m_epLocal.Port;
+            m_epRemote = remoteEP;
+            Address = m_epRemote.Address.ToString();
+            Port = m_epRemote.Port;
 
-            ATrace.i(TAG, I, "INFO. $TcpConnector([{0}])", localEP);
+            ATrace.i(TAG, I, "INFO. $TcpConnector([{0}])", remoteEP);
         }
 
         /// <summary>
@@ -67,9 +67,9 @@ namespace Nornerix.Connectors.Tcp
         public TcpConnector(Socket socket) : base(typeof(TcpConnector).Name, ConnectType.TcpClient)
         {
             m_Sock = socket;
-            m_epLocal = (IPEndPoint)socket.RemoteEndPoint;
-            Address = m_epLocal.Address.ToString();
-            Port = m_epLocal.Port;
+            m_epRemote = (IPEndPoint)socket.RemoteEndPoint;
+            Address = m_epRemote.Address.ToString();
+            Port = m_epRemote.Port;
 
             ATrace.i(TAG, I, "INFO. $TcpConnector()");
         }
@@ -101,13 +101,13 @@ namespace Nornerix.Connectors.Tcp
             return Connect(new IPEndPoint(NetUtil.GetIPAddress(hostName, IPAddress.Any), port));
         }
 
-        public bool Connect(IPEndPoint localEP)
+        public bool Connect(IPEndPoint remoteEP)
         {
-            ATrace.d(TAG, D, "DEBUG. Connect([{0}])", localEP);
+            ATrace.d(TAG, D, "DEBUG. Connect([{0}])", remoteEP);
 
-            m_epLocal = localEP;
-            Address = m_epLocal.Address.ToString();
-            Port = m_epLocal.Port;
+            m_epRemote = remoteEP;
+            Address = m_epRemote.Address.ToString();
+            Port = m_epRemote.Port;
 
             return Connect();
         }
@@ -133,7 +133,7 @@ namespace Nornerix.Connectors.Tcp
             {
                 m_Sock = new Socket(SocketType.Stream, ProtocolType.Tcp);
 
-                IAsyncResult ar = m_Sock.BeginConnect(m_epLocal, null, null);
+                IAsyncResult ar = m_Sock.BeginConnect(m_epRemote, null, null);
                 // This waits up to ConnectTimeout. On a timeout the socket is closed, which
                 // abandons the pending connect.
                 if (ar.AsyncWaitHandle.WaitOne(ConnectTimeout, true))
@@ -221,7 +221,7 @@ namespace Nornerix.Connectors.Tcp
                 }
 
                 m_Sock = null;
-                m_epLocal = null;
+                m_epRemote = null;
 
                 SetState(ConnectState.Disconnect, result);
             }
@@ -247,7 +247,7 @@ namespace Nornerix.Connectors.Tcp
                         return;
 
                     m_Sock = null;
-                    m_epLocal = null;
+                    m_epRemote = null;
 
                     SetState(ConnectState.Disconnect, result);
                 }, m_Sock);
@@ -349,8 +349,8 @@ namespace Nornerix.Connectors.Tcp
 
         public override string ToString()
         {
-            if (m_epLocal != null)
-                return m_epLocal.ToString();
+            if (m_epRemote != null)
+                return m_epRemote.ToString();
 
             return "0.0.0.0:0";
         }
