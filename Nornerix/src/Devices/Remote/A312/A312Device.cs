@@ -3598,14 +3598,14 @@ namespace Nornerix.Devices.Remote.A312
                 return null;
             }
 
-            int adc_0 = (int)ReadOEMRegister(A312Const.OEMCFGADDR_RFCAL_REVPWR_A0);
+            int revCal0 = (int)ReadOEMRegister(A312Const.OEMCFGADDR_RFCAL_REVPWR_A0);
             if (LastError != A312Result.ERR_SUCCESSFUL)
             {
                 ATrace.e(TAG, true, "ERROR. GetAntParamEx() - Failed to read OEM register [OEMCFGADDR_RFCAL_REVPWR_A0] [{0}]", A312Result.ToString(LastError));
                 return null;
             }
 
-            int adc_1 = (int)ReadOEMRegister(A312Const.OEMCFGADDR_RFCAL_REVPWR_A1);
+            int revCal1 = (int)ReadOEMRegister(A312Const.OEMCFGADDR_RFCAL_REVPWR_A1);
             if (LastError != A312Result.ERR_SUCCESSFUL)
             {
                 ATrace.e(TAG, true, "ERROR. GetAntParamEx() - Failed to read OEM register [OEMCFGADDR_RFCAL_REVPWR_A1] [{0}]", A312Result.ToString(LastError));
@@ -3614,7 +3614,7 @@ namespace Nornerix.Devices.Remote.A312
 
             // The shared AntennaParams instance is updated in place and returned. Callers hold a
             // live reference that later calls overwrite.
-            AntennaParams.SetParamInfo(info, revAdc, adc_0, adc_1);
+            AntennaParams.SetParamInfo(info, revAdc, revCal0, revCal1);
 
             ATrace.i(TAG, true, "INFO. GetAntParamEx() - [{0}]", AntennaParams);
             return AntennaParams;
