@@ -310,14 +310,14 @@ namespace ItemTest
             rowPanel.Orientation = Orientation.Horizontal;
 
             // Add the reader index column
-            Label label1 = new Label();
-            label1.Content = string.Format("{0}: ", index + 1);
-            label1.Height = 23;
-            label1.HorizontalAlignment = HorizontalAlignment.Left;
-            label1.Name = "label" + index;
-            label1.VerticalAlignment = VerticalAlignment.Center;
-            readerNameLabels.Add(label1);
-            rowPanel.Children.Add(label1);
+            Label indexLabel = new Label();
+            indexLabel.Content = string.Format("{0}: ", index + 1);
+            indexLabel.Height = 23;
+            indexLabel.HorizontalAlignment = HorizontalAlignment.Left;
+            indexLabel.Name = "label" + index;
+            indexLabel.VerticalAlignment = VerticalAlignment.Center;
+            readerNameLabels.Add(indexLabel);
+            rowPanel.Children.Add(indexLabel);
 
             // Add the is active column
             Button buttonIsActive = new Button();
@@ -539,14 +539,14 @@ namespace ItemTest
                 profileConfigurationWindow.Owner = this;
                 profileConfigurationWindow.Icon = Owner.Icon;
                 // Set the selected tab to the last saved window
-                bool isX = allReadersCopy[index].IsXArray();
-                bool isSpan = allReadersCopy[index].IsXSpan();
+                bool isXArray = allReadersCopy[index].IsXArray();
+                bool isXSpan = allReadersCopy[index].IsXSpan();
                 // WAM is forced on when the reader is neither xArray nor xSpan, because the other
                 // tabs apply only to those models.
-                profileConfigurationWindow.tabItemWAM.IsSelected = WAMTabSelected || (!isX && !isSpan);
-                profileConfigurationWindow.tabItemLocation.IsSelected = LocationTabSelected && isX;
+                profileConfigurationWindow.tabItemWAM.IsSelected = WAMTabSelected || (!isXArray && !isXSpan);
+                profileConfigurationWindow.tabItemLocation.IsSelected = LocationTabSelected && isXArray;
                 profileConfigurationWindow.tabItemTagDirection.IsSelected = DirectionTabSelected
-                    && (isX || isSpan);
+                    && (isXArray || isXSpan);
                 // even though the Utilities tab does not deal with reader config,
                 // launch it to the last selected tab
                 profileConfigurationWindow.tabItemUtilities.IsSelected = utilitiesSelectedLast;
@@ -637,15 +637,15 @@ namespace ItemTest
 
             if (TryGetIpAddress(readerName, out ipAddresses, out errorMessage))
             {
-                HashSet<string> strSet = new HashSet<string>();
+                HashSet<string> ownAddresses = new HashSet<string>();
                 
                 foreach (IPAddress ipAddress in ipAddresses)
                 {
                     address = ipAddress.ToString();
 
-                    // strSet stops a name that resolves to the same address twice from flagging
-                    // itself.
-                    if (activeReaderIPAddresses.Contains(address) && !strSet.Contains(address))
+                    // ownAddresses stops a name that resolves to the same address twice from
+                    // flagging itself.
+                    if (activeReaderIPAddresses.Contains(address) && !ownAddresses.Contains(address))
                     {
                         isDuplicateAddress = true;
                         break;
@@ -653,9 +653,9 @@ namespace ItemTest
 
                     activeReaderIPAddresses.Add(address);
 
-                    if (!strSet.Contains(address))
+                    if (!ownAddresses.Contains(address))
                     {
-                        strSet.Add(address);
+                        ownAddresses.Add(address);
                     }
                 }
             }
@@ -874,7 +874,7 @@ namespace ItemTest
             // Model and region are cleared because a different reader name may point at different
             // hardware; they are filled in again by capability queries.
             allReadersCopy[index].Region = RegulatoryRegionFactory.REGION_UNKNOWN;
-            allReadersCopy[index].ReaderModel = 0;
+            allReadersCopy[index].ReaderModel = ReaderModel.Unknown;
             string readerName = readerNameComboBox.Text;
             if (readerNameComboBox.SelectedItem != null)
             {
@@ -1232,15 +1232,15 @@ namespace ItemTest
         /// </summary>
         private bool TryGetReaderName(out string readerName)
         {
-            bool retval = true; // Keep prompting while this is set.
+            bool keepPrompting = true; // Keep prompting while this is set.
             bool goodReaderName = false;
             bool okPressed = false;
             readerName = string.Empty;
-            while (!goodReaderName && retval)
+            while (!goodReaderName && keepPrompting)
             {
                 readerName = PromptForReaderName(readerName, out okPressed);
 
-                retval = false; // Stop prompting unless connecting to the reader fails.
+                keepPrompting = false; // Stop prompting unless connecting to the reader fails.
 
                 if (okPressed)
                 {
@@ -1258,21 +1258,21 @@ namespace ItemTest
 
                     try
                     {
-                        ImpinjReaderAdapter oReaderAdapter = new ImpinjReaderAdapter(String.Empty, String.Empty);
-                        oReaderAdapter.Connect(readerName);
-                        oReaderAdapter.Disconnect();
+                        ImpinjReaderAdapter readerAdapter = new ImpinjReaderAdapter(String.Empty, String.Empty);
+                        readerAdapter.Connect(readerName);
+                        readerAdapter.Disconnect();
                         goodReaderName = true; // No problem connecting to the reader.
                     }
                     catch (SocketException)
                     {
                         System.Windows.Forms.MessageBox.Show("Error! The hostname could not be resolved. Please specify a valid hostname.", "Invalid Reader Hostname Specified!", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
-                        retval = true;
+                        keepPrompting = true;
                         okPressed = false;
                     }
                     catch (OctaneSdkException ex)
                     {
                         System.Windows.Forms.MessageBox.Show(ex.Message, "Reader Error!", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
-                        retval = true;
+                        keepPrompting = true;
                         okPressed = false; // We couldn't connect to the reader.
                     }
                 }
