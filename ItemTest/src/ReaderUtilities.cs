@@ -21,8 +21,8 @@ namespace ItemTest
         /// </summary>
         public static double PowerIndexTodB(uint powerIndex)
         {
-            powerIndex = Math.Min(93, powerIndex);
-            powerIndex = Math.Max(1, powerIndex);
+            powerIndex = Math.Min(WAMConfiguration.BRICK_POWER_MAX_INDEX, powerIndex);
+            powerIndex = Math.Max(WAMConfiguration.POWER_MIN_INDEX, powerIndex);
 
             double powerdBm = (powerIndex - 1) * POWER_STEP_DBM + POWER_MINIMUM_DBM;
             return powerdBm;
@@ -34,7 +34,7 @@ namespace ItemTest
         /// </summary>
         public static uint PowerdBToIndex(double powerdBm)
         {
-            powerdBm = Math.Min(30, powerdBm);
+            powerdBm = Math.Min(WAMConfiguration.DEFAULT_POWER_MAX_DBM, powerdBm);
             powerdBm = Math.Max(POWER_MINIMUM_DBM, powerdBm);
 
             uint powerIndex = (uint)((powerdBm - POWER_MINIMUM_DBM) / POWER_STEP_DBM) + 1;
@@ -118,7 +118,7 @@ namespace ItemTest
 
         public static uint GetMaxAntenna(ReaderModel type)
         {
-            uint max = 1;
+            uint max = WAMConfiguration.UNKNOWN_MAX_ANTENNA;
             switch (type)
             {
                 case ReaderModel.SpeedwayR120:
@@ -129,19 +129,19 @@ namespace ItemTest
                     break;
                 case ReaderModel.XArray:
                 case ReaderModel.XArrayWM:
-                    max = 52;
+                    max = WAMConfiguration.XARRAY_MAX_ANTENNA;
                     break;
                 case ReaderModel.XPortal:
-                    max = 4;
+                    max = WAMConfiguration.XPORTAL_MAX_ANTENNA;
                     break;
                 case ReaderModel.XSpan:
-                    max = 13;
+                    max = WAMConfiguration.XSPAN_MAX_ANTENNA;
                     break;
                 case ReaderModel.SpeedwayR420:
-                    max = 4;
+                    max = WAMConfiguration.SPEEDWAYR_4_MAX_ANTENNA;
                     break;
                 default:
-                    max = 1;
+                    max = WAMConfiguration.UNKNOWN_MAX_ANTENNA;
                     break;
             }
             return max;
