@@ -336,10 +336,10 @@ namespace ItemTest
             settings.Report.IncludeFastId = wamConfig.FastIDEnabled;
 
             settings.Antennas.AntennaConfigs.Clear();
-            List<ushort> quantaAntennaList = ReaderUtilities.StringToIntList(wamConfig.AntennaIDs);
+            List<ushort> antennaIds = ReaderUtilities.StringToIntList(wamConfig.AntennaIDs);
             
             InventoryRunConfigurationViewModel advancedViewModel = _unityContainer.Resolve<InventoryRunConfigurationViewModel>();
-            foreach (ushort antenna in quantaAntennaList)
+            foreach (ushort antenna in antennaIds)
             {
                 AntennaConfig antennaConfig = new AntennaConfig(antenna);
                 antennaConfig.IsEnabled = true;
