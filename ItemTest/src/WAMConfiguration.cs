@@ -94,11 +94,11 @@ namespace ItemTest
             }
             
             //generate the reduced power frequency array 
-            double currenetFrequency = MIN_FCC_FREQUENCY;
+            double currentFrequency = MIN_FCC_FREQUENCY;
             for (uint i = 1; i <= 50; i++)
             {
-                ReducedPowerFrequencies.Add(new ReducedPowerConfiguration(i, currenetFrequency, false));
-                currenetFrequency += 0.5;
+                ReducedPowerFrequencies.Add(new ReducedPowerConfiguration(i, currentFrequency, false));
+                currentFrequency += 0.5;
             }
             TransmitFrequencies = new Dictionary<uint, double>();
 
