@@ -88,26 +88,26 @@ namespace ItemTest
             // defaults.
             if (root != null)
             {
-                XElement master = root.Element(ProfileConfiguration.WAM_SETTINGS_NAME);
+                XElement settingsElement = root.Element(ProfileConfiguration.WAM_SETTINGS_NAME);
                 // If the profile has no WAM settings section, the current values stay as they are.
-                if (master != null)
+                if (settingsElement != null)
                 {
                     // Each setting is found by element name, so the order of elements in the file
                     // does not matter when loading.
-                    IsListView = XMLHandler.GetValue<bool>(master.Element(IS_LIST_VIEW_NAME), bool.TryParse);
-                    MaxRSSI = XMLHandler.GetValue<bool>(master.Element(MAX_RSSI_NAME), bool.TryParse);
-                    AverageRSSI = XMLHandler.GetValue<bool>(master.Element(AVERAGE_RSSI_NAME), bool.TryParse);
-                    MinRSSI = XMLHandler.GetValue<bool>(master.Element(MIN_RSSI_NAME), bool.TryParse);
-                    FirstTimestamp = XMLHandler.GetValue<bool>(master.Element(FIRST_TIMESTAMP_NAME), bool.TryParse);
-                    LastTimestamp = XMLHandler.GetValue<bool>(master.Element(LAST_TIMESTAMP_NAME), bool.TryParse);
+                    IsListView = XMLHandler.GetValue<bool>(settingsElement.Element(IS_LIST_VIEW_NAME), bool.TryParse);
+                    MaxRSSI = XMLHandler.GetValue<bool>(settingsElement.Element(MAX_RSSI_NAME), bool.TryParse);
+                    AverageRSSI = XMLHandler.GetValue<bool>(settingsElement.Element(AVERAGE_RSSI_NAME), bool.TryParse);
+                    MinRSSI = XMLHandler.GetValue<bool>(settingsElement.Element(MIN_RSSI_NAME), bool.TryParse);
+                    FirstTimestamp = XMLHandler.GetValue<bool>(settingsElement.Element(FIRST_TIMESTAMP_NAME), bool.TryParse);
+                    LastTimestamp = XMLHandler.GetValue<bool>(settingsElement.Element(LAST_TIMESTAMP_NAME), bool.TryParse);
                     // Delta is stored under the TimeSinceLastSeen element name, so renaming the
                     // property does not change the profile key.
-                    Delta = XMLHandler.GetValue<bool>(master.Element(TIME_SINCE_LAST_SEEN_NAME), bool.TryParse);
-                    Antenna = XMLHandler.GetValue<bool>(master.Element(ANTENNA_NAME), bool.TryParse);
-                    Power = XMLHandler.GetValue<bool>(master.Element(POWER_NAME), bool.TryParse);
-                    UpdateInterval = XMLHandler.GetValue<int>(master.Element(UPDATE_INTERVAL_NAME), int.TryParse);
-                    ShowTotals = XMLHandler.GetValue<bool>(master.Element(SHOW_TOTALS_ROW_NAME), bool.TryParse);
-                    ShowUniqueTagPlot = XMLHandler.GetValue<bool>(master.Element(SHOW_UNIQUE_TAG_PLOT_NAME), Boolean.TryParse);
+                    Delta = XMLHandler.GetValue<bool>(settingsElement.Element(TIME_SINCE_LAST_SEEN_NAME), bool.TryParse);
+                    Antenna = XMLHandler.GetValue<bool>(settingsElement.Element(ANTENNA_NAME), bool.TryParse);
+                    Power = XMLHandler.GetValue<bool>(settingsElement.Element(POWER_NAME), bool.TryParse);
+                    UpdateInterval = XMLHandler.GetValue<int>(settingsElement.Element(UPDATE_INTERVAL_NAME), int.TryParse);
+                    ShowTotals = XMLHandler.GetValue<bool>(settingsElement.Element(SHOW_TOTALS_ROW_NAME), bool.TryParse);
+                    ShowUniqueTagPlot = XMLHandler.GetValue<bool>(settingsElement.Element(SHOW_UNIQUE_TAG_PLOT_NAME), Boolean.TryParse);
                 }
             }
         }
