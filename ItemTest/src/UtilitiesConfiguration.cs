@@ -61,12 +61,12 @@ namespace ItemTest
         {
             if (root != null)
             {
-                XElement readerProfile = root.Element(ProfileConfiguration.UTILITIES_SETTINGS_NAME);
-                if (readerProfile != null)
+                XElement settingsElement = root.Element(ProfileConfiguration.UTILITIES_SETTINGS_NAME);
+                if (settingsElement != null)
                 {
-                    RDDFilename = XMLHandler.GetValue<string>(readerProfile.Element(RDD_FILENAME_NAME));
-                    CaptureWindow = XMLHandler.GetValue<int>(readerProfile.Element(RDD_CAPTURE_WINDOW_NAME), int.TryParse, RDD_CAPTURE_WINDOW_DEFAULT);
-                    RDDPassword = XMLHandler.GetValue<string>(readerProfile.Element(RDD_PASSWORD_NAME));
+                    RDDFilename = XMLHandler.GetValue<string>(settingsElement.Element(RDD_FILENAME_NAME));
+                    CaptureWindow = XMLHandler.GetValue<int>(settingsElement.Element(RDD_CAPTURE_WINDOW_NAME), int.TryParse, RDD_CAPTURE_WINDOW_DEFAULT);
+                    RDDPassword = XMLHandler.GetValue<string>(settingsElement.Element(RDD_PASSWORD_NAME));
 
                     // An empty or missing filename returns to the default, so captures always have
                     // a base name.
