@@ -550,12 +550,12 @@ namespace ItemTest
         {
             foreach (KeyValuePair<string, DirectionSquareInfo> keyValue in squares)
             {
-                DirectionSquareInfo DSI;
+                DirectionSquareInfo square;
                 // TryRemove while enumerating is allowed on a ConcurrentDictionary; the
                 // enumeration does not throw when the collection changes under it.
-                if (squares.TryRemove(keyValue.Key, out DSI))
+                if (squares.TryRemove(keyValue.Key, out square))
                 {
-                    DSI.CurrentState = DirectionSquareInfo.State.Disabled;
+                    square.CurrentState = DirectionSquareInfo.State.Disabled;
                 }
             }
         }
