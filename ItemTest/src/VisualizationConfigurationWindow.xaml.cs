@@ -120,7 +120,7 @@ namespace ItemTest
         /// </summary>
         private bool ValidUserInputs()
         {
-            bool isValues = true;
+            bool isValid = true;
             string message = string.Empty;
 
             // The canvas, movement, smoothing, confidence and keep-out checks run only when the
@@ -129,7 +129,7 @@ namespace ItemTest
             if (!toiSelectionControl.IsValid(out message))
             {
                 MessageBox.Show(message);
-                isValues = false;
+                isValid = false;
             }
             else
             {
@@ -142,13 +142,13 @@ namespace ItemTest
                         if (!Int32.TryParse(textBoxDistance.Text, out int iTemp) || iTemp < 0)
                         {
                             MessageBox.Show(@"Location parameter ""Distance"" invalid. Must be positive integer.", "Error");
-                            isValues = false;
+                            isValid = false;
                         }
                     }
                 }
 
 
-                if (isValues && checkBoxMovementThreshold.IsChecked.HasValue)
+                if (isValid && checkBoxMovementThreshold.IsChecked.HasValue)
                 {
 
                     if (checkBoxMovementThreshold.IsChecked.Value)
@@ -156,27 +156,27 @@ namespace ItemTest
                         if (!Int32.TryParse(textBoxMovementThreshold.Text, out int iTemp) || iTemp < 0)
                         {
                             MessageBox.Show(@"Location parameter ""Movement Threshold"" invalid. Must be positive integer.", "Error");
-                            isValues = false;
+                            isValid = false;
                         }
                     }
 
                 }
 
-                if (isValues && checkBoxSmoothMovement.IsChecked.HasValue)
+                if (isValid && checkBoxSmoothMovement.IsChecked.HasValue)
                 {
                     if (checkBoxSmoothMovement.IsChecked.Value)
                     {
                         if (!Int32.TryParse(textBoxSmoothMovementDelay.Text, out int iTemp) || iTemp < 0)
                         {
                             MessageBox.Show(@"Location parameter ""Smooth Movement"" invalid. Must be positive integer.", "Error");
-                            isValues = false;
+                            isValid = false;
                         }
 
                     }
                 }
 
 
-                if (isValues && checkBoxConfidenceThreshold.IsChecked.HasValue)
+                if (isValid && checkBoxConfidenceThreshold.IsChecked.HasValue)
                 {
                     if (checkBoxConfidenceThreshold.IsChecked.Value)
                     {
@@ -186,20 +186,20 @@ namespace ItemTest
                             iTemp > CONFIDENCE_THRESHOLD_MAX)
                         {
                             MessageBox.Show($@"Location parameter ""Confidence Threshold"" invalid. Must be positive integer between {CONFIDENCE_THRESHOLD_MIN} and {CONFIDENCE_THRESHOLD_MAX}.", "Error");
-                            isValues = false;
+                            isValid = false;
                         }
 
                     }
                 }
 
-                if (isValues && checkBoxKeepOutArea.IsChecked.HasValue)
+                if (isValid && checkBoxKeepOutArea.IsChecked.HasValue)
                 {
                     if (checkBoxKeepOutArea.IsChecked.Value)
                     {
                         if (!KeepOutAreas.IsValidKeepOutAreaFile(textBoxKeepOutArea.Text))
                         {
                             MessageBox.Show(@"Location parameter ""KeepOutAreaFilename"" invalid. Must be a valid filename.");
-                            isValues = false;
+                            isValid = false;
                         }
                     }
                 }
@@ -216,29 +216,29 @@ namespace ItemTest
                     if (!Int32.TryParse(textBoxHeatMapPersistence.Text, out int iTemp) || iTemp < 0)
                     {
                         MessageBox.Show(@"Location parameter ""Persistence"" invalid. Must be positive integer.", "Error");
-                        isValues = false;
+                        isValid = false;
                     }
                     else if (!Int32.TryParse(textBoxHeatMapRadius.Text, out iTemp) || iTemp < 1)
                     {
                         MessageBox.Show(@"Location parameter ""Radius"" invalid. Must be positive non-zero integer.", "Error");
-                        isValues = false;
+                        isValid = false;
                     }
                     else if (!Int32.TryParse(textBoxHeatMapIntensity.Text, out iTemp) || iTemp < HEAT_MAP_INTENSITY_MIN ||
                         iTemp > HEAT_MAP_INTENSITY_MAX)
                     {
                         MessageBox.Show($@"Location parameter ""Intensity"" invalid. Must be positive integer between {HEAT_MAP_INTENSITY_MIN} and {HEAT_MAP_INTENSITY_MAX}.", "Error");
-                        isValues = false;
+                        isValid = false;
                     }
                 }
             }
 
-            if (isValues && !Int32.TryParse(textBoxUpdateInterval.Text, out int updateInterval))
+            if (isValid && !Int32.TryParse(textBoxUpdateInterval.Text, out int updateInterval))
             {
                 MessageBox.Show(@"WAM parameter ""Update Interval"" invalid. Must be integer in milliseconds.", "Error");
-                isValues = false;
+                isValid = false;
             }
 
-            return isValues;
+            return isValid;
         }
 
         /// <summary>
