@@ -108,9 +108,9 @@ namespace ItemTest
                 List<int> tmp_fileCount = new List<int>(fileCountValue);
                 List<double> tmp_percentages = new List<double>(percentValue);
                 List<string> tmp_fileCountAndPercent = new List<string>();
-                for (int hi = 0; hi < tmp_fileCount.Count; ++hi)
+                for (int i = 0; i < tmp_fileCount.Count; ++i)
                 {
-                    tmp_fileCountAndPercent.Add(tmp_fileCount[hi] + " (" + (tmp_percentages[hi] * 100).ToString("0.#") + "%)");
+                    tmp_fileCountAndPercent.Add(tmp_fileCount[i] + " (" + (tmp_percentages[i] * 100).ToString("0.#") + "%)");
                 }
                 return tmp_fileCountAndPercent;
             }
