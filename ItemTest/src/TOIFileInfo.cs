@@ -17,7 +17,7 @@ namespace ItemTest
         public const string PERCENT_PROPERTY_NAME = "Percent";
 
         private string filenameValue;
-        private int fileCountValue;
+        private int readCountValue;
         private double percentValue;
         private string nicknameValue;
         private bool isActiveValue;
@@ -64,12 +64,12 @@ namespace ItemTest
         {
             get
             {
-                return fileCountValue;
+                return readCountValue;
             }
             // Percent is derived from this count, so both names are raised.
             set
             {
-                fileCountValue = value;
+                readCountValue = value;
                 NotifyPropertyChanged(READ_COUNT_PROPERTY_NAME);
                 NotifyPropertyChanged(PERCENT_PROPERTY_NAME);
             }
@@ -81,7 +81,7 @@ namespace ItemTest
             {
                 // Percent is computed, not stored. Example: 3 reads of 4 EPCs gives 0.75. With no
                 // EPCs, 0 reads gives NaN and any positive count gives Infinity.
-                return (double)fileCountValue / TotalCount;
+                return (double)readCountValue / TotalCount;
             }
             private set
             {
