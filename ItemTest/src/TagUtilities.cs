@@ -261,9 +261,8 @@ namespace ItemTest
                     string twoCharHex = hexString.Substring(i, 2);
                     if (twoCharHex != "..")     // ignore Boundary values
                     {
-                        // WORD_SIZE_IN_BITS is used here only as the number 16, the hex base, e.g.
-                        // "41" becomes 'A'.
-                        asciiString.Append(System.Convert.ToChar(System.Convert.ToUInt32(twoCharHex, WORD_SIZE_IN_BITS)));
+                        // Each pair is read in base 16, e.g. "41" becomes 'A'.
+                        asciiString.Append(System.Convert.ToChar(System.Convert.ToUInt32(twoCharHex, 16)));
                     }
                 }
             }
