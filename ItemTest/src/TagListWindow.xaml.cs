@@ -189,11 +189,10 @@ namespace ItemTest
             
             for (int i = 0; i < 7; i++)
             {
-                // Radii shrink from 280 at i = 0 to 70 at i = 6 (280 - 6 * 35). The value passed
-                // on is the circle's radius, not its diameter.
-                int radius = Convert.ToInt32(i * step * centerX);
-                int diameter = centerX - radius;
-                antennaCanvas.Children.Add(CreateCircle(new Point(centerX, centerX), diameter));
+                // Radii shrink from 280 at i = 0 to 70 at i = 6 (280 - 6 * 35).
+                int inset = Convert.ToInt32(i * step * centerX);
+                int radius = centerX - inset;
+                antennaCanvas.Children.Add(CreateCircle(new Point(centerX, centerX), radius));
             }
 
             // The inner circle's radius is 70. Spokes run from it out to the rim at 280, and the
