@@ -147,14 +147,12 @@ namespace ItemTest
                 readerElements.Add(reader.ToXElement());
             }
 
-            XDocument doc = new XDocument(
+            return new XDocument(
                 new XDeclaration("1.0", "UTF-8", "yes"),
                 new XElement(READERS_NAME,
                     new XElement(ALL_ACTIVE, allReaders.IsAllActive),
                     readerElements)
             );
-
-            return doc;
         }
     }
 }

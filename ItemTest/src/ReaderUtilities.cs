@@ -24,8 +24,7 @@ namespace ItemTest
             powerIndex = Math.Min(WAMConfiguration.BRICK_POWER_MAX_INDEX, powerIndex);
             powerIndex = Math.Max(WAMConfiguration.POWER_MIN_INDEX, powerIndex);
 
-            double powerdBm = (powerIndex - 1) * POWER_STEP_DBM + POWER_MINIMUM_DBM;
-            return powerdBm;
+            return (powerIndex - 1) * POWER_STEP_DBM + POWER_MINIMUM_DBM;
         }
 
         /// <summary>
@@ -37,8 +36,7 @@ namespace ItemTest
             powerdBm = Math.Min(WAMConfiguration.DEFAULT_POWER_MAX_DBM, powerdBm);
             powerdBm = Math.Max(POWER_MINIMUM_DBM, powerdBm);
 
-            uint powerIndex = (uint)((powerdBm - POWER_MINIMUM_DBM) / POWER_STEP_DBM) + 1;
-            return powerIndex;
+            return (uint)((powerdBm - POWER_MINIMUM_DBM) / POWER_STEP_DBM) + 1;
         }
 
         public const double POWER_STEP_DBM = 0.25;

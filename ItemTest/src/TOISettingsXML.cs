@@ -101,15 +101,13 @@ namespace ItemTest
                 );
             }
 
-            XDocument doc = new XDocument(
+            return new XDocument(
                 new XDeclaration("1.0", "UTF-8", "yes"),
                 new XElement(TOI_SETTINGS_NAME,
                     new XElement(IS_ALL_ACTIVE_NAME, TagOfInterestConfiguration.AllActive),
                     toiProfileXML
                 )
             );
-
-            return doc;
         }
     }
 }

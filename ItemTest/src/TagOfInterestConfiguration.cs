@@ -52,14 +52,13 @@ namespace ItemTest
         /// </summary>
         public object Clone()
         {
-            var newObj = new TagOfInterestConfiguration
+            return new TagOfInterestConfiguration
             {
                 IsActive = this.IsActive,
                 Filename = this.Filename,
                 Nickname = this.Nickname,
                 Count = this.Count,
             };
-            return newObj;
         }
     }
 }

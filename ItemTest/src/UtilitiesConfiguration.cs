@@ -43,14 +43,12 @@ namespace ItemTest
 
         public XElement ToXElement()
         {
-            XElement element =
+            return
                 new XElement(ProfileConfiguration.UTILITIES_SETTINGS_NAME,
                     XMLHandler.GetNewXElement(RDD_CAPTURE_WINDOW_NAME, CaptureWindow),
                     XMLHandler.GetNewXElement(RDD_PASSWORD_NAME, RDDPassword),
                     XMLHandler.GetNewXElement(RDD_FILENAME_NAME, RDDFilename)
                     );
-
-            return element;
         }
 
         /// <summary>
