@@ -539,7 +539,7 @@ namespace ItemTest
                         for (int i = 0; i < frequencyList.Count; ++i)
                         {
                             // Frequency keys start at 1 and values are kHz converted to MHz.
-                            this.TxFrequencies.Add((ushort)(i + 1), (double)frequencyList[i] / 1000.0);
+                            this.TxFrequencies.Add((ushort)(i + 1), frequencyList[i] / 1000.0);
                         }
 
                     }

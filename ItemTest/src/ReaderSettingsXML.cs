@@ -83,7 +83,7 @@ namespace ItemTest
                 XDocument xmlDoc = XDocument.Load(settingsFileStream);
                 allReaders.Clear();
 
-                XElement root = xmlDoc.Root as XElement;
+                XElement root = xmlDoc.Root;
                 // A document with no root still counts as parsed successfully, and it leaves the
                 // list empty.
                 if (root != null)

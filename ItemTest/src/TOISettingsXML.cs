@@ -32,7 +32,7 @@ namespace ItemTest
                 {
                     XDocument profileDocument = XDocument.Load(filepath);
                     toiConfigurations.Clear();
-                    XElement toiElement = profileDocument.Root as XElement;
+                    XElement toiElement = profileDocument.Root;
 
                     if (toiElement != null)
                     {
